@@ -3,14 +3,8 @@ using System.Collections.Generic;
 using System.Collections;
 using System.IO;
 
-using PrinoVex.Recovery.Email.OutlookStructs;
-using PrinoVex.Recovery.Email.Outlook;
-using PrinoVex.Recovery.Email.Outlook.Files;
-using PrinoVex.Recovery.Email.StructPST;
 using System.Resources;
 using System.Windows.Forms;
-using PrinoVex.Recovery.Email.Common.Logging;
-using PrinoVex.Recovery.Email.ExceptionHandling;
 using log4net;
 
 namespace PrinoVex.Recovery.Email

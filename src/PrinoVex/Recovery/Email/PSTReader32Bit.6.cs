@@ -281,8 +281,8 @@ using System.Runtime.CompilerServices;
                         lock (this)
                         {
                             m_iThreadProgressBar += (l_nProgress - l_iOldThreadPV);
-                            if (p != null)
-                                p((Int32)m_iThreadProgressBar, 0);
+                            if (ItemFound != null)
+                                ItemFound((Int32)m_iThreadProgressBar, 0);
                         }
                         l_iOldThreadPV = l_nProgress;
                     }
@@ -352,7 +352,7 @@ using System.Runtime.CompilerServices;
                     // Adds the last 2 units of this phase's progress, making 10 with the 8 from
                     // the scan.
                     m_iThreadProgressBar = m_iThreadProgressBar + 2;
-                    p((Int32)m_iThreadProgressBar, 0);
+                    ItemFound((Int32)m_iThreadProgressBar, 0);
                 }
 
                 Folders.Clear();
@@ -489,7 +489,7 @@ using System.Runtime.CompilerServices;
                         lock (this)
                         {
                             m_iThreadProgressBar=m_iThreadProgressBar+(l_nProgress - l_iOldThreadPV);
-                            if(p != null)p((Int32)m_iThreadProgressBar, 0);
+                            if(ItemFound != null)ItemFound((Int32)m_iThreadProgressBar, 0);
                         }
                         l_iOldThreadPV = l_nProgress;
                     }
@@ -554,7 +554,7 @@ using System.Runtime.CompilerServices;
                 {
                     // The final 2 units bring this phase to 10.
                     m_iThreadProgressBar = m_iThreadProgressBar + 2;
-                    p((Int32)m_iThreadProgressBar, 0);
+                    ItemFound((Int32)m_iThreadProgressBar, 0);
                 }
 
             }
@@ -1009,8 +1009,8 @@ using System.Runtime.CompilerServices;
                         lock (this)
                         {
                             m_iThreadProgressBar = m_iThreadProgressBar + (l_nProgress - l_iOldThreadPV);
-                            if (p != null)
-                                p((Int32)m_iThreadProgressBar, 0);
+                            if (ItemFound != null)
+                                ItemFound((Int32)m_iThreadProgressBar, 0);
                         }
                         l_iOldThreadPV = l_nProgress;
                     }

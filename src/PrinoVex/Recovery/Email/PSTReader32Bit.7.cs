@@ -150,8 +150,8 @@ namespace PrinoVex.Recovery.Email
                         {
                             m_iThreadProgressBar = m_iThreadProgressBar + (threadCur - ThreadCurOld);
 
-                            if (p != null)
-                                p(m_iThreadProgressBar, 0);
+                            if (ItemFound != null)
+                                ItemFound(m_iThreadProgressBar, 0);
                         }
                         ThreadCurOld = threadCur;
 
@@ -303,58 +303,58 @@ namespace PrinoVex.Recovery.Email
             {
                 // The index nodes are validated first. Later steps run only while processResult is
                 // still true.
-                if (!validateIndexNode())
+                if (!runValidatorThread(validateIndexNodeThread32Bit))
                     processResult = false;
-                if (p != null)
-                    p(21, 00);
+                if (ItemFound != null)
+                    ItemFound(21, 00);
 
-                if (processResult && !validateDescNode())
+                if (processResult && !runValidatorThread(validateDescNodeThread32Bit))
                     processResult = false;
-                if (p != null)
-                    p(22, 00);
+                if (ItemFound != null)
+                    ItemFound(22, 00);
 
                 if(processResult && !validateNormalBC())
                     processResult = false;
-                if(p!=null)
-                    p(25, 00);
+                if(ItemFound != null)
+                    ItemFound(25, 00);
 
                 if (processResult && !validateCompressibleBC())
                     processResult = false;
-                if (p != null)
-                    p(26, 00);
+                if (ItemFound != null)
+                    ItemFound(26, 00);
 
                 if (processResult && !validateNormal7C())
                     processResult = false;
-                if (p != null)
-                    p(28, 00);
+                if (ItemFound != null)
+                    ItemFound(28, 00);
 
                 if (processResult && !validateCompressible7C())
                     processResult = false;
-                if (p != null)
-                    p(29, 00);
+                if (ItemFound != null)
+                    ItemFound(29, 00);
 
                 if (processResult && !validateXBlock())
                     processResult = false;
-                if (p != null)
-                    p(31, 00);
+                if (ItemFound != null)
+                    ItemFound(31, 00);
 
                 if (processResult && !validateXXBlock())
                     processResult = false;
-                if (p != null)
-                    p(32, 00);
+                if (ItemFound != null)
+                    ItemFound(32, 00);
 
                 if (processResult && !validateSLBlock())
                     processResult = false;
-                if (p != null)
-                    p(33, 00);
+                if (ItemFound != null)
+                    ItemFound(33, 00);
 
                 if (processResult && !validateSIBlock())
                     processResult = false;
-                if (p != null)
-                    p(34, 00);
+                if (ItemFound != null)
+                    ItemFound(34, 00);
 
-                if(p!=null)
-                    p(35, 00);
+                if(ItemFound != null)
+                    ItemFound(35, 00);
 
                 if (processResult)
                     m_objLogFile.Info("validateObjectMarker: Maker Object validated successfully");

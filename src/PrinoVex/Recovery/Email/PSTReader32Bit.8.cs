@@ -635,17 +635,15 @@ namespace PrinoVex.Recovery.Email
                                 case 0x8080:
                                     {
                                         // The chunk start is the stream position minus the bytes
-                                        // just read. Hits at least 16 bytes into the chunk are
-                                        // stored 16 bytes earlier, and hits before that are stored
-                                        // as found.
-                                        lOffset = m_fileStream.Position - buffer.Length + (iCount >= 16 ? iCount - 16 : iCount);
+                                        // just read; the marker is stored at its own position.
+                                        lOffset = m_fileStream.Position - buffer.Length + iCount;
                                         m_arrIndexMarkLst.Add(lOffset);
                                         break;
                                     }
                                 //Index Marker
                                 case 0x8181:
                                     {
-                                        lOffset = m_fileStream.Position - buffer.Length + (iCount >= 16 ? iCount - 16 : iCount);
+                                        lOffset = m_fileStream.Position - buffer.Length + iCount;
                                         m_arrDescMarkLst.Add(lOffset);
                                         break;
                                     }
@@ -656,9 +654,9 @@ namespace PrinoVex.Recovery.Email
                         // later stages. Progress is reported only when the percentage rises.
                         iPercentage = (int)((m_fileStream.Position * 50) / m_fileSize);
 
-                        if (p != null && iPercentage>iProgCounter)
+                        if (ItemFound != null && iPercentage>iProgCounter)
                         {
-                            p(iPercentage, 0);
+                            ItemFound(iPercentage, 0);
 
                             iProgCounter = iPercentage;
                         }
@@ -793,9 +791,9 @@ namespace PrinoVex.Recovery.Email
                                 // the shared total. This keeps the sum of all threads rising
                                 // without any thread counting twice.
                                 m_iThreadProgressBar = m_iThreadProgressBar + (iDiff - iCounter);
-                                if (p != null)
+                                if (ItemFound != null)
                                 {
-                                    p(m_iThreadProgressBar, 0);
+                                    ItemFound(m_iThreadProgressBar, 0);
                                 }
                             }
 
@@ -985,18 +983,18 @@ namespace PrinoVex.Recovery.Email
                     // Reports progress per row, out of 100. There is no division by zero here
                     // because the loop does not run on an empty table.
                     iProCounter = iCount * 100 / p_dataTableObj.Rows.Count;
-                    if (q != null)
+                    if (ExportProgress != null)
                     {
-                        q(iProCounter,0);
+                        ExportProgress(iProCounter,0);
                     }
                 }
 
                 oCheckFile.Close();
                 // The final report is always 100, even when the table has no rows.
                 iProCounter = 100;
-                if (q != null)
+                if (ExportProgress != null)
                 {
-                    q(iProCounter,0);
+                    ExportProgress(iProCounter,0);
                 }
 
                 return true;
@@ -1102,9 +1100,9 @@ namespace PrinoVex.Recovery.Email
                         // Row numbers passed on start at 1.
                         contactToVCard(ContactsFolder, row, p_strDestPath, iCount);
                         iProgCounter = iCount * 100 / m_dTblObj.Rows.Count;
-                        if (q != null)
+                        if (ExportProgress != null)
                         {
-                            q(iProgCounter, m_dTblObj.Rows.Count);
+                            ExportProgress(iProgCounter, m_dTblObj.Rows.Count);
                         }
                     }
                     catch (Exception ex1)
@@ -1117,9 +1115,9 @@ namespace PrinoVex.Recovery.Email
 
                 oPstStore = null;
                 iProgCounter = 100;
-                if (q != null)
+                if (ExportProgress != null)
                 {
-                    q(iProgCounter, m_dTblObj.Rows.Count);
+                    ExportProgress(iProgCounter, m_dTblObj.Rows.Count);
                 }
                 m_objLogFile.Info("exportAsVCard: contacts eported as VCard successfully");
                 return true;

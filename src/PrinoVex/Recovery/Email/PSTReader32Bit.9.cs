@@ -715,14 +715,14 @@ namespace PrinoVex.Recovery.Email
                 {
                 }
             }
-            // The callback p receives the progress percentage. These steps report 75, 80, 85, 90
+            // The ItemFound event receives the progress percentage. These steps report 75, 80, 85, 90
             // and 95 as the scan goes on.
-            if (p != null)
-                p(75, 0);
+            if (ItemFound != null)
+                ItemFound(75, 0);
 
             setFolderPath();
-            if (p != null)
-                p(80, 0);
+            if (ItemFound != null)
+                ItemFound(80, 0);
 
             if (PSTReaderManager.m_dTblFolders != null)
             {
@@ -738,8 +738,8 @@ namespace PrinoVex.Recovery.Email
                     m_FolderObj[i].GetEmailList(ref PSTReaderManager.m_uniqueDescDictList, m_allMessageList);
                 }
 
-                if (p != null)
-                    p(85, 0);
+                if (ItemFound != null)
+                    ItemFound(85, 0);
 
                 // Links are resolved in a second pass because GetObjectLinks takes the whole
                 // array, and every Folder has to exist before it runs.
@@ -749,8 +749,8 @@ namespace PrinoVex.Recovery.Email
                 }
             }
 
-            if (p != null)
-                p(90, 0);
+            if (ItemFound != null)
+                ItemFound(90, 0);
 
             if (PSTReaderManager.m_StopFlag)
                 return false;
@@ -791,8 +791,8 @@ namespace PrinoVex.Recovery.Email
                 System.Windows.Forms.MessageBox.Show("Critical data corruption encountered, recovery may not be 100%.");
             }
             PrintFolderNEmailDetails();
-            if (p != null)
-                p(95, 0);
+            if (ItemFound != null)
+                ItemFound(95, 0);
             return true;
         }
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using log4net;
-using PrinoVex.Utilities;
 
 #pragma warning disable 660 
 #pragma warning disable 661
@@ -288,7 +287,7 @@ namespace PrinoVex.Recovery.Email
 
         
         //return true only if message is recovered successfully
-        internal bool recoverItem(BTreeDescLeafNode p_contactObj, ref DataRow p_dataRowObj, out DataTable p_allAttachments, out DataTable p_allRecipient, ref int p_iMailItemType)
+        internal override bool recoverItem(BTreeDescLeafNode p_contactObj, ref DataRow p_dataRowObj, out DataTable p_allAttachments, out DataTable p_allRecipient, ref int p_iMailItemType)
         {
             bool bRecovered = false;
             p_allAttachments = null;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Text;
-using PrinoVex.Data;
 using log4net;
 using System.Runtime.CompilerServices;
 using log4net.Appender;

@@ -143,9 +143,9 @@ namespace PrinoVex.Recovery.Email
                         {
                             m_iThreadProgressBar = m_iThreadProgressBar + (iProgressPercentage - iProgress);
 
-                            if (r != null)
+                            if (ItemFound != null)
                             {
-                                r(m_iThreadProgressBar, 0);	// invoke event delegate for this property      
+                                ItemFound(m_iThreadProgressBar, 0);	// invoke event delegate for this property      
                             }
                         }
                         iProgress = iProgressPercentage;
@@ -224,9 +224,9 @@ namespace PrinoVex.Recovery.Email
                         {
                             // This step adds a fixed 2 units to the progress bar.
                             m_iThreadProgressBar = m_iThreadProgressBar + 2;
-                            if (r != null)
+                            if (ItemFound != null)
                             {
-                                r(m_iThreadProgressBar, 0);	// invoke event delegate for this property      
+                                ItemFound(m_iThreadProgressBar, 0);	// invoke event delegate for this property      
                             }
                         }
                     }
@@ -612,9 +612,9 @@ namespace PrinoVex.Recovery.Email
                         {
                             m_iThreadProgressBar = m_iThreadProgressBar + (iProgressPercentage - iProgress);
                             
-                            if (r != null)
+                            if (ItemFound != null)
                             {
-                                r(m_iThreadProgressBar, 0);	// invoke event delegate for this property      
+                                ItemFound(m_iThreadProgressBar, 0);	// invoke event delegate for this property      
                             }
                         }
                         iProgress = iProgressPercentage;
@@ -749,92 +749,92 @@ namespace PrinoVex.Recovery.Email
                 {
                     bRetVal = false;
                 }
-                if (r != null)
+                if (ItemFound != null)
                 {
-                    r(21, 0);	// invoke event delegate for this property      
+                    ItemFound(21, 0);	// invoke event delegate for this property      
                 }
                 if (bRetVal && !validateDescNode())
                 {
                     bRetVal = false;
                 }
-                if (r != null)
+                if (ItemFound != null)
                 {
-                    r(22, 0);	// invoke event delegate for this property      
+                    ItemFound(22, 0);	// invoke event delegate for this property      
                 }
 
                 if (bRetVal && !validateNormalBC())
                 {
                     bRetVal = false;
                 }
-                if (r != null)
+                if (ItemFound != null)
                 {
-                    r(25, 0);	// invoke event delegate for this property      
+                    ItemFound(25, 0);	// invoke event delegate for this property      
                 }
                 if (bRetVal && !validateCompressibleBC())
                 {
                     bRetVal = false;
                 }
-                if (r != null)
+                if (ItemFound != null)
                 {
-                    r(26, 0);	// invoke event delegate for this property      
+                    ItemFound(26, 0);	// invoke event delegate for this property      
                 }
 
                 if (bRetVal && !validateNormal7C())
                 {
                     bRetVal = false;
                 }
-                if (r != null)
+                if (ItemFound != null)
                 {
-                    r(28, 0);	// invoke event delegate for this property      
+                    ItemFound(28, 0);	// invoke event delegate for this property      
                 }
 
                 if (bRetVal && !validateCompressible7C())
                 {
                     bRetVal = false;
                 }
-                if (r != null)
+                if (ItemFound != null)
                 {
-                    r(29, 0);	// invoke event delegate for this property      
+                    ItemFound(29, 0);	// invoke event delegate for this property      
                 }
                 if (bRetVal && !validateXBlock())
                 {
                     bRetVal = false;
                 }
-                if (r != null)
+                if (ItemFound != null)
                 {
-                    r(31, 0);	// invoke event delegate for this property      
+                    ItemFound(31, 0);	// invoke event delegate for this property      
                 }
 
                 if (bRetVal && !validateXXBlock())
                 {
                     bRetVal = false;
                 }
-                if (r != null)
+                if (ItemFound != null)
                 {
-                    r(32, 0);	// invoke event delegate for this property      
+                    ItemFound(32, 0);	// invoke event delegate for this property      
                 }
 
                 if (bRetVal && !validateSLBlock())
                 {
                     bRetVal = false;
                 }
-                if (r != null)
+                if (ItemFound != null)
                 {
-                    r(33, 0);	// invoke event delegate for this property      
+                    ItemFound(33, 0);	// invoke event delegate for this property      
                 }
 
                 if (bRetVal && !validateSIBlock())
                 {
                     bRetVal = false;
                 }
-                if (r != null)
+                if (ItemFound != null)
                 {
-                    r(34, 0);	// invoke event delegate for this property      
+                    ItemFound(34, 0);	// invoke event delegate for this property      
                 }
 
-                if (r != null)
+                if (ItemFound != null)
                 {
-                    r(35, 0);	// invoke event delegate for this property      
+                    ItemFound(35, 0);	// invoke event delegate for this property      
                 }
 
                 if (bRetVal)

@@ -1039,16 +1039,15 @@ namespace PrinoVex.Recovery.Email
                             {
                                 case 0x8080:
                                     {
-                                        // The recorded offset is 16 bytes before the marker, taken
-                                        // as the block start. A marker within the first 16 bytes
-                                        // of a chunk is recorded at its own position instead.
-                                        lStreamOffset = (m_fileStream.Position - ar.Length) + (i >= 16 ? i - 16 : i);
+                                        // The recorded offset is the marker's own position, which
+                                        // the validators measure the page from.
+                                        lStreamOffset = (m_fileStream.Position - ar.Length) + i;
                                         m_arrIndexMarkLst.Add(lStreamOffset);
                                         break;
                                     }
-                                case 0x8101:
+                                case 0x8181:
                                     {
-                                        lStreamOffset = (m_fileStream.Position - ar.Length) + (i >= 16 ? i - 16 : i);
+                                        lStreamOffset = (m_fileStream.Position - ar.Length) + i;
                                         m_arrDescMarkLst.Add(lStreamOffset);
                                         break;
                                     }
@@ -1059,9 +1058,9 @@ namespace PrinoVex.Recovery.Email
                         // increases, so the receiver sees each step once.
                         lProgressBarValue = (int)((m_fileStream.Position * 50) / m_fileSize);
 
-                        if (r!=null && lProgressBarValue > lPreProgressBarValue)
+                        if (ItemFound != null && lProgressBarValue > lPreProgressBarValue)
                         {
-                            r(lProgressBarValue, 0);
+                            ItemFound(lProgressBarValue, 0);
                             lPreProgressBarValue = lProgressBarValue;
                         }
 

@@ -707,10 +707,10 @@ namespace PrinoVex.Recovery.Email
                 {
                 }
             }
-            if (r != null) r(75, 0);
+            if (ItemFound != null) ItemFound(75, 0);
 
             setFolderPath();
-            if (r != null) r(80, 0);
+            if (ItemFound != null) ItemFound(80, 0);
 
             if (m_dTblFolders != null)
             {
@@ -729,7 +729,7 @@ namespace PrinoVex.Recovery.Email
                     //Find all emails
                     m_FolderObj[iCnt].GetEmailList(ref m_uniqueDescDictList, m_allMessageList);
                 }
-                if (r != null) r(85, 0);
+                if (ItemFound != null) ItemFound(85, 0);
 
                 for (uint iCnt = 0; iCnt < m_dTblFolders.Rows.Count; iCnt++)
                 {
@@ -737,7 +737,7 @@ namespace PrinoVex.Recovery.Email
                     m_FolderObj[iCnt].GetObjectLinks(ref m_FolderObj);
                 }
             }
-            if (r != null) r(90, 0);
+            if (ItemFound != null) ItemFound(90, 0);
 
             if (PSTReaderManager.m_StopFlag)
                 return false;
@@ -790,7 +790,7 @@ namespace PrinoVex.Recovery.Email
             }
 
             PrintFolderNEmailDetails();
-            if (r != null) r(95, 0);
+            if (ItemFound != null) ItemFound(95, 0);
 
             return true;
         }

@@ -364,7 +364,7 @@ namespace PrinoVex.Recovery.Email
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal bool recoverItem(BTreeDescLeafNode p_contactObj,ref DataRow p_dataRowObj, out DataTable p_allAttachments, out DataTable p_allRecipient,ref int p_iMailItemType)
+        internal override bool recoverItem(BTreeDescLeafNode p_contactObj,ref DataRow p_dataRowObj, out DataTable p_allAttachments, out DataTable p_allRecipient,ref int p_iMailItemType)
         {
             bool bReturn = false;
             p_allAttachments = null;

@@ -10,7 +10,7 @@ using System.Collections;
 
 namespace PrinoVex.Recovery.Email
 {
-    public abstract class PSTReaderManager
+    public abstract partial class PSTReaderManager
     {
         public delegate void OnItemFound(int Percentage, long BytesRead);
         public delegate void OnExportProgress(int Percentage, int ContactCount);
@@ -57,6 +57,7 @@ namespace PrinoVex.Recovery.Email
         public abstract bool Close();
         public abstract bool Open(string m_StrFilePath, bool bThoroughScan, bool bRecoverDeletedItems);
         public abstract bool GetIPMRoot(out Folder p_IPMRootObj);
+        internal abstract bool recoverItem(BTreeDescLeafNode p_contactObj, ref DataRow p_dataRowObj, out DataTable p_allAttachments, out DataTable p_allRecipient, ref int p_iMailItemType);
         
         public abstract bool EmailItemToRDOMail(EmailItem p_EmailItemObj, ref Redemption.RDOMail p_RDOMailObj);
         public abstract bool ContactItemToRDOCont(ContactItem p_ContactItemObj, ref Redemption.RDOContactItem rdoContObj);
