@@ -10,7 +10,7 @@ using System.Collections;
 
 namespace PrinoVex.Recovery.Email
 {
-    public abstract class PSTReaderManager
+    public abstract partial class PSTReaderManager
     {
         public delegate void OnItemFound(int Percentage, long BytesRead);
         public delegate void OnExportProgress(int Percentage, int ContactCount);
