@@ -2281,6 +2281,8 @@ namespace EmailRecovery
 		    ss.Show();
 		    ss.Opacity = 100;
 		    ss.Update();
+		    // No message loop runs yet: let the splash paint (Mono draws only on pumped events)
+		    Application.DoEvents();
 		    Thread.Sleep(3000);
 		    ss.Close();
 		}
