@@ -102,7 +102,7 @@ namespace PrinoVex.Gadgets
                 dlg.Text = productName + " - Activate";
                 dlg.ClientSize = new System.Drawing.Size(334, 107);
                 dlg.FormBorderStyle = FormBorderStyle.FixedDialog;
-                dlg.StartPosition = FormStartPosition.CenterParent;
+                dlg.StartPosition = FormStartPosition.CenterScreen;
                 dlg.MaximizeBox = false;
                 dlg.MinimizeBox = false;
                 dlg.ShowInTaskbar = false;
