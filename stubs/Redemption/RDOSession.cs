@@ -15,6 +15,19 @@ namespace Redemption
         {
         }
 
+        /// <summary>
+        /// The MAPI host: this stand-in plays Outlook itself, with one profile of its own.
+        /// </summary>
+        public string OutlookVersion
+        {
+            get { return "Redemption stand-in"; }
+        }
+
+        public string ProfileName
+        {
+            get { return "Redemption stand-in"; }
+        }
+
         public bool LoggedOn
         {
             get { return m_PstStore != null; }

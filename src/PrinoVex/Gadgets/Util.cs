@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using PrinoVex.Gadgets.Licensing;
 
 namespace PrinoVex.Gadgets
@@ -142,13 +141,9 @@ namespace PrinoVex.Gadgets
             if (required.Redemption)
                 (isRedemptionLoadable() ? present : missing).Add("Redemption library");
             if (required.Outlook)
-                (registryKeyExists(Registry.LocalMachine, @"SOFTWARE\Clients\Mail\Microsoft Outlook") ? present : missing)
-                    .Add("Microsoft Outlook installed");
+                (!string.IsNullOrEmpty(mapiHost(false)) ? present : missing).Add("Microsoft Outlook installed");
             if (required.OutlookConfigured)
-                (registryKeyExists(Registry.CurrentUser, @"Software\Microsoft\Office\Outlook\Profiles")
-                 || registryKeyExists(Registry.CurrentUser, @"Software\Microsoft\Windows NT\CurrentVersion\Windows Messaging Subsystem\Profiles")
-                    ? present : missing).Add("Microsoft Outlook configured (mail profile)");
-
+                (!string.IsNullOrEmpty(mapiHost(true)) ? present : missing).Add("Microsoft Outlook configured (mail profile)");
             if (checkOnce && missing.Count == 0)
                 return;
 
@@ -193,21 +188,22 @@ namespace PrinoVex.Gadgets
             }
         }
 
-        private static bool registryKeyExists(RegistryKey root, string path)
+        /// <summary>
+        /// The Outlook version (or, with profile, the mail profile) that Redemption reports for the
+        /// MAPI host; null when Redemption can't tell.
+        /// </summary>
+        private static string mapiHost(bool profile)
         {
             try
             {
-                using (RegistryKey key = root.OpenSubKey(path))
-                {
-                    return key != null;
-                }
+                Redemption.RDOSession session = new Redemption.RDOSession();
+                return profile ? session.ProfileName : session.OutlookVersion;
             }
             catch (Exception)
             {
-                return false;
+                return null;
             }
         }
-
         #endregion
     }
 }

@@ -223,7 +223,7 @@ namespace PrinoVex.Recovery.Email
             return mail;
         }
 
-        private static ContactItem newContactItem(DataRow p_Row)
+        internal static ContactItem newContactItem(DataRow p_Row)
         {
             ContactItem contact = new ContactItem();
             contact.FullName = cellText(p_Row, "DisplayName");

@@ -149,5 +149,16 @@ namespace PrinoVex.Recovery.Email
             ReadDataRowFromMessageItem(ref p_ItemObj, ref row);
             p_dTblObj.Rows.Add(row);
         }
+        /// <summary>
+        /// Adds the contact of a contacts table row (named columns) to the folder and saves it as
+        /// a vCard, numbered p_iCount, in the folder p_strDestPath.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void contactToVCard(Redemption.RDOFolder p_ContactsFolder, DataRow p_Row, string p_strDestPath, int p_iCount)
+        {
+            Redemption.RDOContactItem rdoContact = (Redemption.RDOContactItem)p_ContactsFolder.Items.Add(Redemption.rdoItemType.olContactItem);
+            if (contactItemToRDOCont(Folder.newContactItem(p_Row), ref rdoContact))
+                rdoContact.SaveAs(System.IO.Path.Combine(p_strDestPath, "Contact_" + p_iCount + ".vcf"), (int)Redemption.rdoSaveAsType.olVCard);
+        }
     }
 }
