@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace EmailRecovery.Tests
+{
+    /// <summary>
+    /// Paths of the shared sample files, and a UI thread that answers the modal dialogs the
+    /// program opens (recording their texts) so that a test can go through them.
+    /// </summary>
+    internal static class TestSupport
+    {
+        public static string Sample(string p_strName)
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "EmailRecovery.sln")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            return Path.GetFullPath(Path.Combine(dir, "..", "shared", "samples", p_strName));
+        }
+
+        /// <summary>
+        /// Runs p_Body on an STA thread; every dialog that opens meanwhile is recorded (its title
+        /// and texts) and closed with p_Answer. Returns what the dialogs said.
+        /// </summary>
+        public static List<string> RunUI(Action p_Body, DialogResult p_Answer = DialogResult.OK)
+        {
+            List<string> dialogs = new List<string>();
+            Exception failure = null;
+            Thread thread = new Thread(() =>
+            {
+                System.Windows.Forms.Timer answerer = new System.Windows.Forms.Timer();
+                answerer.Interval = 200;
+                answerer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        if (!form.Modal || !form.Visible)
+                            continue;
+                        dialogs.Add(form.Text + ": " + string.Join(" ", textsOf(form)));
+                        form.DialogResult = p_Answer;
+                    }
+                };
+                answerer.Start();
+                try { p_Body(); }
+                catch (Exception ex) { failure = ex; }
+                answerer.Stop();
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (failure != null)
+                throw new Exception("UI body failed", failure);
+            return dialogs;
+        }
+
+        private static IEnumerable<string> textsOf(Control p_Control)
+        {
+            foreach (FieldInfo field in p_Control.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                if (field.FieldType == typeof(string) && field.GetValue(p_Control) != null)
+                    yield return (string)field.GetValue(p_Control);
+            foreach (Control child in p_Control.Controls)
+                foreach (string text in textsOf(child))
+                    yield return text;
+            yield return p_Control.Text;
+        }
+    }
+}
