@@ -1248,6 +1248,23 @@ namespace EmailRecovery
 		        Util.ShowAlert(m_AppName, "Another work in progress, Please wait till it finish");
 		        return;
 		    }
+		    OpenFileDialog choofdlog = new OpenFileDialog();
+		    choofdlog.Title = "Open Scan";
+		    choofdlog.Filter = "PrinoVex MS Outlook Recovery(*.sor)|*.sor";
+		    if (choofdlog.ShowDialog() == DialogResult.OK)
+		    {
+		        PSTReaderManager loadedReader = loadScan(choofdlog.FileName);
+		        if (loadedReader != null)
+		        {
+		            // Show the loaded scan as after a scan
+		            closeToolStripMenuItem_Click(sender, e);
+		            pstReaderGenericObj = loadedReader;
+		            m_bRecoverFlag = true;
+		            populateTree();
+		            enableAllControls();
+		        }
+		    }
+		    choofdlog.Dispose();
 		}
 
 
@@ -1257,7 +1274,7 @@ namespace EmailRecovery
 		/// </summary>
 		/// <param name="fileName"></param>
 		/// <returns></returns>
-		private PSTReader32Bit loadScan(String fileName)
+		private PSTReaderManager loadScan(String fileName)
 		{
 		    //Check For WIP
 		    if (m_bWorkInProgressFlag)
@@ -1267,7 +1284,7 @@ namespace EmailRecovery
 		    }
 
 		    System.IO.Stream stream = null;
-		    PSTReader32Bit retVal = null;
+		    PSTReaderManager retVal = null;
 
 		    try
 		    {
@@ -1282,7 +1299,7 @@ namespace EmailRecovery
 		        }
 		        else
 		        {
-		            retVal = (PSTReader32Bit) formatter.Deserialize(stream);
+		            retVal = (PSTReaderManager) formatter.Deserialize(stream);
 		        }
 		    }
 		    catch
@@ -1309,7 +1326,7 @@ namespace EmailRecovery
 		        return;
 		    }
 
-		    if (!this.m_bRecoverFlag || pstReaderObj == null)
+		    if (!this.m_bRecoverFlag || pstReaderGenericObj == null)
 		    {
 		        Util.ShowAlert("PrinoVex Outlook Recovery", "Pls Scan PST file first to save scan.");
 		        return;
@@ -1325,7 +1342,7 @@ namespace EmailRecovery
 
 		    if (choofdlog.ShowDialog() == DialogResult.OK)
 		    {
-		        saveScan(pstReaderObj, choofdlog.FileName);
+		        saveScan(pstReaderGenericObj, choofdlog.FileName);
 		        Util.ShowAlert("PrinoVex Outlook Recovery", choofdlog.FileName);
 		    }
 		    choofdlog.Dispose();
@@ -1337,7 +1354,7 @@ namespace EmailRecovery
 		/// </summary>
 		/// <param name="p_pstReaderObj"></param>
 		/// <param name="fileName"></param>
-		private void saveScan(PSTReader32Bit p_pstReaderObj, String fileName)
+		private void saveScan(PSTReaderManager p_pstReaderObj, String fileName)
 		{
 		    // Check For WIP
 		    if (m_bWorkInProgressFlag)

@@ -16,7 +16,9 @@ namespace PrinoVex.Recovery.Email
     {
         private bool m_bNameToIDMappingFound;
         private string m_StrFileName;
+        [NonSerialized]
         private FileStream m_fileStream;
+        [NonSerialized]
         private BinaryReader m_BinaryReader;
         private AdvSettings m_AdvSettingsObj;
         private bool m_bNameToIDSuccess;
@@ -47,7 +49,9 @@ namespace PrinoVex.Recovery.Email
         private static byte[] m_arrCompressibleEncryption;
         private static byte[] m_arrHighEncryption1;
         private static byte[] m_arrHighEncryption2;
+        [field: NonSerialized]
         public override event OnItemFound ItemFound;
+        [field: NonSerialized]
         public override event OnExportProgress ExportProgress;
         public AdvSettings AdvSettingsObj
         {

@@ -43,6 +43,16 @@ namespace PrinoVex.Recovery.Email
             return true;
         }
 
+        /// <summary>
+        /// Reopens the scanned file for reading the items of a scan loaded from a saved scan.
+        /// </summary>
+        [System.Runtime.Serialization.OnDeserialized]
+        private void reopenFile(System.Runtime.Serialization.StreamingContext p_Context)
+        {
+            m_fileStream = new System.IO.FileStream(m_StrFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
+            m_BinaryReader = new System.IO.BinaryReader(m_fileStream);
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool GetIPMRoot(out Folder p_IPMRootObj)
         {

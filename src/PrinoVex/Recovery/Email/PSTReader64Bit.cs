@@ -21,7 +21,9 @@ namespace PrinoVex.Recovery.Email
         #region PSTReader platform specific members
         private bool m_bNameToIDMappingFound;
         private string m_StrFileName;
+        [NonSerialized]
         private FileStream m_fileStream;
+        [NonSerialized]
         private BinaryReader m_BinaryReader;
         private AdvSettings m_AdvSettingsObj;
 
@@ -52,11 +54,13 @@ namespace PrinoVex.Recovery.Email
         /// Event for sending progress of searching a 64bit outlook data file
         /// </summary>
         [method: MethodImpl(MethodImplOptions.NoInlining)]
+        [field: NonSerialized]
         public override event OnItemFound ItemFound;
         /// <summary>
         /// Event for sending progress while exporting 32bit/64bit outlook data file
         /// </summary>
         [method: MethodImpl(MethodImplOptions.NoInlining)]
+        [field: NonSerialized]
         public override event OnExportProgress ExportProgress;
         /// <summary>
         /// Variable for logging for outlook data file reader

@@ -7,9 +7,11 @@ using System.Data;
 using System.Runtime.CompilerServices;
 using PrinoVex.Recovery.Email;
 using System.Collections;
+using System.Runtime.Serialization;
 
 namespace PrinoVex.Recovery.Email
 {
+    [Serializable]
     public abstract partial class PSTReaderManager
     {
         public delegate void OnItemFound(int Percentage, long BytesRead);
@@ -38,6 +40,10 @@ namespace PrinoVex.Recovery.Email
         internal static Dictionary<long, GenericItem> m_genericItemsDictList;
         internal static Dictionary<long, GenericItem> m_genericConflictItemsDictList;
         internal static Dictionary<Int32, NameToIDEntry> m_IDToNameDictList;
+        // copies of the static scan state the items are read with, carried in a saved scan
+        private Dictionary<long, BTreeIndexLeafNode> m_savedIndexDictList;
+        private Dictionary<long, BTreeDescLeafNode> m_savedDescDictList;
+        private Dictionary<Int32, NameToIDEntry> m_savedIDToNameDictList;
 
         static PSTReaderManager()
         {
@@ -967,6 +973,22 @@ namespace PrinoVex.Recovery.Email
             get { return m_fileSize; }
             [MethodImplAttribute(MethodImplOptions.NoInlining)]
             set { m_fileSize = value; }
+        }
+
+        [OnSerializing]
+        private void onSerializing(StreamingContext p_Context)
+        {
+            m_savedIndexDictList = m_uniqueIndexDictList;
+            m_savedDescDictList = m_uniqueDescDictList;
+            m_savedIDToNameDictList = m_IDToNameDictList;
+        }
+
+        [OnDeserialized]
+        private void onDeserialized(StreamingContext p_Context)
+        {
+            m_uniqueIndexDictList = m_savedIndexDictList;
+            m_uniqueDescDictList = m_savedDescDictList;
+            m_IDToNameDictList = m_savedIDToNameDictList;
         }
 
         public string RecoveryError
