@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -25,15 +26,33 @@ namespace EmailRecovery.Tests
             return Path.GetFullPath(Path.Combine(dir, "..", "shared", "samples", p_strName));
         }
 
+        private static readonly BlockingCollection<Action> m_UIWork = new BlockingCollection<Action>();
+        private static Thread m_UIThread;
+
         /// <summary>
-        /// Runs p_Body on an STA thread; every dialog that opens meanwhile is recorded (its title
-        /// and texts) and closed with p_Answer. Returns what the dialogs said.
+        /// Runs p_Body on the one STA thread that all the tests' windows live on (as the program's
+        /// do on its main thread); every dialog that opens meanwhile is recorded (its title and
+        /// texts) and closed with p_Answer. Returns what the dialogs said.
         /// </summary>
         public static List<string> RunUI(Action p_Body, DialogResult p_Answer = DialogResult.OK)
         {
             List<string> dialogs = new List<string>();
             Exception failure = null;
-            Thread thread = new Thread(() =>
+            ManualResetEvent done = new ManualResetEvent(false);
+            if (m_UIThread == null)
+            {
+                m_UIThread = new Thread(() =>
+                {
+                    // As Application.Run does for the program, so that the workers report back here.
+                    SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                    foreach (Action work in m_UIWork.GetConsumingEnumerable())
+                        work();
+                });
+                m_UIThread.IsBackground = true;
+                m_UIThread.SetApartmentState(ApartmentState.STA);
+                m_UIThread.Start();
+            }
+            m_UIWork.Add(() =>
             {
                 System.Windows.Forms.Timer answerer = new System.Windows.Forms.Timer();
                 answerer.Interval = 200;
@@ -51,10 +70,9 @@ namespace EmailRecovery.Tests
                 try { p_Body(); }
                 catch (Exception ex) { failure = ex; }
                 answerer.Stop();
+                done.Set();
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
+            done.WaitOne();
             if (failure != null)
                 throw new Exception("UI body failed", failure);
             return dialogs;
