@@ -3126,7 +3126,7 @@ namespace EmailRecovery
 		    if (e.Row.Index < 0)
 		        return;
 
-		    if (e.StateChanged.ToString().CompareTo("Selected") == 0)
+		    if ((e.StateChanged & DataGridViewElementStates.Selected) != 0 && e.Row.Selected)
 		    {
 		        try
 		        {

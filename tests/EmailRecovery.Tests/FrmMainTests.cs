@@ -175,8 +175,10 @@ namespace EmailRecovery.Tests
                 field<TreeView>(form, "folderTree").SelectedNode = node(form, "Inbox");
                 Application.DoEvents();
                 DataGridView grid = field<DataGridView>(form, "contentGrid");
-                grid.Rows[1].Selected = true;
-                grid.Rows[0].Selected = true;
+                grid.CurrentCell = grid.Rows[2].Cells[1];
+                Application.DoEvents();
+                Assert.Equal("Subject: Server maintenance window", ((MSGPreview)field<Panel>(form, "MsgPrevPanel").Controls[0]).lblSubject.Text);
+                grid.CurrentCell = grid.Rows[0].Cells[1];
                 Application.DoEvents();
                 MSGPreview preview = (MSGPreview)field<Panel>(form, "MsgPrevPanel").Controls[0];
                 Assert.Equal("From: Alice Archer", preview.lblFrom.Text);
