@@ -18,12 +18,17 @@ namespace EmailRecovery.Tests
     /// </summary>
     internal static class TestSupport
     {
-        public static string Sample(string p_strName)
+        public static string RepoRoot()
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "EmailRecovery.sln")))
                 dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            return Path.GetFullPath(Path.Combine(dir, "..", "shared", "samples", p_strName));
+            return dir;
+        }
+
+        public static string Sample(string p_strName)
+        {
+            return Path.GetFullPath(Path.Combine(RepoRoot(), "..", "shared", "samples", p_strName));
         }
 
         private static readonly BlockingCollection<Action> m_UIWork = new BlockingCollection<Action>();
@@ -32,9 +37,10 @@ namespace EmailRecovery.Tests
         /// <summary>
         /// Runs p_Body on the one STA thread that all the tests' windows live on (as the program's
         /// do on its main thread); every dialog that opens meanwhile is recorded (its title and
-        /// texts) and closed with p_Answer. Returns what the dialogs said.
+        /// texts) and closed with p_Answer, or handed to p_Fill when it takes the dialog (returns
+        /// true). Returns what the dialogs said.
         /// </summary>
-        public static List<string> RunUI(Action p_Body, DialogResult p_Answer = DialogResult.OK)
+        public static List<string> RunUI(Action p_Body, DialogResult p_Answer = DialogResult.OK, Func<Form, bool> p_Fill = null)
         {
             List<string> dialogs = new List<string>();
             Exception failure = null;
@@ -63,7 +69,8 @@ namespace EmailRecovery.Tests
                         if (!form.Modal || !form.Visible)
                             continue;
                         dialogs.Add(form.Text + ": " + string.Join(" ", textsOf(form)));
-                        form.DialogResult = p_Answer;
+                        if (p_Fill == null || !p_Fill(form))
+                            form.DialogResult = p_Answer;
                     }
                 };
                 answerer.Start();
@@ -76,6 +83,30 @@ namespace EmailRecovery.Tests
             if (failure != null)
                 throw new Exception("UI body failed", failure);
             return dialogs;
+        }
+
+        /// <summary>
+        /// Types p_strText into the first text box of a dialog and presses its button p_strButton.
+        /// </summary>
+        public static bool TypeAndPress(Form p_Dialog, string p_strText, string p_strButton)
+        {
+            Control box = allControls(p_Dialog).FirstOrDefault(c => c is TextBox || (c is ComboBox && ((ComboBox)c).DropDownStyle == ComboBoxStyle.DropDown));
+            Button button = allControls(p_Dialog).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == p_strButton);
+            if (box == null || button == null)
+                return false;
+            box.Text = p_strText;
+            button.PerformClick();
+            return true;
+        }
+
+        private static IEnumerable<Control> allControls(Control p_Control)
+        {
+            foreach (Control child in p_Control.Controls)
+            {
+                yield return child;
+                foreach (Control grandChild in allControls(child))
+                    yield return grandChild;
+            }
         }
 
         private static IEnumerable<string> textsOf(Control p_Control)
