@@ -209,14 +209,14 @@ namespace PrinoVex.Recovery.Email
                 foreach (DataRow attachRow in p_Attachments.Rows)
                 {
                     Attachment attach = new Attachment();
-                    attach.FileName = cellText(attachRow, "3707," + ((int)PropertyType.PT_UNICODE).ToString("x4"));
-                    if (attach.FileName.Length == 0)
-                        attach.FileName = cellText(attachRow, "3707," + ((int)PropertyType.PT_STRING8).ToString("x4"));
-                    if (attach.FileName.Length == 0)
-                        attach.FileName = cellText(attachRow, "3704," + ((int)PropertyType.PT_UNICODE).ToString("x4"));
-                    if (attach.FileName.Length == 0)
-                        attach.FileName = cellText(attachRow, "3704," + ((int)PropertyType.PT_STRING8).ToString("x4"));
-                    attach.Data = cellBytes(attachRow, "3701," + ((int)PropertyType.PT_BINARY).ToString("x4"));
+                    // The long file name, else the short one, as Unicode or 8-bit string.
+                    attach.FileName = "";
+                    foreach (string column in new string[] { "3707,001f", "3707,001e", "3704,001f", "3704,001e" })
+                    {
+                        if (attach.FileName.Length == 0)
+                            attach.FileName = cellText(attachRow, column);
+                    }
+                    attach.Data = cellBytes(attachRow, "3701,0102");
                     mail.Attachments.Add(attach);
                 }
             }
