@@ -24,23 +24,14 @@ namespace PrinoVex.Recovery.Email
                 p_RDOMailObj.HTMLBody = p_EmailItemObj.HTMLBody;
                 p_RDOMailObj.RTFBody = p_EmailItemObj.RTFBody;
 
-                if (p_EmailItemObj.Recipients != null && p_EmailItemObj.Recipients.Count > 0)
+                foreach (object objRecipient in p_EmailItemObj.Recipients)
                 {
-                    foreach (object objRecipient in p_EmailItemObj.Recipients)
-                    {
-                        Recipient recipient = objRecipient as Recipient;
-                        if (recipient == null)
-                            continue;
-                        Redemption.RDORecipient rdoRecipient = p_RDOMailObj.Recipients.Add(String.IsNullOrEmpty(recipient.Name) ? recipient.EmailAddress : recipient.Name);
-                        rdoRecipient.Address = recipient.EmailAddress;
-                        rdoRecipient.Type = (recipient.Type >= 1 && recipient.Type <= 3) ? recipient.Type : 1;
-                    }
-                }
-                else
-                {
-                    // Only the display strings were recovered: "Name <address>; Name; address"
-                    addRecipientsFromText(p_RDOMailObj, p_EmailItemObj.To, 1);
-                    addRecipientsFromText(p_RDOMailObj, p_EmailItemObj.CC, 2);
+                    Recipient recipient = objRecipient as Recipient;
+                    if (recipient == null)
+                        continue;
+                    Redemption.RDORecipient rdoRecipient = p_RDOMailObj.Recipients.Add(String.IsNullOrEmpty(recipient.Name) ? recipient.EmailAddress : recipient.Name);
+                    rdoRecipient.Address = recipient.EmailAddress;
+                    rdoRecipient.Type = (recipient.Type >= 1 && recipient.Type <= 3) ? recipient.Type : 1;
                 }
 
                 if (p_EmailItemObj.Attachments != null)
@@ -215,31 +206,6 @@ namespace PrinoVex.Recovery.Email
             p_RDOItemObj.ReceivedTime = p_ItemObj.ReceivedTime;
             p_RDOItemObj.Categories = p_ItemObj.Categories;
             p_RDOItemObj.Body = p_ItemObj.Body;
-        }
-
-        private static void addRecipientsFromText(Redemption.RDOMail p_RDOMailObj, string p_strRecipients, int p_iType)
-        {
-            if (String.IsNullOrEmpty(p_strRecipients))
-                return;
-            foreach (string strEntry in p_strRecipients.Split(';'))
-            {
-                string strName = strEntry.Trim();
-                string strAddress = "";
-                int iOpen = strName.IndexOf('<');
-                int iClose = strName.LastIndexOf('>');
-                if (iOpen >= 0 && iClose > iOpen)
-                {
-                    strAddress = strName.Substring(iOpen + 1, iClose - iOpen - 1).Trim();
-                    strName = strName.Substring(0, iOpen).Trim().Trim('"');
-                }
-                else if (strName.Contains("@"))
-                    strAddress = strName;
-                if (strName.Length == 0 && strAddress.Length == 0)
-                    continue;
-                Redemption.RDORecipient rdoRecipient = p_RDOMailObj.Recipients.Add(strName.Length > 0 ? strName : strAddress);
-                rdoRecipient.Address = strAddress;
-                rdoRecipient.Type = p_iType;
-            }
         }
 
         #endregion Export Converters
