@@ -27,6 +27,8 @@ namespace EmailRecovery.Tests
                 form = FrmMainTests.openSample("sample-unicode.pst");
                 FrmMainTests.field<ToolStripMenuItem>(form, "saveScanToolStripMenuItem").PerformClick();
                 form.Dispose();
+                // A newly started program holds no scan data until Open Scan brings it back.
+                FrmMainTests.field<PSTReaderManager>(form, "pstReaderGenericObj").Close();
                 FrmMainTests.setField(form, "pstReaderGenericObj", null);
 
                 form = new FrmMain();
