@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using PrinoVex.Recovery.Email;
 using Xunit;
@@ -101,6 +104,26 @@ namespace EmailRecovery.Tests
 
             JournalItem journal = item<JournalItem>(child(top, "Journal"), 0, sde_pst_object_type_t.SDE_PST_OBJECT_TYPE_JOURNAL);
             Assert.Equal("Call with Frank|Phone call|20", string.Join("|", journal.Subject, journal.Type, journal.Duration));
+        }
+
+        [Theory]
+        [InlineData("sample-unicode.pst", typeof(PSTReader64Bit))]
+        [InlineData("sample-ansi.pst", typeof(PSTReader32Bit))]
+        public void The_mail_and_contact_scans_keep_every_item_in_named_columns(string p_strSample, Type p_ReaderType)
+        {
+            PSTReaderManager reader;
+            Assert.True(PSTReaderManager.CheckFileFormat(TestSupport.Sample(p_strSample), out reader));
+            Assert.True(reader.Open(TestSupport.Sample(p_strSample), false, true));
+            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+            foreach (string scan in new[] { "recoverMails", "recoverContacts" })
+            {
+                Assert.True((bool)p_ReaderType.GetMethod(scan, flags).Invoke(reader, null));
+                DataTable table = (DataTable)typeof(PSTReaderManager).GetField(scan == "recoverMails" ? "m_dTblEmail" : "m_dTblMailObj", flags).GetValue(null);
+                Assert.Equal("MessageClass", table.Columns[0].ColumnName);
+                List<string> subjects = table.Rows.Cast<DataRow>().Select(r => r["Subject"].ToString()).ToList();
+                Assert.Contains("Lunch on Friday?", subjects);
+                Assert.Contains("Frank Foster", subjects);
+            }
         }
 
         [Fact]

@@ -389,7 +389,7 @@ namespace PrinoVex.Recovery.Email
                         nameIdEntry.iValue = (int)nameIdEntry.iExtended;
                     }
 
-                    m_IDToNameDictList.Add(nameIdEntry.iMap, nameIdEntry);
+                    m_IDToNameDictList[nameIdEntry.iMap] = nameIdEntry;
 
                 }
 

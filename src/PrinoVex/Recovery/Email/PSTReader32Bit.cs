@@ -85,9 +85,7 @@ namespace PrinoVex.Recovery.Email
                 // example, 0x00030140 gives page 3 and record 0x140 >> 5 = 10.
                 int iMask = unchecked((int)0xffff0000);
                 int iMapPageNo = (p_iRefValue & iMask);
-                // The page number is shifted as a signed int, so a reference with bit 31 set gives
-                // a negative page number.
-                iMapPageNo >>= 16;
+                iMapPageNo = (int)((uint)iMapPageNo >> 16);
                 p_iMapPageNo = iMapPageNo;
                 iMask = 0x0000ffff;
                 int iMapRecordNo = p_iRefValue & iMask;
@@ -129,10 +127,9 @@ namespace PrinoVex.Recovery.Email
                 if (this.ItemFound != null)
                     ItemFound(35, 0);
 
-                // Only the descriptor with key 2097188 is processed here, not every entry in the
-                // list.
-                if (m_uniqueDescDictList.TryGetValue(2097188L, out p_mailObj))
+                foreach (KeyValuePair<long, BTreeDescLeafNode> kvp in PSTReaderManager.m_uniqueDescDictList)
                 {
+                    p_mailObj = kvp.Value;
                     try
                     {
                         iMailItemType = 0;
@@ -145,7 +142,7 @@ namespace PrinoVex.Recovery.Email
                         {
                             if (!readDescBlock(ref iMailItemType, ref lEncryptionType, ref iNode, ref p_mailItemObj))
                             {
-                                descID = descID;
+                                continue;
                             }
                         }
 
@@ -156,9 +153,7 @@ namespace PrinoVex.Recovery.Email
                             readListBlock(ref lEncryptionType, ref iLNode, ref p_mailItemObj);
                         }
 
-                        // The row is added to a new DataTable that is not kept, so it does not
-                        // reach m_dTblEmail.
-                        addRowToTable(ref p_mailItemObj, iMailItemType, new DataTable());
+                        addRowToTable(ref p_mailItemObj, iMailItemType, m_dTblEmail);
                         /*
                          * Byte array of this item is now not required.
                          * free the memory
@@ -187,7 +182,7 @@ namespace PrinoVex.Recovery.Email
                     this.ItemFound(iProgPer, 0);
                 }
                 getEmailTblActualName();
-                reorderEmailTblColumn(new DataTable());
+                reorderEmailTblColumn(m_dTblEmail);
                 m_objLogFile.Info("recoverMails : contact recovered successfully; Emails found = " + 0);
                 return true;
             }
@@ -216,6 +211,7 @@ namespace PrinoVex.Recovery.Email
                 /*
                 * Read the NameToID Mapping dict node
                 * */
+                m_dTblMailObj = new DataTable("Contact");
                 if (m_uniqueDescDictList.TryGetValue(97L, out p_contactObj))
                     readNameToIDMapping(ref p_contactObj);
 
@@ -251,6 +247,7 @@ namespace PrinoVex.Recovery.Email
                             readListBlock(ref lEncryptionType, ref iLNode, ref p_contactItemObj);
                         }
 
+                        addRowToTable(ref p_contactItemObj, iMailItemType, m_dTblMailObj);
                         /*
                          * Byte array of this item is now not required.
                          * free the memory
@@ -270,10 +267,8 @@ namespace PrinoVex.Recovery.Email
                         return false;
                     }
                 }
-                // Both calls receive a new, empty DataTable, so no column of an existing table is
-                // renamed here.
-                getContTblActualName(new DataTable());
-                reorderContactTblColumn(new DataTable());
+                getContTblActualName(m_dTblMailObj);
+                reorderContactTblColumn(m_dTblMailObj);
                 if (this.ItemFound != null)
                 {
                     iProgPer = 100;
@@ -475,12 +470,12 @@ namespace PrinoVex.Recovery.Email
                     try
                     {
                         // Column names are expected to be hexadecimal property IDs such as "3001".
-                        // A name that does not parse is treated as ID 0.
+                        // A name that does not parse, such as one already given, is left as it is.
                         iTmpColName = int.Parse(currLocColumn.ColumnName, System.Globalization.NumberStyles.AllowHexSpecifier);
                     }
                     catch (Exception)
                     {
-                        iTmpColName = 0;
+                        continue;
                     }
                     NameToIDEntry iValue;
                     MessageProps = string.Empty;
@@ -531,7 +526,7 @@ namespace PrinoVex.Recovery.Email
                     }
                     catch (Exception)
                     {
-                        iTmpColName = 0;
+                        continue;
                     }
                     NameToIDEntry iValue;
                     MessageProps = string.Empty;

@@ -374,9 +374,7 @@ namespace PrinoVex.Recovery.Email
                         tempNameToIDEntry.iValue = tempNameToIDEntry.iExtended;
                     }
 
-                    // Dictionary.Add throws on a duplicate key. If the same mapping is read twice,
-                    // the exception escapes this method, because nothing here catches it.
-                    PSTReaderManager.m_IDToNameDictList.Add(tempNameToIDEntry.iMap, tempNameToIDEntry);
+                    PSTReaderManager.m_IDToNameDictList[tempNameToIDEntry.iMap] = tempNameToIDEntry;
                 }
 
                 try

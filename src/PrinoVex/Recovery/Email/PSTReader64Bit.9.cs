@@ -137,9 +137,10 @@ namespace PrinoVex.Recovery.Email
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void addRowToTable(ref MessageItem p_ItemObj, int p_iMailItemType, DataTable p_dTblObj)
         {
-            DataRow row = p_dTblObj.NewRow();
+            DataRow row = new DataTable().NewRow();
             ReadDataRowFromMessageItem(ref p_ItemObj, ref row);
-            p_dTblObj.Rows.Add(row);
+            row.Table.Rows.Add(row);
+            p_dTblObj.Merge(row.Table, false, MissingSchemaAction.Add);
         }
     }
 }

@@ -129,7 +129,7 @@ namespace PrinoVex.Recovery.Email
                 // Splits a 32-bit reference into a page number (high 16 bits) and a record number
                 // (low 16 bits shifted right by 5). For example, 0x00030040 gives page 3 and
                 // record 2, because 0x0040 >> 5 = 2.
-                int pageNum = (int)(p_iRefValue & 0xFFFF0000); pageNum >>= 16; p_iMapPageNo = pageNum;
+                int pageNum = (int)(p_iRefValue & 0xFFFF0000); pageNum = (int)((uint)pageNum >> 16); p_iMapPageNo = pageNum;
                 // The shift by 5 removes the low five bits of the low word, so record numbers
                 // range from 0 to 2047. Both outputs stay -1 only if an exception is thrown before
                 // they are assigned.
@@ -183,8 +183,9 @@ namespace PrinoVex.Recovery.Email
                     // loop. The items then share the remaining 65 percent.
                     if (ItemFound != null) ItemFound(35, 0);
 
-                    if (PSTReaderManager.m_uniqueDescDictList.TryGetValue(0x200024, out l_BTreeDescLeafNodeObj))
+                    foreach (KeyValuePair<Int64, BTreeDescLeafNode> pair in PSTReaderManager.m_uniqueDescDictList)
                     {
+                        l_BTreeDescLeafNodeObj = pair.Value;
                         try
                         {
                             l_iMailItemType = 0;
@@ -212,17 +213,14 @@ namespace PrinoVex.Recovery.Email
                                     readListBlock(ref l_iEnryptionType, ref l_BTreeIndexLeafNodeObj_List, ref l_msgItemObj);
                                 }
                             }
-                            // The row is added to a new, empty DataTable that is not kept
-                            // afterwards.
-                            addRowToTable(ref l_msgItemObj, l_iMailItemType, new DataTable());
+                            addRowToTable(ref l_msgItemObj, l_iMailItemType, PSTReaderManager.m_dTblEmail);
                             l_msgItemObj.ByteArrPages = null;
                             if (ItemFound != null)
                             {
                                 l_iRecoveredItems++;
                                 // For example, with 200 descriptor nodes, the 100th item reports
                                 // 35 + 100*65/200 = 67. Integer division rounds down. The count is
-                                // never zero here, because a lookup in the same dictionary has
-                                // just succeeded.
+                                // never zero here, because the loop runs over the same dictionary.
                                 percentCompleted = 35 +
                                     (l_iRecoveredItems * 65 / PSTReaderManager.m_uniqueDescDictList.Count);
                                 ItemFound(percentCompleted, 0);
@@ -248,7 +246,7 @@ namespace PrinoVex.Recovery.Email
                     getEmailTblActualName();
 
                     //Reordering of the coloumns in the data table
-                    reorderEmailTblColumn(new DataTable());
+                    reorderEmailTblColumn(PSTReaderManager.m_dTblEmail);
 
 
                     m_objLogFile.Info("recoverMails : contact recovered successfully; Emails found = " + 0);
@@ -284,6 +282,7 @@ namespace PrinoVex.Recovery.Email
             {
                 try
                 {
+                    PSTReaderManager.m_dTblMailObj = new DataTable("Contact");
                     if (PSTReaderManager.m_uniqueDescDictList.TryGetValue(0x61, out l_BTreeDescLeafNodeObj))
                     {
                         readNameToIDMapping(ref l_BTreeDescLeafNodeObj);
@@ -325,6 +324,7 @@ namespace PrinoVex.Recovery.Email
                                     readListBlock(ref l_iEnryptionType, ref l_BTreeIndexLeafNodeObj_List, ref l_msgItemObj);
                                 }
                             }
+                            addRowToTable(ref l_msgItemObj, l_iMailItemType, PSTReaderManager.m_dTblMailObj);
                             l_msgItemObj.ByteArrPages = null;
                             if (ItemFound != null)
                             {
@@ -345,10 +345,10 @@ namespace PrinoVex.Recovery.Email
                         }
                     }
                     //renaming of columns
-                    getContTblActualName(new DataTable());
+                    getContTblActualName(PSTReaderManager.m_dTblMailObj);
 
                     //Reordering of the coloumns in the data table
-                    reorderContactTblColumn(new DataTable());
+                    reorderContactTblColumn(PSTReaderManager.m_dTblMailObj);
 
                     if (ItemFound != null)
                     {
@@ -576,13 +576,13 @@ namespace PrinoVex.Recovery.Email
 
                     try
                     {
-                        // Column names are expected to be hexadecimal property ids. Any other name
-                        // parses to 0 and is then looked up as id 0.
+                        // Column names are expected to be hexadecimal property ids. Any other name,
+                        // such as one already given to the column, is left as it is.
                         l_iPropertyID = int.Parse(l_ColumnObj.ColumnName, System.Globalization.NumberStyles.AllowHexSpecifier);
                     }
                     catch (Exception e)
                     {
-                        l_iPropertyID = 0;
+                        continue;
                     }
 
                     NameToIDEntry l_objNameToIDEntry;
@@ -649,12 +649,12 @@ namespace PrinoVex.Recovery.Email
                     try
                     {
                         // Same parsing as for the email table: a name that is not hexadecimal
-                        // falls back to id 0.
+                        // is left as it is.
                         l_iPropertyID = int.Parse(l_ColumnObj.ColumnName, System.Globalization.NumberStyles.AllowHexSpecifier);
                     }
                     catch (Exception e)
                     {
-                        l_iPropertyID = 0;
+                        continue;
                     }
 
                     NameToIDEntry l_objNameToIDEntry;
