@@ -72,7 +72,7 @@ namespace PrinoVex.Recovery.Email
                             }
                             else if (data.RefType == 0x0007)
                             {
-                                DateTime iDataDateTime = DateTime.FromFileTime(BitConverter.ToInt64(data.Data, 0));
+                                DateTime iDataDateTime = DateTime.FromOADate(BitConverter.ToDouble(data.Data, 0));
                                 dr[sTempColName] = iDataDateTime.ToString();
                             }
                             else if (data.RefType == 0x000A)
@@ -93,7 +93,7 @@ namespace PrinoVex.Recovery.Email
                             }
                             else if (data.RefType == 0x0014)
                             {
-                                dr[sTempColName] = BitConverter.ToUInt64(data.Data, 0).ToString();
+                                dr[sTempColName] = BitConverter.ToInt64(data.Data, 0).ToString();
                             }
                             else if (data.RefType == 0x0040)
                             {
@@ -136,6 +136,7 @@ namespace PrinoVex.Recovery.Email
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -361,8 +362,7 @@ namespace PrinoVex.Recovery.Email
                 for (int i = 0; i < iNameMapLen; i++)
                 {
                     NameToIDEntry nameIdEntry = new NameToIDEntry();
-                    nameIdEntry.iExtended = brGuid.ReadUInt16() & 0xffff;
-                    rdStreamGuids.Position = rdStreamGuids.Position + 2;
+                    nameIdEntry.iExtended = brGuid.ReadInt32();
                     nameIdEntry.iType = brGuid.ReadUInt16() & 0xffff;
                     nameIdEntry.iMap = (brGuid.ReadUInt16() & 0xffff) + 0x8000;
 
@@ -930,7 +930,7 @@ namespace PrinoVex.Recovery.Email
 
 
 
-                    if (iEncryptin == 7 || tempList != null)
+                    if ((iEncryptin != 4 && iEncryptin != 3) || tempList != null)
                     {
                         if (p_contTblObj.EnryptionType == 0 || p_contTblObj.EnryptionType == 1 || p_contTblObj.EnryptionType == 2 || p_contTblObj.EnryptionType == 8 || p_contTblObj.EnryptionType == 9 || p_contTblObj.EnryptionType == 10)
                         {
@@ -982,7 +982,8 @@ namespace PrinoVex.Recovery.Email
                 }
                 catch (Exception e)
                 {
-
+                    m_objLogFile.Fatal("readLTPDirectData : Exception reading direct data(DescID)=" + childNode.DescID + "; Exception : " + e.Message);
+                    return false;
                 }
 
 

@@ -113,7 +113,9 @@ namespace PrinoVex.Recovery.Email
 					intFrom = 0;
 					intTo = 0;
 					intlength = 0;
-					if (_dwRefValue >= 0 && _dwRefValue + 1 < alistOffsets.Count)
+					// Rows are read only from a heap item of this page: a type 0 reference whose low
+					// five bits are clear. A zero reference (no rows) or a subnode id gives no rows.
+					if (_wRefType == 0 && (m_7CHeaderObj.Index2Offset_Or_HnidRows & 0x1F) == 0 && _dwRefValue > 0 && _dwRefValue + 1 < alistOffsets.Count)
 					{
 						intFrom = (int)alistOffsets[_dwRefValue];
 						intTo = (int)alistOffsets[_dwRefValue + 1];
@@ -235,8 +237,8 @@ namespace PrinoVex.Recovery.Email
 						Guid gidLocal;
 						System.Text.StringBuilder sbHexValue;
 						// Any conversion failure, such as data that is too short for its type, is
-						// swallowed. The table then keeps only the rows added before it, and the
-						// method still returns true.
+						// logged and the method returns false. The table then keeps only the rows
+						// added before it.
 						try
 						{
 							p_dataTable = new System.Data.DataTable();
@@ -277,9 +279,9 @@ namespace PrinoVex.Recovery.Email
 									{
 										dr[strColName] = BitConverter.ToInt64(element.Data, 0).ToString();
 									}
-									else if (element.RefType == 0x07)//64bit time
+									else if (element.RefType == 0x07)//floating date, a double in days
 									{
-										dt = DateTime.FromFileTime(BitConverter.ToInt64(element.Data, 0));
+										dt = DateTime.FromOADate(BitConverter.ToDouble(element.Data, 0));
 										dr[strColName] = dt.ToString();
 									}
 									else if (element.RefType == 0x0A)//unknow - 32
@@ -300,7 +302,7 @@ namespace PrinoVex.Recovery.Email
 									}
 									else if (element.RefType == 0x14) //64bit INT64
 									{
-										dr[strColName] = BitConverter.ToUInt64(element.Data, 0).ToString();
+										dr[strColName] = BitConverter.ToInt64(element.Data, 0).ToString();
 									}
 									else if (element.RefType == 0x40) //64bit time
 									{
@@ -336,8 +338,10 @@ namespace PrinoVex.Recovery.Email
 
 
 						}
-						catch (Exception)
+						catch (Exception exception)
 						{
+							m_objLogFile.Fatal("readTableContext : Exception converting table rows(DescID)=" + childNode.DescID.ToString() + "; Exception : " + exception.Message);
+							return false;
 						}
 					}
 				}

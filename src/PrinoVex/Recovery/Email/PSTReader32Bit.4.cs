@@ -119,10 +119,9 @@ namespace PrinoVex.Recovery.Email
                     p_contItemObj.Type = iTypeValue;
                     p_contItemObj.RefValue = iSizeValue;
                     readRefValue(p_contItemObj.RefValue, ref iPrecedingCount, ref iEITVal);
-                    // Both values are bounds-checked before use, as a page index and an IndexArray
-                    // slot. If either is out of range the table is not read, b5HeaderObj keeps
-                    // whatever it held before, and the Type check below decides.
-                    if (iPrecedingCount >= 0 && iPrecedingCount < p_contItemObj.ByteArrPages.Count && iEITVal >= 0 && iEITVal < objPageData.IndexArray.Count)
+                    // The table must lie on this page, in an existing IndexArray slot. Otherwise the
+                    // page is rejected.
+                    if (iPrecedingCount == p_iPageIndex && iEITVal >= 0 && iEITVal < objPageData.IndexArray.Count)
                     {
                         objMemoryStream.Position = (int)objPageData.IndexArray[iEITVal];
                         #region read EntryInformationTable
@@ -136,6 +135,8 @@ namespace PrinoVex.Recovery.Email
 
                         #endregion read EntryInformationTable
                     }
+                    else
+                        return false;
                     if (p_contItemObj.b5HeaderObj.Type != 0x00b5)
                         //if entry header table is not cb as struct table value then there is problem with contact card page
                         return false;
@@ -218,9 +219,8 @@ namespace PrinoVex.Recovery.Email
 
                 for (blockCount = 0; blockCount < noOfIndexEntires; blockCount++)
                 {
-                    // The test uses >=, so an id whose 4 bytes end exactly at the end of the file
-                    // is not read.
-                    if ((m_BinaryReader.BaseStream.Position + 4) >= m_BinaryReader.BaseStream.Length)
+                    // An id whose 4 bytes end exactly at the end of the file is still read.
+                    if ((m_BinaryReader.BaseStream.Position + 4) > m_BinaryReader.BaseStream.Length)
                         break;
                     iVal = 0;
                     indexNodeObjfound = new BTreeIndexLeafNode();
@@ -247,13 +247,14 @@ namespace PrinoVex.Recovery.Email
 
                     foreach (BTreeIndexLeafNode objnode in indexNodeSubGroup)
                     {
-                        // A block that fails to decode is skipped without error, so the joined
-                        // page gets shorter and later blocks move to lower offsets.
+                        // A block that fails to decode fails the whole page.
                         if (decryptNodePageSimple(p_iEncryption, objnode, ref arrPage))
                         {
                             listpages.Add(arrPage);
                             totallen += arrPage.Length;
                         }
+                        else
+                            return false;
                     }
 
                     // The blocks are joined in list order. For example, blocks of 8176 and 4000
@@ -337,7 +338,7 @@ namespace PrinoVex.Recovery.Email
 
             int iNodeType = 0;
             int iEncdType = 0;
-            int iNodeSize = 0;
+            long iNodeSize = 0;
 
             try
             {
@@ -354,7 +355,7 @@ namespace PrinoVex.Recovery.Email
                 // size of exactly 8335420 falls in the 3 range. Codes 2 and 10 are never returned
                 // from here, and anything unmatched becomes 7.
                 iEncdType = (int)(m_BinaryReader.ReadUInt16() & 0xFFFF);
-                iNodeSize = m_BinaryReader.ReadInt32();
+                iNodeSize = m_BinaryReader.ReadUInt32();
 
                 //error , block 256 and > 1 , header part 513
                 if (iNodeType == 0x0201 && iNodeSize > 8335420 && iNodeSize <= 4294967295 && iEncdType > 0 && iEncdType <= 515)

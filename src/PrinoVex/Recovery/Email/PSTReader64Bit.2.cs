@@ -72,10 +72,10 @@ namespace PrinoVex.Recovery.Email
                                 dRow[strColName] = BitConverter.ToInt64(dElement.Data, 0).ToString();
                             else if (dElement.RefType == 0x0007)
                             {
-                                // The 64-bit value is a Windows FILETIME, counted in 100-ns ticks
-                                // since 1601 and converted to local time. A negative value makes
-                                // FromFileTime throw, and the element is skipped.
-                                DateTime dt = DateTime.FromFileTime(BitConverter.ToInt64(dElement.Data, 0));
+                                // The value is a floating date, a double counted in days from
+                                // 1899-12-30. A value out of range makes FromOADate throw, and the
+                                // element is skipped.
+                                DateTime dt = DateTime.FromOADate(BitConverter.ToDouble(dElement.Data, 0));
                                 dRow[strColName] = dt.ToString();
                             }
                             else if (dElement.RefType == 0x000A)
@@ -92,7 +92,7 @@ namespace PrinoVex.Recovery.Email
                                     dRow[strColName] = "0";
                             }
                             else if (dElement.RefType == 0x0014)
-                                dRow[strColName] = BitConverter.ToUInt64(dElement.Data, 0).ToString();
+                                dRow[strColName] = BitConverter.ToInt64(dElement.Data, 0).ToString();
                             else if (dElement.RefType == 0x0040)
                             {
                                 DateTime dt = DateTime.FromFileTime(BitConverter.ToInt64(dElement.Data, 0));
@@ -137,6 +137,7 @@ namespace PrinoVex.Recovery.Email
             }
             catch (Exception exc)
             {
+                throw;
             }
         }
 
@@ -340,8 +341,7 @@ namespace PrinoVex.Recovery.Email
                 for (int i = 0; i < iEntryCount; i++)
                 {
                     NameToIDEntry tempNameToIDEntry = new NameToIDEntry();
-                    tempNameToIDEntry.iExtended = (int)(m_mapIndexReader.ReadUInt16());
-                    m_mapIndexStream.Position += 2;
+                    tempNameToIDEntry.iExtended = m_mapIndexReader.ReadInt32();
                     tempNameToIDEntry.iType = (int)(m_mapIndexReader.ReadUInt16());
                     // The stored map value is an offset from 0x8000, so a raw 0x0005 becomes
                     // property id 0x8005. This id is the key that getActualName later looks up.
@@ -851,7 +851,7 @@ namespace PrinoVex.Recovery.Email
 
                     // Condition reached for single blocks and for the gathered leaf list. The
                     // buffer is sized to the sum of the block sizes.
-                    if (encRootTmp == 0x07 || alTemp != null)
+                    if ((encRootTmp != 0x04 && encRootTmp != 0x03) || alTemp != null)
                     {
                         int encRootTemp2 = 0;
                         if (p_contTblObj.EnryptionType == 0 || p_contTblObj.EnryptionType == 1 || p_contTblObj.EnryptionType == 2
@@ -896,6 +896,8 @@ namespace PrinoVex.Recovery.Email
                 }
                 catch (Exception exc)
                 {
+                    m_objLogFile.Fatal("readLTPDirectData : Exception reading direct data(DescID)=" + childNode.DescID.ToString() + "; Exception : " + exc.Message);
+                    return false;
                 }
             }
             return true;

@@ -97,8 +97,9 @@ namespace PrinoVex.Recovery.Email
                     int iIndexOffsetEnd = 0;
                     int iIndexOffsetLength = 0;
                     // Start and end offsets come from consecutive allocation entries, and only
-                    // when the flag is 0. Otherwise the header is read from offset 0.
-                    if ((isIndex == 0) && (iRefIndex >= 0) && (iRefIndex < arrAllocTable.Count))
+                    // when the flag is 0 and both entries exist. Otherwise the header is read from
+                    // offset 0.
+                    if ((isIndex == 0) && (iRefIndex >= 0) && ((iRefIndex + 1) < arrAllocTable.Count))
                     {
                         iIndexOffsetStart = (int)arrAllocTable[iRefIndex];
                         iIndexOffsetEnd = (int)arrAllocTable[iRefIndex + 1];
@@ -137,13 +138,14 @@ namespace PrinoVex.Recovery.Email
 
                     int iRowRefIndex = 0;
                     int iRowIsIndex = 0;
-                    // The row-data reference is resolved through the same allocation table. Unlike
-                    // the header, it is not conditioned on the flag.
+                    // The row-data reference is resolved through the same allocation table, only
+                    // when the flag is 0 and its low five bits are clear. A zero reference (no
+                    // rows) or a subnode id gives no rows.
                     readRefValue(b7CHeaderTCINFO.Index2Offset_Or_HnidRows, ref iRowIsIndex, ref iRowRefIndex);
                     iIndexOffsetStart = 0;
                     iIndexOffsetEnd = 0;
                     iIndexOffsetLength = 0;
-                    if ((iRowRefIndex >= 0) && (iRowRefIndex < arrAllocTable.Count))
+                    if ((iRowIsIndex == 0) && ((b7CHeaderTCINFO.Index2Offset_Or_HnidRows & 0x1F) == 0) && (iRowRefIndex > 0) && ((iRowRefIndex + 1) < arrAllocTable.Count))
                     {
                         iIndexOffsetStart = (int)arrAllocTable[iRowRefIndex];
                         iIndexOffsetEnd = (int)arrAllocTable[iRowRefIndex + 1];
@@ -168,9 +170,8 @@ namespace PrinoVex.Recovery.Email
 
                     // Row count is the row-data length divided by the row width in rgib[3]. For
                     // example, 120 bytes at 24 bytes per row gives 5 rows, and any remainder bytes
-                    // are ignored. A row width of zero throws DivideByZeroException here, outside
-                    // the try below.
-                    int iRows = iIndexOffsetLength / b7CHeaderTCINFO.rgib[3];
+                    // are ignored. A row width of zero gives no rows instead of dividing by zero.
+                    int iRows = (b7CHeaderTCINFO.rgib[3] > 0) ? iIndexOffsetLength / b7CHeaderTCINFO.rgib[3] : 0;
 
                     int iRawHNID = 0;
                     int iIndex1 = 0, iRefIndex1 = 0;
@@ -218,7 +219,7 @@ namespace PrinoVex.Recovery.Email
                                     readRefValue(iRawHNID, ref iIndex1, ref iRefIndex1);
                                     // Index 0 is excluded here, while the header lookup at line 89
                                     // accepts it.
-                                    if ((iIndex1 == 0) && (iRefIndex1 > 0) && (iRefIndex1 < arrAllocTable.Count))
+                                    if ((iIndex1 == 0) && (iRefIndex1 > 0) && ((iRefIndex1 + 1) < arrAllocTable.Count))
                                     {
                                         iIndexOffsetStart = (int)arrAllocTable[iRefIndex1];
                                         iIndexOffsetEnd = (int)arrAllocTable[iRefIndex1 + 1];
@@ -249,7 +250,7 @@ namespace PrinoVex.Recovery.Email
                                         iRefIndex1 = 0;
                                         iRawHNID = BitConverter.ToInt32(_7cDataElement.Data, 0);
                                         readRefValue(iRawHNID, ref iIndex1, ref iRefIndex1);
-                                        if ((iIndex1 == 0) && (iRefIndex1 > 0) && (iRefIndex1 < arrAllocTable.Count))
+                                        if ((iIndex1 == 0) && (iRefIndex1 > 0) && ((iRefIndex1 + 1) < arrAllocTable.Count))
                                         {
                                             iIndexOffsetStart = (int)arrAllocTable[iRefIndex1];
                                             iIndexOffsetEnd = (int)arrAllocTable[iRefIndex1 + 1];
@@ -316,7 +317,8 @@ namespace PrinoVex.Recovery.Email
                                 }
                                 else if (_7cCol.RefType == (short)PropertyType.PT_SYSTIME)
                                 {
-                                    DateTime timeStamp = DateTime.FromFileTime(BitConverter.ToInt64(_7cCol.Data, 0));
+                                    // Type 0x0007 is a floating date, a double counted in days.
+                                    DateTime timeStamp = DateTime.FromOADate(BitConverter.ToDouble(_7cCol.Data, 0));
                                     dtRow[strColName] = timeStamp.ToString();
                                 }
                                 else if (_7cCol.RefType == (short)PropertyType.PT_ERROR)
@@ -335,7 +337,7 @@ namespace PrinoVex.Recovery.Email
                                 }
                                 else if (_7cCol.RefType == (short)PropertyType.PT_U8)
                                 {
-                                    dtRow[strColName] = BitConverter.ToUInt64(_7cCol.Data, 0).ToString();
+                                    dtRow[strColName] = BitConverter.ToInt64(_7cCol.Data, 0).ToString();
                                 }
                                 else if (_7cCol.RefType == 0x40) //Mv date type
                                 {
@@ -362,7 +364,7 @@ namespace PrinoVex.Recovery.Email
                                 {
                                     // The Guid constructor needs exactly 16 bytes. Any other
                                     // length throws, and that ends conversion for all remaining
-                                    // rows.
+                                    // rows and fails the table.
                                     Guid objGuid = new Guid(_7cCol.Data);
                                     dtRow[strColName] = objGuid.ToString();
                                 }
@@ -376,13 +378,12 @@ namespace PrinoVex.Recovery.Email
                             p_dataTable.Rows.Add(dtRow);
                         }
                     }
-                    catch (Exception)
+                    catch (Exception exc)
                     {
-
+                        m_objLogFile.Fatal("readTableContext : Exception converting table rows(DescID)=" + childNode.DescID.ToString() + "; Exception : " + exc.Message);
+                        return false;
                     }
                 }
-                // True is returned even when the conversion above stopped partway, because its
-                // exceptions are swallowed. The table may then hold only some of the rows.
                 return true;
             }
             // A DescID of zero, or one not found in the index, also returns true, with an empty

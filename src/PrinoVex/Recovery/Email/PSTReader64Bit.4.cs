@@ -120,10 +120,9 @@ namespace PrinoVex.Recovery.Email
 					p_contItemObj.Type = type;
 					p_contItemObj.RefValue = refValue;
 					readRefValue(p_contItemObj.RefValue, ref p_iMapPageNo, ref p_iMapRecNo);
-					// The map page and record are used only when both fall inside the page list
-					// and the index table. If they do not, b5HeaderObj keeps its earlier values
-					// and the type check below decides the result.
-					if (p_iMapPageNo >= 0 && p_iMapPageNo < p_contItemObj.ByteArrPages.Count && p_iMapRecNo >= 0 && p_iMapRecNo < pageData.IndexArray.Count)
+					// The map record must lie on this page, in an existing slot of the index table.
+					// Otherwise the page is rejected.
+					if (p_iMapPageNo == p_iPageIndex && p_iMapRecNo >= 0 && p_iMapRecNo < pageData.IndexArray.Count)
 					{
 						stream.Position = (long)((int)pageData.IndexArray[p_iMapRecNo]);
 						p_contItemObj.b5HeaderObj.Type = binaryReader.ReadByte();
@@ -131,6 +130,11 @@ namespace PrinoVex.Recovery.Email
 						p_contItemObj.b5HeaderObj.ValueSize = binaryReader.ReadByte();
 						p_contItemObj.b5HeaderObj.Level = binaryReader.ReadByte();
 						p_contItemObj.b5HeaderObj.RefValue = binaryReader.ReadInt32();
+					}
+					else
+					{
+						result = false;
+						return result;
 					}
 					// Only a header of type 181 is accepted here. The header's own reference then
 					// replaces MapPageNo and MapRecordNo on the item.
@@ -222,7 +226,7 @@ namespace PrinoVex.Recovery.Email
 				{
 					// A child id needs 8 bytes. The loop stops when fewer than 8 remain past the
 					// current position, and the count check below then fails.
-					if (this.m_fileStream.Position + 8L >= this.m_fileStream.Length)
+					if (this.m_fileStream.Position + 8L > this.m_fileStream.Length)
 					{
 						break;
 					}
@@ -255,13 +259,17 @@ namespace PrinoVex.Recovery.Email
 					byte[] array = new byte[0];
 					foreach (BTreeIndexLeafNode btreeIndexLeafNode in arrayList)
 					{
-						// Children that fail to decode are left out silently, so the joined page
-						// is shorter and later offsets move. Children that decode to the empty
-						// array add nothing.
+						// A child that fails to decode fails the whole block. Children that
+						// decode to the empty array add nothing.
 						if (this.decryptNodePageSimple(p_iEncryption, btreeIndexLeafNode, ref array))
 						{
 							arrayList2.Add(array);
 							num3 += array.Length;
+						}
+						else
+						{
+							result = false;
+							return result;
 						}
 					}
 					p_page = new byte[num3];
@@ -357,7 +365,7 @@ namespace PrinoVex.Recovery.Email
 		{
 			int num = 0;
 			int num2 = 0;
-			int num3 = 0;
+			long num3 = 0;
 			bool result;
 			try
 			{
@@ -367,7 +375,7 @@ namespace PrinoVex.Recovery.Email
 				this.m_fileStream.Seek(p_IndexNodeObj.Offset, SeekOrigin.Begin);
 				num = (int)(this.m_BinaryReader.ReadUInt16() & 65535);
 				num2 = (int)(this.m_BinaryReader.ReadUInt16() & 65535);
-				num3 = this.m_BinaryReader.ReadInt32();
+				num3 = this.m_BinaryReader.ReadUInt32();
 				// The two size-range tests are checked before the type values. A header matching
 				// one of them yields 4 or 3 even if its second word is also one of the type values
 				// below. Here num3 must lie in 8347697 to 4294967295, and in the next test in 8177
