@@ -189,8 +189,9 @@ namespace PrinoVex.Recovery.Email
                 case (int)PropertyType.PT_LONG:
                     return BitConverter.ToInt64(p_Data, 0).ToString();
                 case (int)PropertyType.PT_U8:
-                    return BitConverter.ToUInt64(p_Data, 0).ToString();
+                    return BitConverter.ToInt64(p_Data, 0).ToString();
                 case (int)PropertyType.PT_SYSTIME:
+                    return DateTime.FromOADate(BitConverter.ToDouble(p_Data, 0)).ToString();
                 case 0x0040:
                     return DateTime.FromFileTime(BitConverter.ToInt64(p_Data, 0)).ToString();
                 case (int)PropertyType.PT_STRING8:
