@@ -661,12 +661,13 @@ namespace PrinoVex.Recovery.Email
                             iProgCounter = iPercentage;
                         }
 
-                        // Steps back 511 bytes before the next chunk so a marker spanning the
-                        // chunk boundary is still seen. The step-back is skipped for the last 511
-                        // bytes, which stops the scan from re-reading the tail forever.
-                        if ((m_fileSize - m_fileStream.Position) > 511)
+                        // Steps back one byte before the next chunk so a marker spanning the
+                        // chunk boundary is still seen, and no marker is read twice. The step-back
+                        // is skipped at the end of the file, which stops the scan from re-reading
+                        // the tail forever.
+                        if ((m_fileSize - m_fileStream.Position) > 0)
                         {
-                            m_fileStream.Position = (m_fileStream.Position - 511);
+                            m_fileStream.Position = (m_fileStream.Position - 1);
                         }
                     }
                     catch (Exception e1)
@@ -822,8 +823,6 @@ namespace PrinoVex.Recovery.Email
                     }
                 }
 
-                // doneEvent is set only on these paths. If an outer exception is thrown, it is not
-                // signalled.
                 parameter.doneEvent.Set();
 
                 m_objLogFile.Info("findObjectsMarker: File scanned successfully from " + parameter.startPos + " to " + parameter.endPos);
@@ -831,6 +830,7 @@ namespace PrinoVex.Recovery.Email
             catch (Exception e)
             {
                 m_objLogFile.Fatal("findObjectsMarker: Exception scanning file; Exception 2: " + e.Message);
+                parameter.doneEvent.Set();
             }
         }
         #endregion MarkerValidation

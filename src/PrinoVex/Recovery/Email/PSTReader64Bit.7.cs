@@ -1064,13 +1064,13 @@ namespace PrinoVex.Recovery.Email
                             lPreProgressBarValue = lProgressBarValue;
                         }
 
-                        // Each new chunk starts 511 bytes before the end of the previous one, so a
-                        // marker split across a chunk boundary is still seen. This overlap can
-                        // record the same offset twice; this is skipped in the last 511 bytes so
-                        // the loop can end.
-                        if ((m_fileSize - m_fileStream.Position) > (512 - 1))
+                        // Each new chunk starts 1 byte before the end of the previous one, so a
+                        // marker split across a chunk boundary is still seen and no offset is
+                        // recorded twice; this is skipped at the end of the file so the loop can
+                        // end.
+                        if ((m_fileSize - m_fileStream.Position) > 0)
                         {
-                            m_fileStream.Position = m_fileStream.Position - (512 - 1);
+                            m_fileStream.Position = m_fileStream.Position - 1;
                         }
                     }
                     catch (Exception ex)
