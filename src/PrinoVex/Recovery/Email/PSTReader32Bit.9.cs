@@ -429,11 +429,11 @@ namespace PrinoVex.Recovery.Email
                             fileBuffer.Position = pointer;
                             possibleID = fileBufferReader.ReadUInt64();
 
-                            // pointer - 8 > 0 ensures the size read sits inside the current
+                            // pointer - 8 >= 0 ensures the size read sits inside the current
                             // buffer. Hits in the first 8 bytes of a chunk are skipped. With the
-                            // 15-byte overlap, most of those bytes were already scanned near the
-                            // end of the previous chunk.
-                            if (possibleID >= p_MinID && possibleID <= p_MaxID && pointer - 8 > 0)
+                            // 15-byte overlap, those bytes were already scanned near the end of
+                            // the previous chunk.
+                            if (possibleID >= p_MinID && possibleID <= p_MaxID && pointer - 8 >= 0)
                             {
                                 // position one more behind for a possible size value
                                 fileBuffer.Position = pointer - 8;
@@ -450,7 +450,7 @@ namespace PrinoVex.Recovery.Email
                                         // The ArrayList elements are unboxed as long. p_AlistObj
                                         // must therefore hold boxed longs only, or this throws and
                                         // ends the scan.
-                                        if ((long)possibleID == (long)p_AlistObj[tempPointer] && pointer - 8 > 0)
+                                        if ((long)possibleID == (long)p_AlistObj[tempPointer] && pointer - 8 >= 0)
                                         {
                                             BTreeIndexLeafNode blockIndex = new BTreeIndexLeafNode();
 
@@ -478,6 +478,7 @@ namespace PrinoVex.Recovery.Email
                                                     break;
                                                 }
 
+                                                tempLost = new lostObj();
                                                 tempLost.offset = m_fileStream.Position - bufferBytes.Length + pointer;
                                                 foundObjects.Add((long)p_AlistObj[tempPointer], tempLost);
 

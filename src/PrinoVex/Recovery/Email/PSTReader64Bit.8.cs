@@ -473,9 +473,9 @@ namespace PrinoVex.Recovery.Email
                             streamFile.Position = i;
                             tempID = memBinaryReader.ReadUInt64();
 
-                            // Requiring i - 8 > 0 keeps the size read at i - 8 inside the chunk,
+                            // Requiring i - 8 >= 0 keeps the size read at i - 8 inside the chunk,
                             // so a match in the first 8 bytes of a chunk is ignored.
-                            if ((tempID >= p_MinID) && (tempID <= p_MaxID) && ((i - 8) > 0))
+                            if ((tempID >= p_MinID) && (tempID <= p_MaxID) && ((i - 8) >= 0))
                             {
                                 streamFile.Position = i - 8;
                                 tempTag = memBinaryReader.ReadUInt16();
@@ -484,7 +484,7 @@ namespace PrinoVex.Recovery.Email
                                 {
                                     for (int j = p_AlistObj.Count - 1; j >= 0; j--)
                                     {
-                                        if ((long)tempID == (long)p_AlistObj[j] && (i - 8) > 0)
+                                        if ((long)tempID == (long)p_AlistObj[j] && (i - 8) >= 0)
                                         {
                                             var obj1 = new BTreeIndexLeafNode();
                                             m_uniqueIndexDictList.TryGetValue((long)p_AlistObj[j], out obj1);
@@ -506,6 +506,7 @@ namespace PrinoVex.Recovery.Email
                                                 }
                                                 else
                                                 {
+                                                    objTemp = new lostObj();
                                                     objTemp.offset = (m_fileStream.Position - bArr.Length + i);
                                                     foundLostObj.Add((long)p_AlistObj[j], objTemp);
                                                 }
