@@ -90,7 +90,8 @@ namespace PrinoVex.Recovery.Email
         _7CCompType,
         XBlockType,
         XXBlockType,
-        SLBlockType
+        SLBlockType,
+        SIBlockType
     }
 
     /// <summary>

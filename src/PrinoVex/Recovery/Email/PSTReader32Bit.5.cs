@@ -645,10 +645,10 @@ namespace PrinoVex.Recovery.Email
 
                         if (m_genericItemsDictList.TryGetValue(b, out gen) == true)
                         {
-                            bool nodeExists = false;
-                            if (newChildNode.ChildNodes != null)
+                            bool nodeExists = gen.FileOffset == newChildNode.FileOffset && gen.size == newChildNode.size;
+                            if (gen.ChildNodes != null)
                             {
-                                foreach (GenericItem g in newChildNode.ChildNodes)
+                                foreach (GenericItem g in gen.ChildNodes)
                                 {
                                     if (g.FileOffset == newChildNode.FileOffset && g.size == newChildNode.size)
                                     {
@@ -884,10 +884,10 @@ namespace PrinoVex.Recovery.Email
                         // with the same id are appended to its ChildNodes.
                         if (m_genericItemsDictList.TryGetValue(b, out gen) == true)
                         {
-                            bool nodeExists = false;
-                            if (newChildNode.ChildNodes != null)
+                            bool nodeExists = gen.FileOffset == newChildNode.FileOffset && gen.size == newChildNode.size;
+                            if (gen.ChildNodes != null)
                             {
-                                foreach (GenericItem g in newChildNode.ChildNodes)
+                                foreach (GenericItem g in gen.ChildNodes)
                                 {
                                     if (g.FileOffset == newChildNode.FileOffset && g.size == newChildNode.size)
                                     {

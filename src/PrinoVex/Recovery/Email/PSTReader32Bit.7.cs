@@ -511,17 +511,17 @@ namespace PrinoVex.Recovery.Email
                         newItem = new GenericItem();
                         newItem.FileOffset = (long)m_arrSIBlockMarkLst[i];
                         newItem.Id = Id;
-                        newItem.itemType = BlockType.SLBlockType;
+                        newItem.itemType = BlockType.SIBlockType;
                         newItem.size = SLBlockLen;
                         // A block whose identifier is already registered is attached as a child of
                         // the first item with that identifier, so repeated copies stay available
                         // for the rebuild. A new identifier becomes the dictionary entry itself.
                         if (m_genericItemsDictList.TryGetValue( Id, out Item))
                         {
-                            bool Found = false;
-                            if(newItem.ChildNodes != null)
+                            bool Found = Item.FileOffset == newItem.FileOffset && Item.size == newItem.size;
+                            if(Item.ChildNodes != null)
                             {
-                                foreach (GenericItem isCrc64Exists in newItem.ChildNodes)
+                                foreach (GenericItem isCrc64Exists in Item.ChildNodes)
                                 {
                                     if (isCrc64Exists.FileOffset == newItem.FileOffset &&
                                         isCrc64Exists.size == newItem.size)
@@ -713,10 +713,10 @@ namespace PrinoVex.Recovery.Email
                         newItem.size = SLBlockLen;
                         if (m_genericItemsDictList.TryGetValue( Id, out Item))
                         {
-                            bool Found = false;
-                            if(newItem.ChildNodes != null)
+                            bool Found = Item.FileOffset == newItem.FileOffset && Item.size == newItem.size;
+                            if(Item.ChildNodes != null)
                             {
-                                foreach (GenericItem isCrc64Exists in newItem.ChildNodes)
+                                foreach (GenericItem isCrc64Exists in Item.ChildNodes)
                                 {
                                     if (isCrc64Exists.FileOffset == newItem.FileOffset &&
                                         isCrc64Exists.size == newItem.size)
@@ -898,10 +898,10 @@ namespace PrinoVex.Recovery.Email
                         newItem.size = xBlockLen;
                         if (m_genericItemsDictList.TryGetValue( Id, out Item))
                         {
-                            bool Found = false;
-                            if(newItem.ChildNodes != null)
+                            bool Found = Item.FileOffset == newItem.FileOffset && Item.size == newItem.size;
+                            if(Item.ChildNodes != null)
                             {
-                                foreach (GenericItem isCrc64Exists in newItem.ChildNodes)
+                                foreach (GenericItem isCrc64Exists in Item.ChildNodes)
                                 {
                                     if (isCrc64Exists.FileOffset == newItem.FileOffset &&
                                         isCrc64Exists.size == newItem.size)
@@ -1081,10 +1081,10 @@ namespace PrinoVex.Recovery.Email
                         newItem.size = xBlockLen;
                         if (m_genericItemsDictList.TryGetValue(Id, out Item))
                         {
-                            bool Found = false;
-                            if (newItem.ChildNodes != null)
+                            bool Found = Item.FileOffset == newItem.FileOffset && Item.size == newItem.size;
+                            if (Item.ChildNodes != null)
                             {
-                                foreach (GenericItem isCrc64Exists in newItem.ChildNodes)
+                                foreach (GenericItem isCrc64Exists in Item.ChildNodes)
                                 {
                                     if (isCrc64Exists.FileOffset == newItem.FileOffset &&
                                         isCrc64Exists.size == newItem.size)

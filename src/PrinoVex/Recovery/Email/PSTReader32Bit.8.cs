@@ -247,12 +247,12 @@ namespace PrinoVex.Recovery.Email
                         // it.
                         if (m_genericItemsDictList.TryGetValue(NodeId, out lookupItem))
                         {
-                            // A child counts as a duplicate when it has the same file offset and
-                            // size.
-                            isDuplicate = false;
-                            if (item.ChildNodes != null)
+                            // A block counts as a duplicate when the entry or one of its children
+                            // has the same file offset and size.
+                            isDuplicate = lookupItem.FileOffset == item.FileOffset && lookupItem.size == item.size;
+                            if (lookupItem.ChildNodes != null)
                             {
-                                foreach (GenericItem localItem in item.ChildNodes)
+                                foreach (GenericItem localItem in lookupItem.ChildNodes)
                                 {
                                     if (localItem.FileOffset == item.FileOffset
                                         && localItem.size == item.size)
@@ -509,10 +509,10 @@ namespace PrinoVex.Recovery.Email
                         // a different offset or size are added as children.
                         if (m_genericItemsDictList.TryGetValue(NodeId, out lookupItem))
                         {
-                            isDuplicate = false;
-                            if (item.ChildNodes != null)
+                            isDuplicate = lookupItem.FileOffset == item.FileOffset && lookupItem.size == item.size;
+                            if (lookupItem.ChildNodes != null)
                             {
-                                foreach (GenericItem localItem in item.ChildNodes)
+                                foreach (GenericItem localItem in lookupItem.ChildNodes)
                                 {
                                     if (localItem.FileOffset == item.FileOffset
                                         && localItem.size == item.size)

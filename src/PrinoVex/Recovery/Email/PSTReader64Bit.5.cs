@@ -675,9 +675,9 @@ namespace PrinoVex.Recovery.Email
                         // new block as a child of it. Since markers are walked from the end, the
                         // dictionary keeps the highest-offset block for each id.
                         if (m_genericItemsDictList.TryGetValue(lFreeSum, out objTmpGenericItem) == true) {
-                            bFlag = false;
-                            if (objGenericItem.ChildNodes != null) {
-                                foreach (GenericItem objTmpTmpGenericItem in objGenericItem.ChildNodes) {
+                            bFlag = objTmpGenericItem.FileOffset == objGenericItem.FileOffset && objTmpGenericItem.size == objGenericItem.size;
+                            if (objTmpGenericItem.ChildNodes != null) {
+                                foreach (GenericItem objTmpTmpGenericItem in objTmpGenericItem.ChildNodes) {
                                     if (objTmpTmpGenericItem.FileOffset == objGenericItem.FileOffset && objTmpTmpGenericItem.size == objGenericItem.size) {
                                         bFlag = true;
                                         break;
@@ -897,9 +897,9 @@ namespace PrinoVex.Recovery.Email
                         // A repeated id attaches the new block as a child of the existing entry;
                         // the first one seen stays in the dictionary.
                         if (m_genericItemsDictList.TryGetValue(lFreeSum, out objTmpGenericItem) == true) {
-                            bFlag = false;
-                            if (objGenericItem.ChildNodes != null) {
-                                foreach (GenericItem objTmpTmpGenericItem in objGenericItem.ChildNodes) {
+                            bFlag = objTmpGenericItem.FileOffset == objGenericItem.FileOffset && objTmpGenericItem.size == objGenericItem.size;
+                            if (objTmpGenericItem.ChildNodes != null) {
+                                foreach (GenericItem objTmpTmpGenericItem in objTmpGenericItem.ChildNodes) {
                                     if (objTmpTmpGenericItem.FileOffset == objGenericItem.FileOffset && objTmpTmpGenericItem.size == objGenericItem.size) {
                                         bFlag = true;
                                         break;

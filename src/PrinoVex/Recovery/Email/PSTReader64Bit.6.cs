@@ -963,17 +963,17 @@ namespace PrinoVex.Recovery.Email
                         GenericItem oGenericItem = new GenericItem();
                         oGenericItem.FileOffset = (Int64)m_arrSIBlockMarkLst[i];
                         oGenericItem.Id = iID;
-                        oGenericItem.itemType = BlockType.SLBlockType;
+                        oGenericItem.itemType = BlockType.SIBlockType;
                         oGenericItem.size = iSignature;
                         GenericItem olbjGenericItem;
                         // Blocks sharing an ID are attached as children of the first one stored,
                         // the same way as in readIndexLeafNode.
                         if (m_genericItemsDictList.TryGetValue(iID, out olbjGenericItem))
                         {
-                            bool isDuplicate = false;
-                            if (oGenericItem.ChildNodes != null)
+                            bool isDuplicate = (olbjGenericItem.FileOffset == oGenericItem.FileOffset) && (olbjGenericItem.size == oGenericItem.size);
+                            if (olbjGenericItem.ChildNodes != null)
                             {
-                                foreach (GenericItem ochilds in oGenericItem.ChildNodes)
+                                foreach (GenericItem ochilds in olbjGenericItem.ChildNodes)
                                 {
                                     if ((ochilds.FileOffset == oGenericItem.FileOffset) && (ochilds.size == oGenericItem.size))
                                     {

@@ -157,12 +157,12 @@ namespace PrinoVex.Recovery.Email
 
                         GenericItem objExGItem = null;
                         // When the id is already present, the new block is attached as a child of
-                        // the first item with that id, unless a child with the same file offset
-                        // and size already exists. This keeps a second pass over the same markers
-                        // from adding duplicates.
+                        // the first item with that id, unless that item or a child has the same
+                        // file offset and size. This keeps a second pass over the same markers from
+                        // adding duplicates.
                         if (m_genericItemsDictList.TryGetValue(lBlockSize64, out objExGItem))
                         {
-                            bool lAlreadyExists = false;
+                            bool lAlreadyExists = objExGItem.FileOffset == objGenericItem.FileOffset && objExGItem.size == objGenericItem.size;
                             if (objExGItem.ChildNodes != null)
                             {
                                 foreach (GenericItem aux in objExGItem.ChildNodes)
@@ -327,7 +327,7 @@ namespace PrinoVex.Recovery.Email
                         // deduplication as the SL pass.
                         if (m_genericItemsDictList.TryGetValue(lBlockSize64, out objExGItem))
                         {
-                            bool lAlreadyExists = false;
+                            bool lAlreadyExists = objExGItem.FileOffset == objGenericItem.FileOffset && objExGItem.size == objGenericItem.size;
                             if (objExGItem.ChildNodes != null)
                             {
                                 foreach (GenericItem aux in objExGItem.ChildNodes)
@@ -488,7 +488,7 @@ namespace PrinoVex.Recovery.Email
                         GenericItem objExGItem = null;
                         if (m_genericItemsDictList.TryGetValue(lBlockSize64, out objExGItem))
                         {
-                            bool lAlreadyExists = false;
+                            bool lAlreadyExists = objExGItem.FileOffset == objGenericItem.FileOffset && objExGItem.size == objGenericItem.size;
                             if (objExGItem.ChildNodes != null)
                             {
                                 foreach (GenericItem aux in objExGItem.ChildNodes)
@@ -726,7 +726,7 @@ namespace PrinoVex.Recovery.Email
                         GenericItem objExGItem = null;
                         if (m_genericItemsDictList.TryGetValue(lDataLength64, out objExGItem))
                         {
-                            bool lAlreadyExists = false;
+                            bool lAlreadyExists = objExGItem.FileOffset == objGenericItem.FileOffset && objExGItem.size == objGenericItem.size;
                             if (objExGItem.ChildNodes != null)
                             {
                                 foreach (GenericItem aux in objExGItem.ChildNodes)
@@ -928,7 +928,7 @@ namespace PrinoVex.Recovery.Email
                         GenericItem objExGItem = null;
                         if (m_genericItemsDictList.TryGetValue(lDataLength64, out objExGItem))
                         {
-                            bool lAlreadyExists = false;
+                            bool lAlreadyExists = objExGItem.FileOffset == objGenericItem.FileOffset && objExGItem.size == objGenericItem.size;
                             if (objExGItem.ChildNodes != null)
                             {
                                 foreach (GenericItem aux in objExGItem.ChildNodes)
