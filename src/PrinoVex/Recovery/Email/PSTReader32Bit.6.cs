@@ -352,7 +352,8 @@ using System.Runtime.CompilerServices;
                     // Adds the last 2 units of this phase's progress, making 10 with the 8 from
                     // the scan.
                     m_iThreadProgressBar = m_iThreadProgressBar + 2;
-                    ItemFound((Int32)m_iThreadProgressBar, 0);
+                    if (ItemFound != null)
+                        ItemFound((Int32)m_iThreadProgressBar, 0);
                 }
 
                 Folders.Clear();
@@ -554,7 +555,8 @@ using System.Runtime.CompilerServices;
                 {
                     // The final 2 units bring this phase to 10.
                     m_iThreadProgressBar = m_iThreadProgressBar + 2;
-                    ItemFound((Int32)m_iThreadProgressBar, 0);
+                    if (ItemFound != null)
+                        ItemFound((Int32)m_iThreadProgressBar, 0);
                 }
 
             }

@@ -156,9 +156,7 @@ namespace PrinoVex.Recovery.Email
                 {
                     DataRow newEmailRow = p_dTblEmail.NewRow();
                     newEmailRow["Folder ID"] = fID.ToString();
-                    // Reads "67f2" from the source rows without checking that the source has that
-                    // column. A context table without that column throws here.
-                    if (p_dTblEmail.Columns.Contains("67f2"))
+                    if (conTableContext.Columns.Contains("67f2"))
                         newEmailRow["67f2"] = conTableContext.Rows[tableCtr]["67f2"];
                     p_dTblEmail.Rows.Add(newEmailRow);
                 }
@@ -698,7 +696,7 @@ namespace PrinoVex.Recovery.Email
             addMissingRootFolder();
 
             // A failed folder block is counted but does not stop the loop. Exceptions are
-            // swallowed for each folder so that the remaining folders are still read.
+            // logged and counted for each folder so that the remaining folders are still read.
             foreach (long fID in m_allFolderIDList)
             {
                 if (PSTReaderManager.m_StopFlag)
@@ -712,8 +710,10 @@ namespace PrinoVex.Recovery.Email
 
                     tTotalCount++;
                 }
-                catch (Exception)
+                catch (Exception exc)
                 {
+                    tFailedCtr++;
+                    m_objLogFile.Fatal("fastScan : Exception reading folder " + fID.ToString() + "; Exception : " + exc.Message);
                 }
             }
             // The ItemFound event receives the progress percentage. These steps report 75, 80, 85, 90

@@ -176,7 +176,7 @@ namespace PrinoVex.Recovery.Email
 
                     newRow["Folder ID"] = fID.ToString();
 
-                    if (p_dTblEmail.Columns.Contains("67f2"))
+                    if (emptyTable.Columns.Contains("67f2"))
                         newRow["67f2"] = emptyTable.Rows[iCnt]["67f2"];
 
                     p_dTblEmail.Rows.Add(newRow);
@@ -352,7 +352,7 @@ namespace PrinoVex.Recovery.Email
                             {
                                 foreach (BTreeIndexLeafNode temp2 in (temptemp).ChildNodes)
                                 {
-                                    sw.WriteLine("{0},{1},{2},{3}", (temptemp).Id, (temptemp).Offset, (temptemp).Size, (temptemp).ChildNodes != null ? (temptemp).ChildNodes.Count : 0);
+                                    sw.WriteLine("{0},{1},{2},{3}", (temp2).Id, (temp2).Offset, (temp2).Size, (temp2).ChildNodes != null ? (temp2).ChildNodes.Count : 0);
                                 }
                             }
                         }
@@ -706,6 +706,8 @@ namespace PrinoVex.Recovery.Email
                 }
                 catch (Exception ex)
                 {
+                    ++missingFolders;
+                    m_objLogFile.Fatal("fastScan : Exception reading folder " + folderID.ToString() + "; Exception : " + ex.Message);
                 }
             }
             if (ItemFound != null) ItemFound(75, 0);
