@@ -156,9 +156,7 @@ namespace PrinoVex.Recovery.Email
                 {
                     DataRow newEmailRow = p_dTblEmail.NewRow();
                     newEmailRow["Folder ID"] = fID.ToString();
-                    // Reads "67f2" from the source rows without checking that the source has that
-                    // column. A context table without that column throws here.
-                    if (p_dTblEmail.Columns.Contains("67f2"))
+                    if (conTableContext.Columns.Contains("67f2"))
                         newEmailRow["67f2"] = conTableContext.Rows[tableCtr]["67f2"];
                     p_dTblEmail.Rows.Add(newEmailRow);
                 }
@@ -429,11 +427,11 @@ namespace PrinoVex.Recovery.Email
                             fileBuffer.Position = pointer;
                             possibleID = fileBufferReader.ReadUInt64();
 
-                            // pointer - 8 > 0 ensures the size read sits inside the current
+                            // pointer - 8 >= 0 ensures the size read sits inside the current
                             // buffer. Hits in the first 8 bytes of a chunk are skipped. With the
-                            // 15-byte overlap, most of those bytes were already scanned near the
-                            // end of the previous chunk.
-                            if (possibleID >= p_MinID && possibleID <= p_MaxID && pointer - 8 > 0)
+                            // 15-byte overlap, those bytes were already scanned near the end of
+                            // the previous chunk.
+                            if (possibleID >= p_MinID && possibleID <= p_MaxID && pointer - 8 >= 0)
                             {
                                 // position one more behind for a possible size value
                                 fileBuffer.Position = pointer - 8;
@@ -450,7 +448,7 @@ namespace PrinoVex.Recovery.Email
                                         // The ArrayList elements are unboxed as long. p_AlistObj
                                         // must therefore hold boxed longs only, or this throws and
                                         // ends the scan.
-                                        if ((long)possibleID == (long)p_AlistObj[tempPointer] && pointer - 8 > 0)
+                                        if ((long)possibleID == (long)p_AlistObj[tempPointer] && pointer - 8 >= 0)
                                         {
                                             BTreeIndexLeafNode blockIndex = new BTreeIndexLeafNode();
 
@@ -478,6 +476,7 @@ namespace PrinoVex.Recovery.Email
                                                     break;
                                                 }
 
+                                                tempLost = new lostObj();
                                                 tempLost.offset = m_fileStream.Position - bufferBytes.Length + pointer;
                                                 foundObjects.Add((long)p_AlistObj[tempPointer], tempLost);
 
@@ -697,7 +696,7 @@ namespace PrinoVex.Recovery.Email
             addMissingRootFolder();
 
             // A failed folder block is counted but does not stop the loop. Exceptions are
-            // swallowed for each folder so that the remaining folders are still read.
+            // logged and counted for each folder so that the remaining folders are still read.
             foreach (long fID in m_allFolderIDList)
             {
                 if (PSTReaderManager.m_StopFlag)
@@ -711,8 +710,10 @@ namespace PrinoVex.Recovery.Email
 
                     tTotalCount++;
                 }
-                catch (Exception)
+                catch (Exception exc)
                 {
+                    tFailedCtr++;
+                    m_objLogFile.Fatal("fastScan : Exception reading folder " + fID.ToString() + "; Exception : " + exc.Message);
                 }
             }
             // The ItemFound event receives the progress percentage. These steps report 75, 80, 85, 90
