@@ -25,15 +25,15 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     FileInfo file = new FileInfo(@"c:\Prinovex-Debug-Point-AddressBook\Markers\Before_m_arrIndexMarkLst.csv");
-                    StreamWriter wr = file.CreateText();
-
-                    wr.WriteLine("offset");
-                    foreach (long offset in m_arrIndexMarkLst)
+                    using (StreamWriter wr = file.CreateText())
                     {
-                        wr.WriteLine("{0}", offset);
+                        wr.WriteLine("offset");
+                        foreach (long offset in m_arrIndexMarkLst)
+                        {
+                            wr.WriteLine("{0}", offset);
+                        }
+                        wr.Close();
                     }
-                    wr.Close();
-                    wr = null;
                     file = null;
                 }
                 catch
@@ -43,15 +43,15 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     FileInfo file = new FileInfo(@"c:\Prinovex-Debug-Point-AddressBook\Markers\Before_m_arrDescMarkLst.csv");
-                    StreamWriter wr = file.CreateText();
-
-                    wr.WriteLine("offset");
-                    foreach (long offset in m_arrDescMarkLst)
+                    using (StreamWriter wr = file.CreateText())
                     {
-                        wr.WriteLine("{0}", offset);
+                        wr.WriteLine("offset");
+                        foreach (long offset in m_arrDescMarkLst)
+                        {
+                            wr.WriteLine("{0}", offset);
+                        }
+                        wr.Close();
                     }
-                    wr.Close();
-                    wr = null;
                     file = null;
                 }
                 catch
@@ -61,15 +61,15 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     FileInfo file = new FileInfo(@"c:\Prinovex-Debug-Point-AddressBook\Markers\Before_m_arrAMapMarkLst.csv");
-                    StreamWriter wr = file.CreateText();
-
-                    wr.WriteLine("offset");
-                    foreach (long offset in m_arrAMapMarkLst)
+                    using (StreamWriter wr = file.CreateText())
                     {
-                        wr.WriteLine("{0}", offset);
+                        wr.WriteLine("offset");
+                        foreach (long offset in m_arrAMapMarkLst)
+                        {
+                            wr.WriteLine("{0}", offset);
+                        }
+                        wr.Close();
                     }
-                    wr.Close();
-                    wr = null;
                     file = null;
                 }
                 catch
@@ -79,15 +79,15 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     FileInfo file = new FileInfo(@"c:\Prinovex-Debug-Point-AddressBook\Markers\Before_m_arrPMapMarkLst.csv");
-                    StreamWriter wr = file.CreateText();
-
-                    wr.WriteLine("offset");
-                    foreach (long offset in m_arrPMapMarkLst)
+                    using (StreamWriter wr = file.CreateText())
                     {
-                        wr.WriteLine("{0}", offset);
+                        wr.WriteLine("offset");
+                        foreach (long offset in m_arrPMapMarkLst)
+                        {
+                            wr.WriteLine("{0}", offset);
+                        }
+                        wr.Close();
                     }
-                    wr.Close();
-                    wr = null;
                     file = null;
                 }
                 catch
@@ -97,15 +97,15 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     FileInfo file = new FileInfo(@"c:\Prinovex-Debug-Point-AddressBook\Markers\Before_m_arrBCTabNormalMarkLst.csv");
-                    StreamWriter wr = file.CreateText();
-
-                    wr.WriteLine("offset");
-                    foreach (long offset in m_arrBCTabNormalMarkLst)
+                    using (StreamWriter wr = file.CreateText())
                     {
-                        wr.WriteLine("{0}", offset);
+                        wr.WriteLine("offset");
+                        foreach (long offset in m_arrBCTabNormalMarkLst)
+                        {
+                            wr.WriteLine("{0}", offset);
+                        }
+                        wr.Close();
                     }
-                    wr.Close();
-                    wr = null;
                     file = null;
                 }
                 catch
@@ -115,15 +115,15 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     FileInfo file = new FileInfo(@"c:\Prinovex-Debug-Point-AddressBook\Markers\Before_m_arrBCTabCompMarkLst.csv");
-                    StreamWriter wr = file.CreateText();
-
-                    wr.WriteLine("offset");
-                    foreach (long offset in m_arrBCTabCompMarkLst)
+                    using (StreamWriter wr = file.CreateText())
                     {
-                        wr.WriteLine("{0}", offset);
+                        wr.WriteLine("offset");
+                        foreach (long offset in m_arrBCTabCompMarkLst)
+                        {
+                            wr.WriteLine("{0}", offset);
+                        }
+                        wr.Close();
                     }
-                    wr.Close();
-                    wr = null;
                     file = null;
                 }
                 catch
@@ -133,15 +133,15 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     FileInfo file = new FileInfo(@"c:\Prinovex-Debug-Point-AddressBook\Markers\Before_m_arrBCTabHighMarkLst.csv");
-                    StreamWriter wr = file.CreateText();
-
-                    wr.WriteLine("offset");
-                    foreach (long offset in m_arrBCTabHighMarkLst)
+                    using (StreamWriter wr = file.CreateText())
                     {
-                        wr.WriteLine("{0}", offset);
+                        wr.WriteLine("offset");
+                        foreach (long offset in m_arrBCTabHighMarkLst)
+                        {
+                            wr.WriteLine("{0}", offset);
+                        }
+                        wr.Close();
                     }
-                    wr.Close();
-                    wr = null;
                     file = null;
                 }
                 catch
@@ -151,15 +151,15 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     FileInfo file = new FileInfo(@"c:\Prinovex-Debug-Point-AddressBook\Markers\Before_m_arr7CTabNormalMarkLst.csv");
-                    StreamWriter wr = file.CreateText();
-
-                    wr.WriteLine("offset");
-                    foreach (long offset in m_arr7CTabNormalMarkLst)
+                    using (StreamWriter wr = file.CreateText())
                     {
-                        wr.WriteLine("{0}", offset);
+                        wr.WriteLine("offset");
+                        foreach (long offset in m_arr7CTabNormalMarkLst)
+                        {
+                            wr.WriteLine("{0}", offset);
+                        }
+                        wr.Close();
                     }
-                    wr.Close();
-                    wr = null;
                     file = null;
                 }
                 catch
@@ -169,15 +169,15 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     FileInfo file = new FileInfo(@"c:\Prinovex-Debug-Point-AddressBook\Markers\Before_m_arr7CTabCompMarkLst.csv");
-                    StreamWriter wr = file.CreateText();
-
-                    wr.WriteLine("offset");
-                    foreach (long offset in m_arr7CTabCompMarkLst)
+                    using (StreamWriter wr = file.CreateText())
                     {
-                        wr.WriteLine("{0}", offset);
+                        wr.WriteLine("offset");
+                        foreach (long offset in m_arr7CTabCompMarkLst)
+                        {
+                            wr.WriteLine("{0}", offset);
+                        }
+                        wr.Close();
                     }
-                    wr.Close();
-                    wr = null;
                     file = null;
                 }
                 catch
@@ -187,15 +187,15 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     FileInfo file = new FileInfo(@"c:\Prinovex-Debug-Point-AddressBook\Markers\Before_m_arr7CTabHighMarkLst.csv");
-                    StreamWriter wr = file.CreateText();
-
-                    wr.WriteLine("offset");
-                    foreach (long offset in m_arr7CTabHighMarkLst)
+                    using (StreamWriter wr = file.CreateText())
                     {
-                        wr.WriteLine("{0}", offset);
+                        wr.WriteLine("offset");
+                        foreach (long offset in m_arr7CTabHighMarkLst)
+                        {
+                            wr.WriteLine("{0}", offset);
+                        }
+                        wr.Close();
                     }
-                    wr.Close();
-                    wr = null;
                     file = null;
                 }
                 catch
@@ -205,15 +205,15 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     FileInfo file = new FileInfo(@"c:\Prinovex-Debug-Point-AddressBook\Markers\Before_m_arrXBlockMarkLst.csv");
-                    StreamWriter wr = file.CreateText();
-
-                    wr.WriteLine("offset");
-                    foreach (long offset in m_arrXBlockMarkLst)
+                    using (StreamWriter wr = file.CreateText())
                     {
-                        wr.WriteLine("{0}", offset);
+                        wr.WriteLine("offset");
+                        foreach (long offset in m_arrXBlockMarkLst)
+                        {
+                            wr.WriteLine("{0}", offset);
+                        }
+                        wr.Close();
                     }
-                    wr.Close();
-                    wr = null;
                     file = null;
                 }
                 catch
@@ -223,15 +223,15 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     FileInfo file = new FileInfo(@"c:\Prinovex-Debug-Point-AddressBook\Markers\Before_m_arrXXBlockMarkLst.csv");
-                    StreamWriter wr = file.CreateText();
-
-                    wr.WriteLine("offset");
-                    foreach (long offset in m_arrXXBlockMarkLst)
+                    using (StreamWriter wr = file.CreateText())
                     {
-                        wr.WriteLine("{0}", offset);
+                        wr.WriteLine("offset");
+                        foreach (long offset in m_arrXXBlockMarkLst)
+                        {
+                            wr.WriteLine("{0}", offset);
+                        }
+                        wr.Close();
                     }
-                    wr.Close();
-                    wr = null;
                     file = null;
                 }
                 catch
@@ -241,15 +241,15 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     FileInfo file = new FileInfo(@"c:\Prinovex-Debug-Point-AddressBook\Markers\Before_m_arrSLBlockMarkLst.csv");
-                    StreamWriter wr = file.CreateText();
-
-                    wr.WriteLine("offset");
-                    foreach (long offset in m_arrSLBlockMarkLst)
+                    using (StreamWriter wr = file.CreateText())
                     {
-                        wr.WriteLine("{0}", offset);
+                        wr.WriteLine("offset");
+                        foreach (long offset in m_arrSLBlockMarkLst)
+                        {
+                            wr.WriteLine("{0}", offset);
+                        }
+                        wr.Close();
                     }
-                    wr.Close();
-                    wr = null;
                     file = null;
                 }
                 catch
@@ -259,15 +259,15 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     FileInfo file = new FileInfo(@"c:\Prinovex-Debug-Point-AddressBook\Markers\Before_m_arrSIBlockMarkLst.csv");
-                    StreamWriter wr = file.CreateText();
-
-                    wr.WriteLine("offset");
-                    foreach (long offset in m_arrSIBlockMarkLst)
+                    using (StreamWriter wr = file.CreateText())
                     {
-                        wr.WriteLine("{0}", offset);
+                        wr.WriteLine("offset");
+                        foreach (long offset in m_arrSIBlockMarkLst)
+                        {
+                            wr.WriteLine("{0}", offset);
+                        }
+                        wr.Close();
                     }
-                    wr.Close();
-                    wr = null;
                     file = null;
                 }
                 catch

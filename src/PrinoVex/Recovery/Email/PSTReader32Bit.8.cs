@@ -1129,6 +1129,15 @@ namespace PrinoVex.Recovery.Email
                 m_objLogFile.Fatal("exportAsPST: Exception adding contact No:" + iCount + "; Exception 3: " + ex.Message);
                 return false;
             }
+            finally
+            {
+                //Log off and delete the temporary PST file
+                if (oSession != null && oSession.LoggedOn)
+                {
+                    oSession.Logoff();
+                }
+                System.IO.File.Delete(strNewPstFilePath);
+            }
         }
         #endregion Export Modules
     }

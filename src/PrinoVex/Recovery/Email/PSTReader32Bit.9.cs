@@ -299,25 +299,26 @@ namespace PrinoVex.Recovery.Email
                     try
                     {
                         FileInfo fInf = new FileInfo("c:\\Prinovex-Debug-Point-AddressBook\\Not found Indexs.csv");
-                        StreamWriter objWriter = fInf.CreateText();
-                        objWriter.WriteLine("ID,file offset,ItemType,Size,No of Childs");
-                        foreach (BTreeIndexLeafNode myTempObject in arrBlockIndexMemberNotFound)
+                        using (StreamWriter objWriter = fInf.CreateText())
                         {
-                            // The header has five columns but each row writes four, so ItemType
-                            // has no value and the following columns move left.
-                            objWriter.WriteLine("{0},{1},{2},{3}", myTempObject.Id, myTempObject.Offset, myTempObject.Size, myTempObject.ChildNodes != null ? myTempObject.ChildNodes.Count : 0);
-                            if (myTempObject.ChildNodes != null)
+                            objWriter.WriteLine("ID,file offset,ItemType,Size,No of Childs");
+                            foreach (BTreeIndexLeafNode myTempObject in arrBlockIndexMemberNotFound)
                             {
-                                foreach (object childNode in myTempObject.ChildNodes)
+                                // The header has five columns but each row writes four, so ItemType
+                                // has no value and the following columns move left.
+                                objWriter.WriteLine("{0},{1},{2},{3}", myTempObject.Id, myTempObject.Offset, myTempObject.Size, myTempObject.ChildNodes != null ? myTempObject.ChildNodes.Count : 0);
+                                if (myTempObject.ChildNodes != null)
                                 {
-                                    BTreeIndexLeafNode tempBlockIndex = (BTreeIndexLeafNode)childNode;
-                                    objWriter.WriteLine("{0},{1},{2},{3}", tempBlockIndex.Id, tempBlockIndex.Offset, tempBlockIndex.Size, tempBlockIndex.ChildNodes != null ? tempBlockIndex.ChildNodes.Count : 0);
-                                }
+                                    foreach (object childNode in myTempObject.ChildNodes)
+                                    {
+                                        BTreeIndexLeafNode tempBlockIndex = (BTreeIndexLeafNode)childNode;
+                                        objWriter.WriteLine("{0},{1},{2},{3}", tempBlockIndex.Id, tempBlockIndex.Offset, tempBlockIndex.Size, tempBlockIndex.ChildNodes != null ? tempBlockIndex.ChildNodes.Count : 0);
+                                    }
 
+                                }
                             }
+                            objWriter.Close();
                         }
-                        objWriter.Close();
-                        objWriter = null;
                         fInf = null;
                     }
                     catch (Exception)
@@ -327,17 +328,18 @@ namespace PrinoVex.Recovery.Email
                     try
                     {
                         FileInfo fInf = new FileInfo("c:\\Prinovex-Debug-Point-AddressBook\\Not found Indexs ID.csv");
-                        StreamWriter objWriter = fInf.CreateText();
-                        objWriter.WriteLine("ID");
-                        // Sort works here because every element is a boxed long. Mixing element
-                        // types would throw, and that exception would be swallowed.
-                        arrIDNotFound.Sort();
-                        foreach (long myID in arrIDNotFound)
+                        using (StreamWriter objWriter = fInf.CreateText())
                         {
-                            objWriter.WriteLine("{0}", myID);
+                            objWriter.WriteLine("ID");
+                            // Sort works here because every element is a boxed long. Mixing element
+                            // types would throw, and that exception would be swallowed.
+                            arrIDNotFound.Sort();
+                            foreach (long myID in arrIDNotFound)
+                            {
+                                objWriter.WriteLine("{0}", myID);
+                            }
+                            objWriter.Close();
                         }
-                        objWriter.Close();
-                        objWriter = null;
                         fInf = null;
                     }
                     catch (Exception)
@@ -347,25 +349,26 @@ namespace PrinoVex.Recovery.Email
                     try
                     {
                         FileInfo fInf = new FileInfo("c:\\Prinovex-Debug-Point-AddressBook\\generic Conflict Items.csv");
-                        StreamWriter objWriter = fInf.CreateText();
-                        objWriter.WriteLine("ID,file offset,ItemType,Size,No of Childs");
-                        foreach (KeyValuePair<long, GenericItem> kvp in m_genericConflictItemsDictList)
+                        using (StreamWriter objWriter = fInf.CreateText())
                         {
-                            objWriter.WriteLine("{0}", kvp.Key);
-
-                            GenericItem tempBlockIndex = kvp.Value;
-                            objWriter.WriteLine("{0},{1},{2},{3},{4}", tempBlockIndex.Id, tempBlockIndex.FileOffset, tempBlockIndex.itemType, tempBlockIndex.size, tempBlockIndex.ChildNodes != null ? tempBlockIndex.ChildNodes.Count : 0);
-
-                            if (tempBlockIndex.ChildNodes != null)
+                            objWriter.WriteLine("ID,file offset,ItemType,Size,No of Childs");
+                            foreach (KeyValuePair<long, GenericItem> kvp in m_genericConflictItemsDictList)
                             {
-                                foreach (GenericItem childItem in tempBlockIndex.ChildNodes)
+                                objWriter.WriteLine("{0}", kvp.Key);
+
+                                GenericItem tempBlockIndex = kvp.Value;
+                                objWriter.WriteLine("{0},{1},{2},{3},{4}", tempBlockIndex.Id, tempBlockIndex.FileOffset, tempBlockIndex.itemType, tempBlockIndex.size, tempBlockIndex.ChildNodes != null ? tempBlockIndex.ChildNodes.Count : 0);
+
+                                if (tempBlockIndex.ChildNodes != null)
                                 {
-                                    objWriter.WriteLine("{0},{1},{2},{3},{4}", childItem.Id, childItem.FileOffset, childItem.itemType, childItem.size, 0);
+                                    foreach (GenericItem childItem in tempBlockIndex.ChildNodes)
+                                    {
+                                        objWriter.WriteLine("{0},{1},{2},{3},{4}", childItem.Id, childItem.FileOffset, childItem.itemType, childItem.size, 0);
+                                    }
                                 }
                             }
+                            objWriter.Close();
                         }
-                        objWriter.Close();
-                        objWriter = null;
                         fInf = null;
                     }
                     catch (Exception)
@@ -522,23 +525,22 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     FileInfo fInf = new FileInfo("c:\\Prinovex-Debug-Point-AddressBook\\findObjectsWithID.csv");
-                    StreamWriter objWriter = fInf.CreateText();
-                    objWriter.WriteLine("offset");
-                    foreach (KeyValuePair<long, lostObj> kvp in foundObjects)
+                    using (StreamWriter objWriter = fInf.CreateText())
                     {
-                        objWriter.WriteLine("{0}", kvp.Value.offset);
-                        if (kvp.Value.childOffsets != null)
+                        objWriter.WriteLine("offset");
+                        foreach (KeyValuePair<long, lostObj> kvp in foundObjects)
                         {
-                            foreach (long myOffset in kvp.Value.childOffsets)
+                            objWriter.WriteLine("{0}", kvp.Value.offset);
+                            if (kvp.Value.childOffsets != null)
                             {
-                                // Write adds no separator or newline, so the child offsets run
-                                // together after the parent's line.
-                                objWriter.Write("{0}", myOffset);
+                                foreach (long myOffset in kvp.Value.childOffsets)
+                                {
+                                    objWriter.WriteLine("{0}", myOffset);
+                                }
                             }
                         }
+                        objWriter.Close();
                     }
-                    objWriter.Close();
-                    objWriter = null;
                     fInf = null;
                 }
                 catch (Exception)
@@ -569,9 +571,11 @@ namespace PrinoVex.Recovery.Email
             //      * The second is the name of the file to which the serialized output is written. 
 
             XmlSerializer ser = new XmlSerializer(typeof(T));
-            FileStream stream = new FileStream(fileName, FileMode.Create);
-            ser.Serialize(stream, obj);
-            stream.Close();
+            using (FileStream stream = new FileStream(fileName, FileMode.Create))
+            {
+                ser.Serialize(stream, obj);
+                stream.Close();
+            }
         }
         #endregion
 
@@ -582,17 +586,19 @@ namespace PrinoVex.Recovery.Email
             T t;
             var ser = new System.Xml.Serialization.XmlSerializer(typeof(T));
 
-            TextReader tr = new StreamReader(xmlFileName);
-            t = (T)ser.Deserialize(tr);
-            tr.Close();
+            using (TextReader tr = new StreamReader(xmlFileName))
+            {
+                t = (T)ser.Deserialize(tr);
+                tr.Close();
+            }
             return t;
         }
         #endregion
 
         #region Masters
         /// <summary>
-        /// Writes the settings to one fixed path and reads back from a different fixed path. The
-        /// result is discarded and every failure is swallowed, so this always returns true.
+        /// Writes the settings to one fixed path and reads them back from it. Returns false when
+        /// either step fails.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool serializeAdvanceSetting(AdvSettings tempAdvSet)
@@ -600,10 +606,11 @@ namespace PrinoVex.Recovery.Email
             try
             {
                 SerializeToXml(tempAdvSet, "d:\\list.xml");
-                var myDeSearlizeData = DeserializeFromXml<AdvSettings>("d:\\list22.xml");
+                var myDeSearlizeData = DeserializeFromXml<AdvSettings>("d:\\list.xml");
             }
             catch (Exception)
             {
+                return false;
             }
             return true;
         }
@@ -612,8 +619,8 @@ namespace PrinoVex.Recovery.Email
         #region Masters
         /// <summary>
         /// Writes the tables and dictionaries in a fixed order to a single stream. Anything reading
-        /// the file back must deserialize them in exactly this order. Errors are swallowed, so this
-        /// always returns true, and the stream is closed in every case.
+        /// the file back must deserialize them in exactly this order. An error returns false, and
+        /// the stream is closed in every case.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool serializeAll()
@@ -633,6 +640,7 @@ namespace PrinoVex.Recovery.Email
             }
             catch (Exception)
             {
+                return false;
             }
             finally
             {
@@ -928,7 +936,6 @@ namespace PrinoVex.Recovery.Email
                 m_BinaryReader = null;
                 m_fileStream = null;
                 PSTReaderManager.m_fileSize = 0;
-                m_StrFileName = "";
 
                 m_AdvSettingsObj = new AdvSettings();
                 m_FolderObj = null;
@@ -968,7 +975,6 @@ namespace PrinoVex.Recovery.Email
                 PSTReaderManager.m_IDToNameDictList = new Dictionary<int, NameToIDEntry>();
                 #endregion
                 PSTReaderManager.m_dTblMailObj = new DataTable();
-                // The file name was already cleared above, so the log line shows an empty name.
                 m_objLogFile.Info("Close: File " + m_StrFileName + " closed successfully");
                 m_StrFileName = string.Empty;
                 return true;

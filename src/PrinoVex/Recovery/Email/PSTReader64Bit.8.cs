@@ -340,25 +340,25 @@ namespace PrinoVex.Recovery.Email
                     {
 
                         FileInfo debug_Rep = new FileInfo("c:\\Prinovex-Debug-Point-AddressBook\\Not found Indexs.csv");
-                        StreamWriter sw = debug_Rep.CreateText();
-
-                        sw.WriteLine("ID,file offset,ItemType,Size,No of Childs");
-
-                        foreach (BTreeIndexLeafNode temptemp in listIndxTemp)
+                        using (StreamWriter sw = debug_Rep.CreateText())
                         {
-                            sw.WriteLine("{0},{1},{2},{3}", (temptemp).Id, (temptemp).Offset, (temptemp).Size, (temptemp).ChildNodes != null ? (temptemp).ChildNodes.Count : 0);
+                            sw.WriteLine("ID,file offset,ItemType,Size,No of Childs");
 
-                            if ((temptemp).ChildNodes != null)
+                            foreach (BTreeIndexLeafNode temptemp in listIndxTemp)
                             {
-                                foreach (BTreeIndexLeafNode temp2 in (temptemp).ChildNodes)
+                                sw.WriteLine("{0},{1},{2},{3}", (temptemp).Id, (temptemp).Offset, (temptemp).Size, (temptemp).ChildNodes != null ? (temptemp).ChildNodes.Count : 0);
+
+                                if ((temptemp).ChildNodes != null)
                                 {
-                                    sw.WriteLine("{0},{1},{2},{3}", (temptemp).Id, (temptemp).Offset, (temptemp).Size, (temptemp).ChildNodes != null ? (temptemp).ChildNodes.Count : 0);
+                                    foreach (BTreeIndexLeafNode temp2 in (temptemp).ChildNodes)
+                                    {
+                                        sw.WriteLine("{0},{1},{2},{3}", (temptemp).Id, (temptemp).Offset, (temptemp).Size, (temptemp).ChildNodes != null ? (temptemp).ChildNodes.Count : 0);
+                                    }
                                 }
                             }
-                        }
 
-                        sw.Close();
-                        sw = null;
+                            sw.Close();
+                        }
                         debug_Rep = null;
                     }
                     catch (Exception ex)
@@ -370,18 +370,18 @@ namespace PrinoVex.Recovery.Email
                     try
                     {
                         FileInfo debug_Rep = new FileInfo("c:\\Prinovex-Debug-Point-AddressBook\\Not found Indexs ID.csv");
-                        StreamWriter sw = debug_Rep.CreateText();
-
-                        sw.WriteLine("ID");
-                        listIDsTemp.Sort();
-
-                        foreach (long ids in listIDsTemp)
+                        using (StreamWriter sw = debug_Rep.CreateText())
                         {
-                            sw.WriteLine("{0}", ids);
-                        }
+                            sw.WriteLine("ID");
+                            listIDsTemp.Sort();
 
-                        sw.Close();
-                        sw = null;
+                            foreach (long ids in listIDsTemp)
+                            {
+                                sw.WriteLine("{0}", ids);
+                            }
+
+                            sw.Close();
+                        }
                         debug_Rep = null;
                     }
                     catch (Exception ex)
@@ -393,27 +393,27 @@ namespace PrinoVex.Recovery.Email
                     try
                     {
                         FileInfo debug_Rep = new FileInfo("c:\\Prinovex-Debug-Point-AddressBook\\generic Conflict Items.csv");
-                        StreamWriter sw = debug_Rep.CreateText();
-
-                        sw.WriteLine("ID,file offset,ItemType,Size,No of Childs");
-
-                        foreach (KeyValuePair<long, GenericItem> kvp in m_genericConflictItemsDictList)
+                        using (StreamWriter sw = debug_Rep.CreateText())
                         {
-                            sw.WriteLine("{0}", kvp.Key);
+                            sw.WriteLine("ID,file offset,ItemType,Size,No of Childs");
 
-                            sw.WriteLine("{0},{1},{2},{3},{4}", kvp.Value.Id, kvp.Value.FileOffset, kvp.Value.itemType, kvp.Value.size, kvp.Value.ChildNodes != null ? kvp.Value.ChildNodes.Count : 0);
-
-                            if (kvp.Value.ChildNodes != null)
+                            foreach (KeyValuePair<long, GenericItem> kvp in m_genericConflictItemsDictList)
                             {
-                                foreach (GenericItem item in kvp.Value.ChildNodes)
+                                sw.WriteLine("{0}", kvp.Key);
+
+                                sw.WriteLine("{0},{1},{2},{3},{4}", kvp.Value.Id, kvp.Value.FileOffset, kvp.Value.itemType, kvp.Value.size, kvp.Value.ChildNodes != null ? kvp.Value.ChildNodes.Count : 0);
+
+                                if (kvp.Value.ChildNodes != null)
                                 {
-                                    sw.WriteLine("{0},{1},{2},{3},{4}", item.Id, item.FileOffset, item.itemType, item.size, 0);
+                                    foreach (GenericItem item in kvp.Value.ChildNodes)
+                                    {
+                                        sw.WriteLine("{0},{1},{2},{3},{4}", item.Id, item.FileOffset, item.itemType, item.size, 0);
+                                    }
                                 }
                             }
-                        }
 
-                        sw.Close();
-                        sw = null;
+                            sw.Close();
+                        }
                         debug_Rep = null;
                     }
                     catch (Exception ex)
@@ -549,27 +549,25 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     FileInfo debug_Rep = new FileInfo("c:\\Prinovex-Debug-Point-AddressBook\\findObjectsWithID.csv");
-                    StreamWriter sw = debug_Rep.CreateText();
-
-                    sw.WriteLine("offset");
-
-                    foreach (KeyValuePair<long, lostObj> kvp in foundLostObj)
+                    using (StreamWriter sw = debug_Rep.CreateText())
                     {
-                        sw.WriteLine("{0}", kvp.Value.offset);
+                        sw.WriteLine("offset");
 
-                        if (kvp.Value.childOffsets != null)
+                        foreach (KeyValuePair<long, lostObj> kvp in foundLostObj)
                         {
-                            foreach (long offset in kvp.Value.childOffsets)
+                            sw.WriteLine("{0}", kvp.Value.offset);
+
+                            if (kvp.Value.childOffsets != null)
                             {
-                                // Child offsets are written with Write, not WriteLine, so they run
-                                // together on one line in the CSV.
-                                sw.Write("{0}", offset);
+                                foreach (long offset in kvp.Value.childOffsets)
+                                {
+                                    sw.WriteLine("{0}", offset);
+                                }
                             }
                         }
-                    }
 
-                    sw.Close();
-                    sw = null;
+                        sw.Close();
+                    }
                     debug_Rep = null;
                 }
                 catch (Exception ex)
@@ -586,9 +584,11 @@ namespace PrinoVex.Recovery.Email
         private static void SerializeToXml<T>(T obj, string fileName)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(T));
-            FileStream fs = new FileStream(fileName, FileMode.Create);
-            serializer.Serialize(fs, obj);
-            fs.Close();
+            using (FileStream fs = new FileStream(fileName, FileMode.Create))
+            {
+                serializer.Serialize(fs, obj);
+                fs.Close();
+            }
         }
 
         private static T DeserializeFromXml<T>(string xmlFileName)
@@ -597,10 +597,12 @@ namespace PrinoVex.Recovery.Email
 
 
             XmlSerializer ser = new XmlSerializer(typeof(T));
-            TextReader tr = new StreamReader(xmlFileName);
-            result = (T)ser.Deserialize(tr);
+            using (TextReader tr = new StreamReader(xmlFileName))
+            {
+                result = (T)ser.Deserialize(tr);
 
-            tr.Close();
+                tr.Close();
+            }
             return result;
         }
 
@@ -611,10 +613,11 @@ namespace PrinoVex.Recovery.Email
                 SerializeToXml<AdvSettings>(tempAdvSet, @"d:\list.xml");
 
 
-                DeserializeFromXml<AdvSettings>(@"d:\list22.xml");
+                DeserializeFromXml<AdvSettings>(@"d:\list.xml");
             }
             catch (Exception ex)
             {
+                return false;
             }
             return true;
 
@@ -637,6 +640,7 @@ namespace PrinoVex.Recovery.Email
             }
             catch (Exception ex)
             {
+                return false;
             }
             finally
             {
@@ -918,7 +922,6 @@ namespace PrinoVex.Recovery.Email
                 m_BinaryReader = null;
                 m_fileStream = null;
                 m_fileSize = 0;
-                m_StrFileName = "";
                 m_AdvSettingsObj = new AdvSettings();
                 m_FolderObj = null;
                 m_StopFlag = false;
@@ -958,8 +961,6 @@ namespace PrinoVex.Recovery.Email
                 m_IDToNameDictList = new Dictionary<int, NameToIDEntry>();
                 m_dTblMailObj = new DataTable();
 
-                // m_StrFileName was cleared earlier in this method, so this log line never
-                // contains the file name.
                 m_objLogFile.Info("Close: File " + m_StrFileName + " closed successfully");
                 m_StrFileName = String.Empty;
                 return true;
