@@ -110,7 +110,6 @@ namespace PrinoVex.Recovery.Email
                 m_BinaryReader = null;
                 m_fileStream = null;
                 m_fileSize = 0;
-                m_StrFileName = "";
                 m_arrDescMarkLst = new ArrayList();
                 m_arrIndexMarkLst = new ArrayList();
 
@@ -335,6 +334,7 @@ namespace PrinoVex.Recovery.Email
                     m_RecoveryError = "Invalid PST file format";
                     bRet = false;
                 }
+                FFS.Dispose();
             }
 
             return bRet;
