@@ -130,6 +130,7 @@ namespace EmailRecovery
 		    progressPercentLabel.Visible = true;
 		    progressStatusLabel.Text = "Opening PST file...";
 
+		    scanThread.ProgressChanged -= scanThread_ProgressChanged;
 		    scanThread.ProgressChanged += scanThread_ProgressChanged;
 		    scanThread.RunWorkerAsync();
 		    return true;
@@ -472,6 +473,7 @@ namespace EmailRecovery
 		        // Disable All Controls
 		        disableAllControls();
 
+		        exportThread.ProgressChanged -= exportThread_ProgressChanged;
 		        exportThread.ProgressChanged += exportThread_ProgressChanged;
 		        progressBar.Visible = true;
 		        progressPercentLabel.Visible = true;
@@ -1107,7 +1109,7 @@ namespace EmailRecovery
 		        {
 		            result = true;
 		        }
-		        if (node.Nodes[i].Nodes.Count > 0)
+		        else if (node.Nodes[i].Nodes.Count > 0)
 		        {
 		            result = checkAnySelectedNode(node.Nodes[i]);
 		        }
@@ -1342,8 +1344,10 @@ namespace EmailRecovery
 
 		    if (choofdlog.ShowDialog() == DialogResult.OK)
 		    {
-		        saveScan(pstReaderGenericObj, choofdlog.FileName);
-		        Util.ShowAlert("PrinoVex Outlook Recovery", choofdlog.FileName);
+		        if (saveScan(pstReaderGenericObj, choofdlog.FileName))
+		            Util.ShowAlert("PrinoVex Outlook Recovery", choofdlog.FileName);
+		        else
+		            Util.ShowAlert("PrinoVex Outlook Recovery", "Failed to save scan " + choofdlog.FileName);
 		    }
 		    choofdlog.Dispose();
 		    choofdlog = null;
@@ -1354,13 +1358,13 @@ namespace EmailRecovery
 		/// </summary>
 		/// <param name="p_pstReaderObj"></param>
 		/// <param name="fileName"></param>
-		private void saveScan(PSTReaderManager p_pstReaderObj, String fileName)
+		private Boolean saveScan(PSTReaderManager p_pstReaderObj, String fileName)
 		{
 		    // Check For WIP
 		    if (m_bWorkInProgressFlag)
 		    {
 		        Util.ShowAlert("PrinoVex Outlook Recovery", "Another work in progress, Please wait till it finish");
-		        return;
+		        return false;
 		    }
 
 
@@ -1375,6 +1379,7 @@ namespace EmailRecovery
 		    }
 		    catch (Exception)
 		    {
+		        return false;
 		    }
 		    finally
 		    {
@@ -1383,6 +1388,7 @@ namespace EmailRecovery
 		            stream.Close();
 		        }
 		    }
+		    return true;
 		}
 		#endregion PST Reader
 
@@ -1474,6 +1480,7 @@ namespace EmailRecovery
 		        // Disable All Controls
 		        disableAllControls();
 
+		        exportThreadAsEML.ProgressChanged -= exportThreadAsEML_ProgressChanged;
 		        exportThreadAsEML.ProgressChanged += exportThreadAsEML_ProgressChanged;
 		        progressBar.Visible = true;
 		        progressPercentLabel.Visible = true;
@@ -1550,7 +1557,7 @@ namespace EmailRecovery
 		            return;
 		        }
 
-		        m_strTempPSTFilePath = Path.GetTempPath() + Path.GetFileNameWithoutExtension(Path.GetTempFileName()) + ".pst";
+		        m_strTempPSTFilePath = Path.GetTempPath() + Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + ".pst";
 		        for (int i = 0; objRdoPstStore == null && i++ < 50;)
 		        {
 		            try
@@ -1561,7 +1568,7 @@ namespace EmailRecovery
 		            }
 		            catch (Exception)
 		            {
-		                m_strTempPSTFilePath = Path.GetTempPath() + Path.GetFileNameWithoutExtension(Path.GetTempFileName()) +
+		                m_strTempPSTFilePath = Path.GetTempPath() + Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) +
 		                                       "__" + i + "__.pst";
 		            }
 		        }
@@ -1597,9 +1604,9 @@ namespace EmailRecovery
 		    totalSelectedItems(rootNode);
 		    m_iExportAsOption = 1024;
 		    m_strExportAsExtension = ".eml";
-		    if (ExportNodeAsEML(rootNode, rootFolder) && m_strDisplayMsg == "" && !exportThread.CancellationPending)
+		    if (ExportNodeAsEML(rootNode, rootFolder) && m_strDisplayMsg == "" && !exportThreadAsEML.CancellationPending)
 		        m_strDisplayMsg = "Export completed successfully";
-		    else if (exportThread.CancellationPending)
+		    else if (exportThreadAsEML.CancellationPending)
 		        m_strDisplayMsg = "Export aborted by user";
 		    else
 		        m_strDisplayMsg = "Failed to export";
@@ -1609,6 +1616,7 @@ namespace EmailRecovery
 		    {
 		        objRdoSession.Logoff();
 		    }
+		    File.Delete(m_strTempPSTFilePath);
 		    objRdoPstStore = null;
 		    objRdoSession = null;
 		}
@@ -1705,6 +1713,7 @@ namespace EmailRecovery
 		        // Disable All Controls
 		        disableAllControls();
 
+		        exportThreadAsMSG.ProgressChanged -= exportThreadAsMSG_ProgressChanged;
 		        exportThreadAsMSG.ProgressChanged += exportThreadAsMSG_ProgressChanged;
 		        progressBar.Visible = true;
 		        progressPercentLabel.Visible = true;
@@ -1781,7 +1790,7 @@ namespace EmailRecovery
 		            return;
 		        }
 
-		        m_strTempPSTFilePath = Path.GetTempPath() + Path.GetFileNameWithoutExtension(Path.GetTempFileName()) + ".pst";
+		        m_strTempPSTFilePath = Path.GetTempPath() + Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + ".pst";
 		        for (int i = 0; objRdoPstStore == null && i++ < 50;)
 		        {
 		            try
@@ -1792,7 +1801,7 @@ namespace EmailRecovery
 		            }
 		            catch (Exception)
 		            {
-		                m_strTempPSTFilePath = Path.GetTempPath() + Path.GetFileNameWithoutExtension(Path.GetTempFileName()) +
+		                m_strTempPSTFilePath = Path.GetTempPath() + Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) +
 		                                       "__" + i + "__.pst";
 		            }
 		        }
@@ -1827,9 +1836,9 @@ namespace EmailRecovery
 		    totalSelectedItems(rootNode);
 		    m_iExportAsOption = (int) rdoSaveAsType.olMSG;
 		    m_strExportAsExtension = ".msg";
-		    if (ExportNodeAsMSG(rootNode, rootFolder) && m_strDisplayMsg == "" && !exportThread.CancellationPending)
+		    if (ExportNodeAsMSG(rootNode, rootFolder) && m_strDisplayMsg == "" && !exportThreadAsMSG.CancellationPending)
 		        m_strDisplayMsg = "Export completed successfully";
-		    else if (exportThread.CancellationPending)
+		    else if (exportThreadAsMSG.CancellationPending)
 		        m_strDisplayMsg = "Export aborted by user";
 		    else
 		        m_strDisplayMsg = "Failed to export";
@@ -1839,6 +1848,7 @@ namespace EmailRecovery
 		    {
 		        objRdoSession.Logoff();
 		    }
+		    File.Delete(m_strTempPSTFilePath);
 		    objRdoPstStore = null;
 		    objRdoSession = null;
 		}
@@ -1907,7 +1917,7 @@ namespace EmailRecovery
 		        /* Check Number Of Retry*/
 		        spanCount = 0;
 		        exportThread.CancelAsync();
-		        while (scanThread.CancellationPending && spanCount < 60)
+		        while (exportThread.CancellationPending && spanCount < 60)
 		        {
 		            spanCount++;
 		            Thread.Sleep(50);
@@ -3128,10 +3138,10 @@ namespace EmailRecovery
 
 		    if ((e.StateChanged & DataGridViewElementStates.Selected) != 0 && e.Row.Selected)
 		    {
+		        if (m_bWorkInProgressFlag) return;
+
 		        try
 		        {
-		            if (m_bWorkInProgressFlag) return;
-
 		            m_bWorkInProgressFlag = true;
 		            int index = 0;
 

@@ -44,10 +44,15 @@ namespace EmailRecovery.Tests
                     FrmMainTests.field<ToolStripMenuItem>(form, menuItem).PerformClick();
                 FrmMainTests.field<TreeView>(form, "folderTree").Nodes[0].Checked = false;
                 FrmMainTests.call(form, "exportAsPST");
+                // A checked folder whose subfolders are all unchecked is exported: the file dialog opens.
+                FrmMainTests.node(form, "Inbox").Checked = true;
+                FrmMainTests.node(form, "Projects").Checked = false;
+                FrmMainTests.call(form, "exportAsPST");
                 form.Dispose();
-            });
+            }, DialogResult.Cancel);
             Assert.Equal(3, dialogs.Count(d => d.Contains("Please purchase full version to recover pst file")));
-            Assert.Contains(dialogs, d => d.Contains("Pls select a folder to export"));
+            Assert.Single(dialogs, d => d.Contains("Pls select a folder to export"));
+            Assert.Contains(dialogs, d => d.StartsWith("Export File"));
         }
 
         [Fact]
