@@ -851,7 +851,7 @@ namespace PrinoVex.Recovery.Email
                         recheckList = new ArrayList();
                         m_fileStream.Seek(descNode.Offset + 8, SeekOrigin.Begin);
 
-                        for (iCtr = 0; iCtr < iPagesCnt && ((m_fileStream.Position + 4) < m_fileStream.Length); iCtr++)
+                        for (iCtr = 0; iCtr < iPagesCnt && ((m_fileStream.Position + 4) <= m_fileStream.Length); iCtr++)
                         {
                             itemOffset = 0;
                             IDescNode = new BTreeIndexLeafNode();
@@ -900,7 +900,7 @@ namespace PrinoVex.Recovery.Email
                             if (getEncryptionType(ref iEncryptin, ref descNode) && iEncryptin == 3)
                             {
                                 m_fileStream.Seek(IDescNodeNext.Offset + 8, SeekOrigin.Begin);
-                                for (iCtr = 0; iCtr < iPagesCnt && ((m_fileStream.Position + 4) < m_fileStream.Length); iCtr++)
+                                for (iCtr = 0; iCtr < iPagesCnt && ((m_fileStream.Position + 4) <= m_fileStream.Length); iCtr++)
                                 {
                                     itemOffset = 0;
                                     IDescNode = new BTreeIndexLeafNode();

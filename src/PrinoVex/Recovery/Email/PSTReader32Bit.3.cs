@@ -467,7 +467,7 @@ namespace PrinoVex.Recovery.Email
 
 				mapList = new System.Collections.ArrayList();
 				m_fileStream.Seek(p_IndexNodeObj.Offset + 8, SeekOrigin.Begin);
-				for (intIndex = 0; intIndex < intEntryCount && m_fileStream.Position + 4 < m_fileStream.Length; intIndex++)
+				for (intIndex = 0; intIndex < intEntryCount && m_fileStream.Position + 4 <= m_fileStream.Length; intIndex++)
 				{
 					lngId = 0;
 					leafNode = new BTreeIndexLeafNode();
@@ -511,7 +511,7 @@ namespace PrinoVex.Recovery.Email
 					if (getEncryptionType(ref intEncryptionType, ref leafNode) && intEncryptionType == 3)//read .. only xblock
 					{
 						m_fileStream.Seek(node.Offset + 8, SeekOrigin.Begin);
-						for (intIndex = 0; intIndex < intEntryCount && m_fileStream.Position + 4 < m_fileStream.Length; intIndex++)
+						for (intIndex = 0; intIndex < intEntryCount && m_fileStream.Position + 4 <= m_fileStream.Length; intIndex++)
 						{
 							lngId = 0;
 							childLeafNode = new BTreeIndexLeafNode();
@@ -620,7 +620,7 @@ namespace PrinoVex.Recovery.Email
 
                 // The stream already sits right after the 8-byte header, so ids are read from
                 // there.
-                for (intIndex = 0; intIndex < intEntryCount && m_fileStream.Position + 4 < m_fileStream.Length; intIndex++)
+                for (intIndex = 0; intIndex < intEntryCount && m_fileStream.Position + 4 <= m_fileStream.Length; intIndex++)
 				{
 					lngId = 0;
 					leafNode = new BTreeIndexLeafNode();                    

@@ -790,7 +790,7 @@ namespace PrinoVex.Recovery.Email
                         m_fileStream.Seek(indexDescStream.Offset + 8, SeekOrigin.Begin);
                         // Requires 8 more bytes before each 64-bit block id. When fewer remain,
                         // the loop stops early, and the count check below then rejects the result.
-                        for (int i = 0; i < blockCount && m_fileStream.Position + 8 < m_fileStream.Length; i++)
+                        for (int i = 0; i < blockCount && m_fileStream.Position + 8 <= m_fileStream.Length; i++)
                         {
                             l3 = 0;
                             BTreeIndexLeafNode tempTBlockNode = new BTreeIndexLeafNode();
@@ -830,7 +830,7 @@ namespace PrinoVex.Recovery.Email
                             descCount = descCount + blockCount;
                             sizeDesc = sizeDesc + sizeBlock;
                             m_fileStream.Seek(rootData.Offset + 8, SeekOrigin.Begin);
-                            for (int i = 0; i < blockCount && m_fileStream.Position + 8 < m_fileStream.Length; i++)
+                            for (int i = 0; i < blockCount && m_fileStream.Position + 8 <= m_fileStream.Length; i++)
                             {
                                 l3 = 0;
                                 BTreeIndexLeafNode tempTBlockNode = new BTreeIndexLeafNode();

@@ -549,7 +549,7 @@ namespace PrinoVex.Recovery.Email
                 m_fileStream.Seek(p_IndexNodeObj.Offset + 8, SeekOrigin.Begin);
                 // The reading position moves with each ReadInt64, so every pass reads the next
                 // 8-byte child id.
-                for (int I = 0; (I < iCount) && ((m_fileStream.Position + 8) < m_fileStream.Length); I++)
+                for (int I = 0; (I < iCount) && ((m_fileStream.Position + 8) <= m_fileStream.Length); I++)
                 {
                     descID = 0;
                     objChildNode = new BTreeIndexLeafNode();
@@ -602,7 +602,7 @@ namespace PrinoVex.Recovery.Email
                         if (iEncryption == 3)
                         {
                             m_fileStream.Seek(objChild.Offset + 8, SeekOrigin.Begin);
-                            for (int I = 0; (I < iCount) && ((m_fileStream.Position + 8) < m_fileStream.Length); I++)
+                            for (int I = 0; (I < iCount) && ((m_fileStream.Position + 8) <= m_fileStream.Length); I++)
                             {
                                 descID = 0;
                                 objChildNode = new BTreeIndexLeafNode();
@@ -725,7 +725,7 @@ namespace PrinoVex.Recovery.Email
                 // iCount is compared against the whole list.
                 childNodes = p_contItemObj.DescIDNodes;
                 //read child stream as no other childeren available 
-                for (I = 0; (I < iCount) && ((m_fileStream.Position + 8) < m_fileStream.Length); I++)
+                for (I = 0; (I < iCount) && ((m_fileStream.Position + 8) <= m_fileStream.Length); I++)
                 {
                     childID = 0;
                     childNode = new BTreeIndexLeafNode();
