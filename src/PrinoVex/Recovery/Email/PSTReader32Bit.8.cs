@@ -814,9 +814,9 @@ namespace PrinoVex.Recovery.Email
                             + m_fileSize.ToString() + "; Exception 1: " + e1.Message);
                         if (lfileStream.Position < parameter.endPos)
                         {
-                            // After an error, resumes from the last recorded marker offset while
-                            // still inside the slice.
-                            lfileStream.Position = lOffset;
+                            // After an error, goes on with the next chunk while still inside the
+                            // slice, stepping back one byte as above.
+                            lfileStream.Position = lfileStream.Position - 1;
                             continue;
                         }
                         break;
