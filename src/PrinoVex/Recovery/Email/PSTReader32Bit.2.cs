@@ -644,13 +644,16 @@ namespace PrinoVex.Recovery.Email
                         iLowNib = 0;
                         iLowNib = (int)(childNode.Id) & 0x1f;
 
+                        // A table that fails partway is not kept with its rows missing.
                         if (iLowNib == 0x11 && p_contTblObj.attachmentTable == null)
                         {
-                            readTableContext(p_iEncryption, childNode, out p_contTblObj.attachmentTable);
+                            if (!readTableContext(p_iEncryption, childNode, out p_contTblObj.attachmentTable))
+                                p_contTblObj.attachmentTable = null;
                         }
                         else if (iLowNib == 0x12 && p_contTblObj.recipientTable == null)
                         {
-                            readTableContext(p_iEncryption, childNode, out p_contTblObj.recipientTable);
+                            if (!readTableContext(p_iEncryption, childNode, out p_contTblObj.recipientTable))
+                                p_contTblObj.recipientTable = null;
                         }
                         else if (iLowNib == 0x05)
                         {

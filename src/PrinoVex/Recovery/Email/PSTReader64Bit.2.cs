@@ -614,12 +614,18 @@ namespace PrinoVex.Recovery.Email
                         // The low 5 bits of a subnode id give its kind: 17 is an attachment table,
                         // 18 a recipient table, 5 an attachment object, and 31 direct LTP data.
                         iTemp = (int)childNode.Id & 0x1F;
-                        // Only the first attachment table and the first recipient table are kept.
-                        // Any later ones are ignored.
+                        // Only the first attachment table and the first recipient table that are
+                        // read in full are kept. Any later ones are ignored.
                         if (iTemp == 17 && p_contTblObj.attachmentTable == null)
-                            readTableContext(p_iEncryption, childNode, out p_contTblObj.attachmentTable);
+                        {
+                            if (!readTableContext(p_iEncryption, childNode, out p_contTblObj.attachmentTable))
+                                p_contTblObj.attachmentTable = null;
+                        }
                         else if (iTemp == 18 && p_contTblObj.recipientTable == null)
-                            readTableContext(p_iEncryption, childNode, out p_contTblObj.recipientTable);
+                        {
+                            if (!readTableContext(p_iEncryption, childNode, out p_contTblObj.recipientTable))
+                                p_contTblObj.recipientTable = null;
+                        }
                         else if (iTemp == 5)
                         {
                             int iMailTblType = 1;
