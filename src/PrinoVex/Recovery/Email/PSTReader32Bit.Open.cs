@@ -20,13 +20,13 @@ namespace PrinoVex.Recovery.Email
         /// RecoveryError tells why.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public override bool Open(string m_StrFilePath, bool bThoroughScan, bool bRecoverDeletedItems)
+        public override bool Open(string strFileName, bool bThoroughScan, bool bRecoverDeletedItems)
         {
             m_RecoveryError = "";
-            if (!openFile(m_StrFilePath))
+            if (!openFile(strFileName))
             {
                 if (m_RecoveryError == "")
-                    m_RecoveryError = "Unable to open " + m_StrFilePath;
+                    m_RecoveryError = "Unable to open " + strFileName;
                 return false;
             }
             m_bThoroughScan = bThoroughScan;
@@ -36,7 +36,7 @@ namespace PrinoVex.Recovery.Email
                 || (m_bThoroughScan && !thoroughScan()) || !fastScan())
             {
                 if (m_RecoveryError == "")
-                    m_RecoveryError = m_StopFlag ? "Opening aborted by user" : "No recoverable data found in " + m_StrFilePath;
+                    m_RecoveryError = m_StopFlag ? "Opening aborted by user" : "No recoverable data found in " + strFileName;
                 return false;
             }
             if (ItemFound != null) ItemFound(100, m_fileSize);

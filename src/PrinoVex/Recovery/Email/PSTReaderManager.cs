@@ -61,7 +61,7 @@ namespace PrinoVex.Recovery.Email
         }
         
         public abstract bool Close();
-        public abstract bool Open(string m_StrFilePath, bool bThoroughScan, bool bRecoverDeletedItems);
+        public abstract bool Open(string strFileName, bool bThoroughScan, bool bRecoverDeletedItems);
         public abstract bool GetIPMRoot(out Folder p_IPMRootObj);
         internal abstract bool recoverItem(BTreeDescLeafNode p_contactObj, ref DataRow p_dataRowObj, out DataTable p_allAttachments, out DataTable p_allRecipient, ref int p_iMailItemType);
         
@@ -457,9 +457,9 @@ namespace PrinoVex.Recovery.Email
                                 bFound = true;
                             if (!bFound && LeafNodeObjTemp.ChildNodes != null)
                             {
-                                foreach (BTreeIndexLeafNode Objx in LeafNodeObjTemp.ChildNodes)
+                                foreach (BTreeIndexLeafNode childNode in LeafNodeObjTemp.ChildNodes)
                                 {
-                                    if (Objx.Offset == LeafNodeObj.Offset && Objx.Size == LeafNodeObj.Size)
+                                    if (childNode.Offset == LeafNodeObj.Offset && childNode.Size == LeafNodeObj.Size)
                                     {
                                         bFound = true;
                                         break;
@@ -560,9 +560,9 @@ namespace PrinoVex.Recovery.Email
                     }
                 }
             }
-            catch (System.Exception Exx)
+            catch (System.Exception ex)
             {
-                m_objLogFile.Fatal("validateDescNode : Exception validating  index ode object; Exception : " + Exx.Message);
+                m_objLogFile.Fatal("validateDescNode : Exception validating  index ode object; Exception : " + ex.Message);
                 return false;
             }
 
@@ -615,9 +615,9 @@ namespace PrinoVex.Recovery.Email
                         }
                         if (!bFound && LeafNodeObjTemp.ChildNodes != null)
                         {
-                            foreach (BTreeDescLeafNode Objx in LeafNodeObjTemp.ChildNodes)
+                            foreach (BTreeDescLeafNode childNode in LeafNodeObjTemp.ChildNodes)
                             {
-                                if (Objx.DescID == LeafNodeObj.DescID && Objx.ListID == LeafNodeObj.ListID && Objx.ParentID == LeafNodeObj.ParentID)
+                                if (childNode.DescID == LeafNodeObj.DescID && childNode.ListID == LeafNodeObj.ListID && childNode.ParentID == LeafNodeObj.ParentID)
                                 {
                                     bFound = true;
                                     break;
@@ -673,7 +673,7 @@ namespace PrinoVex.Recovery.Email
                 {
                     try
                     {
-                        if ((long)((long)m_arrIndexMarkLst[iTest] - 500L) < 0 || ((long)m_arrIndexMarkLst[iTest]) + 16L > m_fileStream.Length)
+                        if ((long)m_arrIndexMarkLst[iTest] - 500L < 0 || ((long)m_arrIndexMarkLst[iTest]) + 16L > m_fileStream.Length)
                             continue;
                         iItemCount = 0;
                         iUnknownValue1 = 0;
@@ -769,9 +769,9 @@ namespace PrinoVex.Recovery.Email
                                 bFound = true;
                             if (!bFound && LeafNodeObjTemp.ChildNodes != null)
                             {
-                                foreach (BTreeIndexLeafNode Objx in LeafNodeObjTemp.ChildNodes)
+                                foreach (BTreeIndexLeafNode childNode in LeafNodeObjTemp.ChildNodes)
                                 {
-                                    if (Objx.Offset == LeafNodeObj.Offset && Objx.Size == LeafNodeObj.Size)
+                                    if (childNode.Offset == LeafNodeObj.Offset && childNode.Size == LeafNodeObj.Size)
                                     {
                                         bFound = true;
                                         break;
@@ -806,7 +806,7 @@ namespace PrinoVex.Recovery.Email
             int iUnknownValue2 = 0;
             int iLevel = 0;
 
-            int iUnknownValue3 = 0;
+            int iNodeCRC = 0;
             
             try
             {
@@ -815,14 +815,14 @@ namespace PrinoVex.Recovery.Email
                 {
                     try
                     {
-                        if ((long)((long)m_arrDescMarkLst[iTest] - 500L) < 0 || (long)((long)m_arrDescMarkLst[iTest] + 12L) > (long)m_fileStream.Length)
+                        if ((long)m_arrDescMarkLst[iTest] - 500L < 0 || (long)m_arrDescMarkLst[iTest] + 12L > m_fileStream.Length)
                             continue;
                         iItemCount = 0;
                         iUnknownValue1 = 0;
                         iUnknownValue2 = 0;
                         iLevel = -1;
 
-                        iUnknownValue3 = 0;
+                        iNodeCRC = 0;
                         m_fileStream.Position = (long)m_arrDescMarkLst[iTest]-4;
                         iItemCount = m_BinaryReader.ReadByte();
                         //Validating Item Count
@@ -841,14 +841,14 @@ namespace PrinoVex.Recovery.Email
                         if (iLevel != 0x00)
                             continue;
                         m_fileStream.Position = (long)m_arrDescMarkLst[iTest]+8;
-                        iUnknownValue3 = m_BinaryReader.ReadInt32();
+                        iNodeCRC = m_BinaryReader.ReadInt32();
 
                         BtreeDescNode DescNodeObj = new BtreeDescNode();
                         m_fileStream.Position = (long)m_arrDescMarkLst[iTest] - 500L;
                         DescNodeObj.FileOffset = m_fileStream.Position;
                         DescNodeObj.Level = iLevel;
                         DescNodeObj.ItemCount = iItemCount;
-                        DescNodeObj.NodeCRC = iUnknownValue3;
+                        DescNodeObj.NodeCRC = iNodeCRC;
                         DescNodeObj.Childs = new ArrayList();
                         DescNodeObj.Data = m_BinaryReader.ReadBytes(512);
 
@@ -918,9 +918,9 @@ namespace PrinoVex.Recovery.Email
                             }
                             if (!bFound && LeafNodeObjTemp.ChildNodes != null)
                             {
-                                foreach (BTreeDescLeafNode Objx in LeafNodeObjTemp.ChildNodes)
+                                foreach (BTreeDescLeafNode childNode in LeafNodeObjTemp.ChildNodes)
                                 {
-                                    if (Objx.DescID == LeafNodeObj.DescID && Objx.ListID == LeafNodeObj.ListID && Objx.ParentID == LeafNodeObj.ParentID)
+                                    if (childNode.DescID == LeafNodeObj.DescID && childNode.ListID == LeafNodeObj.ListID && childNode.ParentID == LeafNodeObj.ParentID)
                                     {
                                         bFound = true;
                                         break;
