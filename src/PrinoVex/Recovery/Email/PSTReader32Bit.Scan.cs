@@ -45,7 +45,7 @@ namespace PrinoVex.Recovery.Email
             {
                 // An out-of-range parent makes the method return before Rows.Add, so the row built
                 // above is thrown away and no recovered number is used up.
-                if (descBaseBlock.ParentID < 290 || descBaseBlock.ParentID > 2097188)
+                if (descBaseBlock.ParentID < MAPI.NID.NID_ROOT_FOLDER || descBaseBlock.ParentID > 2097188)
                     return;
                 if (p_dTblFolders.Columns.Contains("3001"))
                     newFolderRow["3001"] = "Recovered folder " + m_RecoveredFolderCount++;
@@ -61,10 +61,10 @@ namespace PrinoVex.Recovery.Email
                 // The well-known root IDs get a fixed name and parent instead of an orphan number.
                 // The decrement gives back the number taken above, so the next real orphan still
                 // gets consecutive numbering.
-                if (folderID == 290)
+                if (folderID == MAPI.NID.NID_ROOT_FOLDER)
                 {
                     // 290 is its own parent, which makes it the top of the chain.
-                    defaultParent = 290;
+                    defaultParent = (int)MAPI.NID.NID_ROOT_FOLDER;
                     m_OrphanFolderCount--;
                     if (p_dTblFolders.Columns.Contains("3001"))
                         newFolderRow["3001"] = "IPMRoot";
@@ -72,7 +72,7 @@ namespace PrinoVex.Recovery.Email
                 else
                     if (folderID == 8354)
                     {
-                        defaultParent = 290;
+                        defaultParent = (int)MAPI.NID.NID_ROOT_FOLDER;
                         m_OrphanFolderCount--;
 
                         if (p_dTblFolders.Columns.Contains("3001"))
@@ -98,7 +98,7 @@ namespace PrinoVex.Recovery.Email
                                     defaultParent = 8514;
                                 else
                                 {
-                                    defaultParent = 290;
+                                    defaultParent = (int)MAPI.NID.NID_ROOT_FOLDER;
                                     m_OrphanFolderCount--;
                                     if (p_dTblFolders.Columns.Contains("3001"))
                                         newFolderRow["3001"] = "Top of Personal Folders";
@@ -108,7 +108,7 @@ namespace PrinoVex.Recovery.Email
                                 if (m_uniqueDescDictList.TryGetValue(8514L, out descBaseBlock) && descBaseBlock.ParentID == 8354)
                                     defaultParent = 8514;
                                 else
-                                    if (m_uniqueDescDictList.TryGetValue(32802L, out descBaseBlock) && descBaseBlock.ParentID == 290)
+                                    if (m_uniqueDescDictList.TryGetValue(32802L, out descBaseBlock) && descBaseBlock.ParentID == MAPI.NID.NID_ROOT_FOLDER)
                                         defaultParent = 32802;
 
                 // Builds a synthetic descriptor with zero offset and zero IDs, so later lookups by
@@ -144,7 +144,7 @@ namespace PrinoVex.Recovery.Email
             // ref.
             if (p_dTblEmail == null)
                 p_dTblEmail = new DataTable();
-            if (m_uniqueDescDictList.TryGetValue((long)conFID, out conBaseBlock))
+            if (m_uniqueDescDictList.TryGetValue(conFID, out conBaseBlock))
             {
                 if (!readFolderTableContext(conBaseBlock, ref conTableContext))
                     return false;
@@ -177,7 +177,7 @@ namespace PrinoVex.Recovery.Email
 
             if (p_dTblHierarchy == null)
                 p_dTblHierarchy = new DataTable();
-            if (m_uniqueDescDictList.TryGetValue((long)hierFID, out hierBaseBlock))
+            if (m_uniqueDescDictList.TryGetValue(hierFID, out hierBaseBlock))
             {
                 if (!readFolderTableContext(hierBaseBlock, ref hierTableContext))
                     return false;
@@ -222,7 +222,7 @@ namespace PrinoVex.Recovery.Email
             try
             {
                 bool bExists = false;
-                bool bOffsetNotFound = false;
+                bool bChildOffsetFound = false;
                 ulong minID = 0;
                 ulong maxID = 0;
                 ArrayList arrBlockIndexMemberNotFound = new ArrayList();
@@ -240,7 +240,7 @@ namespace PrinoVex.Recovery.Email
                     if (m_genericItemsDictList.ContainsKey(Key))
                     {
                         bExists = false;
-                        bOffsetNotFound = false;
+                        bChildOffsetFound = false;
                         GenericItem blockIndex = m_genericItemsDictList[Key];
                         if (indexBaseBlock.Offset == blockIndex.FileOffset)
                             bExists = true;
@@ -250,14 +250,14 @@ namespace PrinoVex.Recovery.Email
                             {
                                 if (indexBaseBlock.Offset == tempIndex.FileOffset)
                                 {
-                                    bOffsetNotFound = true;
+                                    bChildOffsetFound = true;
                                     break;
                                 }
                             }
 
                             // Add throws on a duplicate key. The exception is caught by the outer
                             // handler, which makes the whole check return false.
-                            if (!bOffsetNotFound)
+                            if (!bChildOffsetFound)
                                 m_genericConflictItemsDictList.Add(Key, blockIndex);
                         }
 
@@ -279,7 +279,7 @@ namespace PrinoVex.Recovery.Email
                         // The first missing ID sets both ends of the range, so the comparisons
                         // below start from a real value and not from 0.
                         if (arrIDNotFound.Count == 1)
-                            minID = (ulong)(maxID = (ulong)(long) indexBaseBlock.Id);
+                            minID = maxID = (ulong)indexBaseBlock.Id;
 
                         if ((ulong)indexBaseBlock.Id < minID)
                             minID = (ulong)indexBaseBlock.Id;
@@ -300,14 +300,14 @@ namespace PrinoVex.Recovery.Email
                         using (StreamWriter objWriter = fInf.CreateText())
                         {
                             objWriter.WriteLine("ID,file offset,ItemType,Size,No of Childs");
-                            foreach (BTreeIndexLeafNode myTempObject in arrBlockIndexMemberNotFound)
+                            foreach (BTreeIndexLeafNode notFoundLeaf in arrBlockIndexMemberNotFound)
                             {
                                 // The header has five columns but each row writes four, so ItemType
                                 // has no value and the following columns move left.
-                                objWriter.WriteLine("{0},{1},{2},{3}", myTempObject.Id, myTempObject.Offset, myTempObject.Size, myTempObject.ChildNodes != null ? myTempObject.ChildNodes.Count : 0);
-                                if (myTempObject.ChildNodes != null)
+                                objWriter.WriteLine("{0},{1},{2},{3}", notFoundLeaf.Id, notFoundLeaf.Offset, notFoundLeaf.Size, notFoundLeaf.ChildNodes != null ? notFoundLeaf.ChildNodes.Count : 0);
+                                if (notFoundLeaf.ChildNodes != null)
                                 {
-                                    foreach (object childNode in myTempObject.ChildNodes)
+                                    foreach (object childNode in notFoundLeaf.ChildNodes)
                                     {
                                         BTreeIndexLeafNode tempBlockIndex = (BTreeIndexLeafNode)childNode;
                                         objWriter.WriteLine("{0},{1},{2},{3}", tempBlockIndex.Id, tempBlockIndex.Offset, tempBlockIndex.Size, tempBlockIndex.ChildNodes != null ? tempBlockIndex.ChildNodes.Count : 0);
@@ -605,7 +605,7 @@ namespace PrinoVex.Recovery.Email
             try
             {
                 SerializeToXml(tempAdvSet, "d:\\list.xml");
-                var myDeSearlizeData = DeserializeFromXml<AdvSettings>("d:\\list.xml");
+                var readBackSettings = DeserializeFromXml<AdvSettings>("d:\\list.xml");
             }
             catch (Exception)
             {
@@ -667,8 +667,8 @@ namespace PrinoVex.Recovery.Email
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void addMissingRootFolder()
         {
-            if (!m_allFolderIDList.Contains(290L))
-                m_allFolderIDList.Add(290L);
+            if (!m_allFolderIDList.Contains(MAPI.NID.NID_ROOT_FOLDER))
+                m_allFolderIDList.Add(MAPI.NID.NID_ROOT_FOLDER);
 
             if (!m_allFolderIDList.Contains(32802L))
                 m_allFolderIDList.Add(32802L);
@@ -767,7 +767,7 @@ namespace PrinoVex.Recovery.Email
             BTreeDescLeafNode nameToIDdescBLearNodeObj;
             // Descriptor 97 holds the name-to-ID mapping. If the main node fails, its children are
             // tried from the last one to the first, and the first success stops the loop.
-            if (m_uniqueDescDictList.TryGetValue(97L, out nameToIDdescBLearNodeObj))
+            if (m_uniqueDescDictList.TryGetValue(MAPI.NID.NID_NAME_TO_ID_MAP, out nameToIDdescBLearNodeObj))
             {
                 if (readNameToIDMapping(ref nameToIDdescBLearNodeObj))
                     m_bNameToIDSuccess = true;
@@ -877,11 +877,9 @@ namespace PrinoVex.Recovery.Email
             }
         }
 
-        #region PR46616
         /// <summary>
         /// Constructor (default)
         /// </summary>
-        #endregion
         [MethodImpl(MethodImplOptions.NoInlining)]
         public PSTReader32Bit()
             : base()
@@ -901,12 +899,10 @@ namespace PrinoVex.Recovery.Email
             PSTReaderManager.m_StopFlag = false;
         }
 
-        #region PR43807
         /// <summary>
         /// Constructor (parameterized)
         /// </summary>
         /// <param name="strFileName">target PST file</param>
-        #endregion
         [MethodImpl(MethodImplOptions.NoInlining)]
         public PSTReader32Bit(string strFileName)
             : base()
@@ -916,7 +912,6 @@ namespace PrinoVex.Recovery.Email
             Open(strFileName, false, false);
         }
 
-        #region PR44332
         /// <summary>
         /// Function to close the open PST file
         /// </summary>
@@ -964,17 +959,11 @@ namespace PrinoVex.Recovery.Email
                 PSTReaderManager.m_dTblHierarchy = new DataTable();
                 PSTReaderManager.m_bThoroughScan = false;
                 PSTReaderManager.m_bRecoverDeletedItems = false;
-                #region PR46068
                 PSTReaderManager.m_uniqueIndexDictList = new Dictionary<long, BTreeIndexLeafNode>();
-                #endregion
-                #region PR46564
                 PSTReaderManager.m_uniqueDescDictList = new Dictionary<long, BTreeDescLeafNode>();
-                #endregion
                 PSTReaderManager.m_genericItemsDictList = new Dictionary<long, GenericItem>();
                 PSTReaderManager.m_genericConflictItemsDictList = new Dictionary<long, GenericItem>();
-                #region 46046
                 PSTReaderManager.m_IDToNameDictList = new Dictionary<int, NameToIDEntry>();
-                #endregion
                 PSTReaderManager.m_dTblMailObj = new DataTable();
                 m_objLogFile.Info("Close: File " + m_StrFileName + " closed successfully");
                 m_StrFileName = string.Empty;
@@ -991,6 +980,5 @@ namespace PrinoVex.Recovery.Email
                 return false;
             }
         }
-        #endregion
     }
 }
