@@ -40,9 +40,9 @@ namespace PrinoVex.Recovery.Email
             BinaryReader s_BinaryReader = null;
 
             //memory data stream for reading block data
-            byte[] m_buffer = null;
-            Stream m_MemStream = null;
-            BinaryReader m_BinaryMReader = null;
+            byte[] blockBuffer = null;
+            Stream blockStream = null;
+            BinaryReader blockReader = null;
 
             try
             {
@@ -73,9 +73,9 @@ namespace PrinoVex.Recovery.Email
                         buffer = null;
                         s_Stream = null;
                         s_BinaryReader = null;
-                        m_buffer = null;
-                        m_MemStream = null;
-                        m_BinaryMReader = null;
+                        blockBuffer = null;
+                        blockStream = null;
+                        blockReader = null;
 
                         m_fileStream.Position = (((long)m_arr7CTabCompMarkLst[count]) - 2);
 
@@ -176,43 +176,43 @@ namespace PrinoVex.Recovery.Email
 
                         // Re-reads the block raw from the file, not from the decoded buffer,
                         // because the trailer at XA_Offset is taken from the on-disk bytes.
-                        m_buffer = m_BinaryReader.ReadBytes(((int)XA_Offset) + 16);
+                        blockBuffer = m_BinaryReader.ReadBytes(((int)XA_Offset) + 16);
 
                         //Unable to read complete block data
-                        if (m_buffer.Length != (XA_Offset + 16))
+                        if (blockBuffer.Length != (XA_Offset + 16))
                         {
                             m_arr7CTabCompMarkLst.RemoveAt(count);
                             continue;
                         }
 
                         //Initialize memory streams
-                        m_MemStream = new MemoryStream(m_buffer);
+                        blockStream = new MemoryStream(blockBuffer);
                         //Check if memory stream has been created sucessfully
-                        if (m_MemStream == null)
+                        if (blockStream == null)
                         {
                             m_arr7CTabCompMarkLst.RemoveAt(count);
                             continue;
                         }
                         //Initialize binary reader
-                        m_BinaryMReader = new BinaryReader(m_MemStream);
+                        blockReader = new BinaryReader(blockStream);
                         //Check if binary reader object has been created successfully
-                        if (m_BinaryMReader == null)
+                        if (blockReader == null)
                         {
                             m_arr7CTabCompMarkLst.RemoveAt(count);
                             continue;
                         }
 
                         // Positon at xAttr 
-                        m_MemStream.Position = XA_Offset;
+                        blockStream.Position = XA_Offset;
 
                         // Real XA offset
-                        XA_No_offset = m_BinaryMReader.ReadInt16();
+                        XA_No_offset = blockReader.ReadInt16();
 
                         // Move to NodeId
-                        m_MemStream.Position = XA_Offset + 8;
+                        blockStream.Position = XA_Offset + 8;
 
                         // NodeId
-                        NodeId = m_BinaryMReader.ReadInt64();
+                        NodeId = blockReader.ReadInt64();
                         #endregion Validate offsets from 7C block header
 
                         // Check Consistency
@@ -322,9 +322,9 @@ namespace PrinoVex.Recovery.Email
             bool isDuplicate = false;
             bool bRejected = false;
 
-            byte[] m_buffer = null;
-            Stream m_stream = null;
-            BinaryReader m_BinaryMReader = null;
+            byte[] blockBuffer = null;
+            Stream blockStream = null;
+            BinaryReader blockReader = null;
             try
             {
                 iMarkerCount = m_arr7CTabNormalMarkLst.Count;
@@ -339,9 +339,9 @@ namespace PrinoVex.Recovery.Email
                     try
                     {
                         #region Validate offsets from 7C block header
-                        m_buffer = null;
-                        m_stream = null;
-                        m_BinaryMReader = null;
+                        blockBuffer = null;
+                        blockStream = null;
+                        blockReader = null;
                         HID_Offset = 0;
                         NID_Offset = 0;
                         Oth_Offset = 0;
@@ -369,34 +369,34 @@ namespace PrinoVex.Recovery.Email
                         // of the file, the window is trimmed to what remains after the marker.
                         f_BufferLen = ((long)m_arr7CTabNormalMarkLst[count] + 8192) < m_fileStream.Length ? 8192 : (m_fileStream.Length - (long)m_arr7CTabNormalMarkLst[count]);
                         //Read block data to memory
-                        m_buffer = m_BinaryReader.ReadBytes((int)f_BufferLen);
+                        blockBuffer = m_BinaryReader.ReadBytes((int)f_BufferLen);
                         //Validate if memory stream data is valid
-                        if (m_buffer.Length != f_BufferLen)
+                        if (blockBuffer.Length != f_BufferLen)
                         {
                             m_arr7CTabNormalMarkLst.RemoveAt(count);
                             continue;
                         }
                         //Initialize memory streams
-                        m_stream = new MemoryStream(m_buffer);
+                        blockStream = new MemoryStream(blockBuffer);
                         //Check if memory stream has been created sucessfully
-                        if (m_stream == null)
+                        if (blockStream == null)
                         {
                             m_arr7CTabNormalMarkLst.RemoveAt(count);
                             continue;
                         }
                         //Initialize binary reader
-                        m_BinaryMReader = new BinaryReader(m_stream);
+                        blockReader = new BinaryReader(blockStream);
                         //Check if binary reader object has been created successfully
-                        if (m_BinaryMReader == null)
+                        if (blockReader == null)
                         {
                             m_arr7CTabNormalMarkLst.RemoveAt(count);
                             continue;
                         }
                         //Start Reading from start
-                        m_stream.Position = 0;
+                        blockStream.Position = 0;
 
                         //Derive HID Offset
-                        HID_Offset = m_BinaryMReader.ReadInt16();
+                        HID_Offset = blockReader.ReadInt16();
 
                         //Offset validation failed
                         if (HID_Offset < 0 || HID_Offset > f_BufferLen - 2 - 6)
@@ -405,11 +405,11 @@ namespace PrinoVex.Recovery.Email
                             continue;
                         }
 
-                        m_stream.Position = HID_Offset;
+                        blockStream.Position = HID_Offset;
 
                         //Get no. of items
                         //(Read Int16 => 2 Bytes)
-                        No_offset = m_BinaryMReader.ReadInt16();
+                        No_offset = blockReader.ReadInt16();
 
                         // Unlike the compressible path, a count of zero passes here. It still
                         // yields 2 entries after the += 2.
@@ -436,9 +436,9 @@ namespace PrinoVex.Recovery.Email
                         }
 
                         // Move to index offset
-                        m_stream.Position = Index_Offset;
+                        blockStream.Position = Index_Offset;
                         // Read Terminator
-                        Oth_Offset = m_BinaryMReader.ReadInt16();
+                        Oth_Offset = blockReader.ReadInt16();
 
                         // |NID_Offset| = |No_offset| * 2 =>
                         // |Index_Offset| - |HID_Offset| = |No_offset| * 2 =>
@@ -461,9 +461,9 @@ namespace PrinoVex.Recovery.Email
                         XA_Offset = (XA_Offset * 64) - 16;
 
                         // Move to block size
-                        m_stream.Position = XA_Offset;
+                        blockStream.Position = XA_Offset;
                         // Real XA offset
-                        XA_No_offset = m_BinaryMReader.ReadInt16();
+                        XA_No_offset = blockReader.ReadInt16();
 
                         // Block size must match the data length
                         if (XA_No_offset != s_BufferLen)
@@ -473,18 +473,18 @@ namespace PrinoVex.Recovery.Email
                         }
 
                         // Move to NodeId
-                        m_stream.Position = XA_Offset + 8;
+                        blockStream.Position = XA_Offset + 8;
 
                         // NodeId
-                        NodeId = m_BinaryMReader.ReadInt64();
+                        NodeId = blockReader.ReadInt64();
                         #endregion Validate offsets from 7C block header
 
                         // Check Consistency
-                        m_stream.Position = HID_Offset + 2;
+                        blockStream.Position = HID_Offset + 2;
                         bRejected = false;
                         for (int index = 0; index < No_offset; index++)
                         {
-                            NID_Offset = m_BinaryMReader.ReadInt16();
+                            NID_Offset = blockReader.ReadInt16();
                             if (NID_Offset < 0 || NID_Offset > HID_Offset)
                             {
                                 bRejected = true;
@@ -882,7 +882,7 @@ namespace PrinoVex.Recovery.Email
             int iColIndex = -1;
             bool[] bIgnoreColumns = null;
             string strTempValue = String.Empty;
-            StreamWriter oCheckFile = null;
+            StreamWriter csvWriter = null;
 
             if (p_dataTableObj == null || p_strDestPath == String.Empty)
             {
@@ -891,8 +891,8 @@ namespace PrinoVex.Recovery.Email
 
             try
             {
-                oCheckFile = new StreamWriter(p_strDestPath);
-                if (oCheckFile == null)
+                csvWriter = new StreamWriter(p_strDestPath);
+                if (csvWriter == null)
                 {
                     return false;
                 }
@@ -902,7 +902,7 @@ namespace PrinoVex.Recovery.Email
                 #region Create Objects & Mark Ignored Columns
                 if (iColCount <= 0)
                 {
-                    oCheckFile.Close();
+                    csvWriter.Close();
                     return true;
                 }
                 //Create array of bool values for validating ignored columns
@@ -924,54 +924,54 @@ namespace PrinoVex.Recovery.Email
                 #endregion Create Objects & Mark Ignored Columns
 
                 #region Write colName to file
-                int iRowIndex = 0;
-                for (iRowIndex = 0; iRowIndex < iColCount; iRowIndex++)
+                int iCol = 0;
+                for (iCol = 0; iCol < iColCount; iCol++)
                 {
                     // The separator depends on the column index, not on the last written column.
                     // If the last column is ignored, a trailing comma can remain.
-                    if (bIgnoreColumns[iRowIndex] == false)
+                    if (bIgnoreColumns[iCol] == false)
                     {
-                        oCheckFile.Write(p_dataTableObj.Columns[iRowIndex]);
-                        if (iRowIndex < iColCount - 1)
+                        csvWriter.Write(p_dataTableObj.Columns[iCol]);
+                        if (iCol < iColCount - 1)
                         {
-                            oCheckFile.Write(",");
+                            csvWriter.Write(",");
                         }
                     }
                 }
                 #endregion Write colName to file
-                oCheckFile.Write(oCheckFile.NewLine);
+                csvWriter.Write(csvWriter.NewLine);
 
                 foreach (DataRow row in p_dataTableObj.Rows)
                 {
                     try
                     {
                         #region Handle Column Iteration
-                        for (iRowIndex = 0; iRowIndex < iColCount; iRowIndex++)
+                        for (iCol = 0; iCol < iColCount; iCol++)
                         {
-                            if (bIgnoreColumns[iRowIndex] == false)
+                            if (bIgnoreColumns[iCol] == false)
                             {
                                 strTempValue = "";
                                 // A DBNull value writes an empty field, but the separator is still
                                 // written, so the columns stay aligned.
-                                if (Convert.IsDBNull(row[iRowIndex]) == false)
+                                if (Convert.IsDBNull(row[iCol]) == false)
                                 {
-                                    strTempValue = row[iRowIndex].ToString();
+                                    strTempValue = row[iCol].ToString();
 
                                     //Remove invalid charactors from row value
                                     removeInvalidCharacters(ref strTempValue);
 
-                                    oCheckFile.Write(strTempValue);
+                                    csvWriter.Write(strTempValue);
                                 }
 
-                                if (iRowIndex < iColCount - 1)
+                                if (iCol < iColCount - 1)
                                 {
-                                    oCheckFile.Write(",");
+                                    csvWriter.Write(",");
                                 }
                             }
                         }
                         #endregion Handle Column Iteration
 
-                        oCheckFile.Write(oCheckFile.NewLine);
+                        csvWriter.Write(csvWriter.NewLine);
                     }
                     catch (Exception ex)
                     {
@@ -989,7 +989,7 @@ namespace PrinoVex.Recovery.Email
                     }
                 }
 
-                oCheckFile.Close();
+                csvWriter.Close();
                 // The final report is always 100, even when the table has no rows.
                 iProCounter = 100;
                 if (ExportProgress != null)
@@ -1001,9 +1001,9 @@ namespace PrinoVex.Recovery.Email
             }
             catch (Exception ex)
             {
-                if (oCheckFile != null)
+                if (csvWriter != null)
                 {
-                    oCheckFile.Close();
+                    csvWriter.Close();
                 }
                 m_objLogFile.Fatal("exportDataTableToCSV: Exception exporting contacts no:" + iCount + "; Exception 2: " + ex.Message);
                 return false;
@@ -1013,7 +1013,7 @@ namespace PrinoVex.Recovery.Email
 
         #region Export Modules
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private bool exportAsVCard(string p_strDestPath, DataTable m_dTblObj)
+        private bool exportAsVCard(string p_strDestPath, DataTable p_dTblObj)
         {
             //Redemption objects
             Redemption.RDOSession oSession = null;
@@ -1024,7 +1024,7 @@ namespace PrinoVex.Recovery.Email
             int iProgCounter = 0;
 
             //Validate if data table object has been initialized
-            if (m_dTblObj == null)
+            if (p_dTblObj == null)
             {
                 return false;
             }
@@ -1092,17 +1092,17 @@ namespace PrinoVex.Recovery.Email
                 iCount = 0;
                 iProgCounter = 0;
                 //Looping on the rows present in the datatable object
-                foreach (DataRow row in m_dTblObj.Rows)
+                foreach (DataRow row in p_dTblObj.Rows)
                 {
                     try
                     {
                         iCount++;
                         // Row numbers passed on start at 1.
                         contactToVCard(ContactsFolder, row, p_strDestPath, iCount);
-                        iProgCounter = iCount * 100 / m_dTblObj.Rows.Count;
+                        iProgCounter = iCount * 100 / p_dTblObj.Rows.Count;
                         if (ExportProgress != null)
                         {
-                            ExportProgress(iProgCounter, m_dTblObj.Rows.Count);
+                            ExportProgress(iProgCounter, p_dTblObj.Rows.Count);
                         }
                     }
                     catch (Exception ex1)
@@ -1117,7 +1117,7 @@ namespace PrinoVex.Recovery.Email
                 iProgCounter = 100;
                 if (ExportProgress != null)
                 {
-                    ExportProgress(iProgCounter, m_dTblObj.Rows.Count);
+                    ExportProgress(iProgCounter, p_dTblObj.Rows.Count);
                 }
                 m_objLogFile.Info("exportAsVCard: contacts eported as VCard successfully");
                 return true;

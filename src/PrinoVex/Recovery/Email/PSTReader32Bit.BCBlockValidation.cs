@@ -342,11 +342,11 @@ namespace PrinoVex.Recovery.Email
             try
             {
                 int i = 0;
-                // The 16-bit counter is the byte index. Its low byte (c3) and high byte (c2) key
+                // The 16-bit counter is the byte index. Its low byte (lowKey) and high byte (highKey) key
                 // each step. Sizes are capped at 8180, so the counter never wraps. For example, at
-                // index 300 (0x012C), c3 = 0x2C and c2 = 0x01.
+                // index 300 (0x012C), lowKey = 0x2C and highKey = 0x01.
                 UInt16 counter = 0;
-                byte bnew, c2, c3;
+                byte bnew, highKey, lowKey;
 
                 counter = 0;
                 if (p_iSize > 0 && p_iSize <= 8180)
@@ -364,28 +364,28 @@ namespace PrinoVex.Recovery.Email
 
                 for (i = 0; i < p_iSize; i++)
                 {
-                    c3 = (byte)(counter & 0xff);
-                    c2 = (byte)((counter & 0xff00) >> 8);
+                    lowKey = (byte)(counter & 0xff);
+                    highKey = (byte)((counter & 0xff00) >> 8);
                     // All additions and subtractions below are on byte values, so they wrap modulo
                     // 256. The steps undo the encoding in reverse order (4, 3, 2, 1), so
                     // reordering them would give different output.
                     bnew = p_byteBuffer[i];
 
                     /// step4
-                    bnew += c3;
+                    bnew += lowKey;
 
                     //step3
                     bnew = m_arrHighEncryption1[bnew];
 
-                    bnew += c2;
+                    bnew += highKey;
                     bnew = m_arrHighEncryption2[bnew];
 
                     //step 2
-                    bnew -= c2;
+                    bnew -= highKey;
                     bnew = m_arrCompressibleEncryption[bnew];
 
                     //step 1
-                    bnew -= c3;
+                    bnew -= lowKey;
 
                     p_byteBuffer[i] = bnew;
 
@@ -418,7 +418,7 @@ namespace PrinoVex.Recovery.Email
         /// </summary>
         private bool validateCompressibleBC()
         {
-            int NoOfRecords = 0, offset_item = 0, offset_ref = 0, value_ref = 0, Changes = 0, minvalid = 0;
+            int NoOfRecords = 0, offset_item = 0, offset_ref = 0, value_ref = 0, blockSize = 0, minvalid = 0;
             long a = 0, b = 0, c = 0, d = 0;
             int i = 0, validcount = 0, totalcount = 0;
             long localpos = 0;
@@ -481,7 +481,7 @@ namespace PrinoVex.Recovery.Email
                         //Clear the variables. Start from the begining.
                         offset_item = 0;
                         offset_ref = 0;
-                        Changes = 0;
+                        blockSize = 0;
                         minvalid = 0;
 
                         a = 0;
@@ -584,7 +584,7 @@ namespace PrinoVex.Recovery.Email
 
                         // Layout one puts a 16-bit size at d and a 64-bit id at d + 8.
                         BCS1.Position = d;
-                        Changes = BCR1.ReadInt16();
+                        blockSize = BCR1.ReadInt16();
 
                         BCS1.Position = d + 8;
                         b = BCR1.ReadInt64();
@@ -592,16 +592,16 @@ namespace PrinoVex.Recovery.Email
                         // If layout one gives zero or a size other than c, layout two is tried. It
                         // puts the size at d + 4 and a 32-bit id at d + 8. The candidate is kept
                         // only if one of the two layouts reports a size equal to c.
-                        if (Changes == 0 || Changes != c)
+                        if (blockSize == 0 || blockSize != c)
                         {
                             BCS1.Position = d + 4;
-                            Changes = BCR1.ReadInt16();
+                            blockSize = BCR1.ReadInt16();
 
                             BCS1.Position = d + 8;
                             b = BCR1.ReadInt32();
                         }
 
-                        if (Changes != c)
+                        if (blockSize != c)
                         {
                             m_arrBCTabCompMarkLst.RemoveAt(j);
                             continue;
@@ -639,16 +639,16 @@ namespace PrinoVex.Recovery.Email
                         newChildNode.FileOffset = (long)m_arrBCTabCompMarkLst[j] - 2;
                         newChildNode.Id = b;
                         newChildNode.itemType = BlockType.BCCompType;
-                        newChildNode.size = Changes;
+                        newChildNode.size = blockSize;
 
-                        GenericItem gen;
+                        GenericItem objTmpGenericItem;
 
-                        if (m_genericItemsDictList.TryGetValue(b, out gen) == true)
+                        if (m_genericItemsDictList.TryGetValue(b, out objTmpGenericItem) == true)
                         {
-                            bool nodeExists = gen.FileOffset == newChildNode.FileOffset && gen.size == newChildNode.size;
-                            if (gen.ChildNodes != null)
+                            bool nodeExists = objTmpGenericItem.FileOffset == newChildNode.FileOffset && objTmpGenericItem.size == newChildNode.size;
+                            if (objTmpGenericItem.ChildNodes != null)
                             {
-                                foreach (GenericItem g in gen.ChildNodes)
+                                foreach (GenericItem g in objTmpGenericItem.ChildNodes)
                                 {
                                     if (g.FileOffset == newChildNode.FileOffset && g.size == newChildNode.size)
                                     {
@@ -660,11 +660,11 @@ namespace PrinoVex.Recovery.Email
 
                             if (nodeExists == false)
                             {
-                                if (gen.ChildNodes == null)
+                                if (objTmpGenericItem.ChildNodes == null)
                                 {
-                                    gen.ChildNodes = new ArrayList();
+                                    objTmpGenericItem.ChildNodes = new ArrayList();
                                 }
-                                gen.ChildNodes.Add(newChildNode);
+                                objTmpGenericItem.ChildNodes.Add(newChildNode);
                             }
                         }
                         else
@@ -697,7 +697,7 @@ namespace PrinoVex.Recovery.Email
         /// </summary>
         private bool validateNormalBC()
         {
-            int nTypeId = 0, NoOfRecords = 0, offset_item = 0, value_ref = 0, Changes = 0, minvalid = 0;
+            int nTypeId = 0, NoOfRecords = 0, offset_item = 0, value_ref = 0, blockSize = 0, minvalid = 0;
             long a = 0, b = 0, c = 0, d = 0;
             int i = 0, validcount=0, totalcount=0 ;
 
@@ -726,7 +726,7 @@ namespace PrinoVex.Recovery.Email
 
                         offset_item = 0;
                         nTypeId = 0;
-                        Changes = 0;
+                        blockSize = 0;
                         minvalid = 0;
 
                         a = 0;
@@ -831,9 +831,9 @@ namespace PrinoVex.Recovery.Email
                         d = (a * 64) - 16;
 
                         BCS.Position = d;
-                        Changes = BCR.ReadInt16();
+                        blockSize = BCR.ReadInt16();
                         // The 16-bit size in the trailer must equal c, or the block is rejected.
-                        if (Changes != c)
+                        if (blockSize != c)
                         {
                             m_arrBCTabNormalMarkLst.RemoveAt(j);
                             continue;
@@ -876,18 +876,18 @@ namespace PrinoVex.Recovery.Email
                         newChildNode.FileOffset = (long)m_arrBCTabNormalMarkLst[j] - 2;
                         newChildNode.Id = b;
                         newChildNode.itemType = BlockType.BCNorType;
-                        newChildNode.size = Changes;
+                        newChildNode.size = blockSize;
 
-                        GenericItem gen;
+                        GenericItem objTmpGenericItem;
 
                         // The first block seen for an id is stored in the dictionary. Later blocks
                         // with the same id are appended to its ChildNodes.
-                        if (m_genericItemsDictList.TryGetValue(b, out gen) == true)
+                        if (m_genericItemsDictList.TryGetValue(b, out objTmpGenericItem) == true)
                         {
-                            bool nodeExists = gen.FileOffset == newChildNode.FileOffset && gen.size == newChildNode.size;
-                            if (gen.ChildNodes != null)
+                            bool nodeExists = objTmpGenericItem.FileOffset == newChildNode.FileOffset && objTmpGenericItem.size == newChildNode.size;
+                            if (objTmpGenericItem.ChildNodes != null)
                             {
-                                foreach (GenericItem g in gen.ChildNodes)
+                                foreach (GenericItem g in objTmpGenericItem.ChildNodes)
                                 {
                                     if (g.FileOffset == newChildNode.FileOffset && g.size == newChildNode.size)
                                     {
@@ -899,11 +899,11 @@ namespace PrinoVex.Recovery.Email
 
                             if (nodeExists == false)
                             {
-                                if (gen.ChildNodes == null)
+                                if (objTmpGenericItem.ChildNodes == null)
                                 {
-                                    gen.ChildNodes = new ArrayList();
+                                    objTmpGenericItem.ChildNodes = new ArrayList();
                                 }
-                                gen.ChildNodes.Add(newChildNode);
+                                objTmpGenericItem.ChildNodes.Add(newChildNode);
                             }
                         }
                         else

@@ -18,12 +18,12 @@ namespace PrinoVex.Recovery.Email
         {
 
             int itemCount = 0;
-            int rsvlOffset = 0;
+            int maxItemCount = 0;
             int allocationTableOffset = 0;
             int l = 0;
             int nodeCRC = 0;
-            int rsvlSz = 0;
-            int ahololdlevel = 0;
+            int padding = 0;
+            int level = 0;
             int i = 0;
             int threadCur = 0;
 
@@ -63,10 +63,10 @@ namespace PrinoVex.Recovery.Email
                             continue;
                         }
                         itemCount = 0;
-                        rsvlOffset = 0;
+                        maxItemCount = 0;
                         allocationTableOffset = 0;
-                        ahololdlevel = -1;
-                        rsvlSz = 0;
+                        level = -1;
+                        padding = 0;
                         nodeCRC = 0;
                         // The header fields sit 8 bytes before the marker. They are read in order:
                         // entry count, two fixed offsets, level, and a 4-byte field. The reads are
@@ -80,8 +80,8 @@ namespace PrinoVex.Recovery.Email
                             m_arrIndexMarkLst.RemoveAt(i);
                             continue;
                         }
-                        rsvlOffset = objBinReader.ReadByte();
-                        if (rsvlOffset != 0x14)
+                        maxItemCount = objBinReader.ReadByte();
+                        if (maxItemCount != 0x14)
                         {
                             m_arrIndexMarkLst.RemoveAt(i);
                             continue;
@@ -92,17 +92,17 @@ namespace PrinoVex.Recovery.Email
                             m_arrIndexMarkLst.RemoveAt(i);
                             continue;
                         }
-                        ahololdlevel = objBinReader.ReadByte();
+                        level = objBinReader.ReadByte();
                         // Only level 0 is accepted, so only leaf index nodes are kept and passed
                         // to readIndexLeafNode.
-                        if (ahololdlevel != 0x00)
+                        if (level != 0x00)
                         {
                             m_arrIndexMarkLst.RemoveAt(i);
                             continue;
                         }
-                        rsvlSz = objBinReader.ReadInt32();
+                        padding = objBinReader.ReadInt32();
 
-                         if (rsvlSz != 0x00)
+                         if (padding != 0x00)
                         {
                             m_arrIndexMarkLst.RemoveAt(i);
                              continue;
@@ -112,24 +112,24 @@ namespace PrinoVex.Recovery.Email
                         // CRC.
                         objFileStream.Position = (long)m_arrIndexMarkLst[i] + 0x04;
                         nodeCRC = objBinReader.ReadInt32();
-                        BTreeIndexNode auoiref = new BTreeIndexNode();
+                        BTreeIndexNode indexNode = new BTreeIndexNode();
 
                         // The node begins 0x1F0 (496) bytes before the marker. Its 512 bytes are
                         // buffered first, then the stream is rewound to the node start because
                         // readIndexLeafNode reads from the stream position.
                         objFileStream.Position = (long)m_arrIndexMarkLst[i] - 0x1F0;
-                        auoiref.FileOffset = objFileStream.Position;
-                        auoiref.Level = ahololdlevel;
-                        auoiref.ItemCount = itemCount;
-                        auoiref.NodeCRC = nodeCRC;
-                        auoiref.Childs = new ArrayList();
+                        indexNode.FileOffset = objFileStream.Position;
+                        indexNode.Level = level;
+                        indexNode.ItemCount = itemCount;
+                        indexNode.NodeCRC = nodeCRC;
+                        indexNode.Childs = new ArrayList();
 
                         // ReadBytes returns fewer bytes if the file ends early. The range check
                         // above only guarantees 16 bytes past the marker, so Data can be shorter
                         // than 512 bytes.
-                        auoiref.Data = objBinReader.ReadBytes((int)512);
+                        indexNode.Data = objBinReader.ReadBytes(512);
                         objFileStream.Position = (long)m_arrIndexMarkLst[i] - 0x1F0;
-                        readIndexLeafNode(m_uniqueIndexDictList, auoiref, objBinReader, objFileStream);
+                        readIndexLeafNode(m_uniqueIndexDictList, indexNode, objBinReader, objFileStream);
                     }
                     catch (Exception)
                     {
@@ -188,12 +188,12 @@ namespace PrinoVex.Recovery.Email
         {
 
             int itemCount = 0;
-            int rsvlOffset = 0;
+            int maxItemCount = 0;
             int allocationTableOffset = 0;
             int l = 0;
             int nodeCRC = 0;
-            int rsvlSz = 0;
-            int ahololdlevel = 0;
+            int padding = 0;
+            int level = 0;
             int i = 0;
              
             try
@@ -212,10 +212,10 @@ namespace PrinoVex.Recovery.Email
                             continue;
                         }
                         itemCount = 0;
-                        rsvlOffset = 0;
+                        maxItemCount = 0;
                         allocationTableOffset = 0;
-                        ahololdlevel = -1;
-                        rsvlSz = 0;
+                        level = -1;
+                        padding = 0;
                         nodeCRC = 0;
 
 
@@ -226,8 +226,8 @@ namespace PrinoVex.Recovery.Email
                             m_arrIndexMarkLst.RemoveAt(i);
                             continue;
                         }
-                        rsvlOffset = m_BinaryReader.ReadByte();
-                        if (rsvlOffset != 0x14)
+                        maxItemCount = m_BinaryReader.ReadByte();
+                        if (maxItemCount != 0x14)
                         {
                             m_arrIndexMarkLst.RemoveAt(i);
                             continue;
@@ -238,15 +238,15 @@ namespace PrinoVex.Recovery.Email
                             m_arrIndexMarkLst.RemoveAt(i);
                             continue;
                         }
-                        ahololdlevel = m_BinaryReader.ReadByte();
-                        if (ahololdlevel != 0x00)
+                        level = m_BinaryReader.ReadByte();
+                        if (level != 0x00)
                         {
                             m_arrIndexMarkLst.RemoveAt(i);
                             continue;
                         }
-                        rsvlSz = m_BinaryReader.ReadInt32();
+                        padding = m_BinaryReader.ReadInt32();
 
-                        if (rsvlSz != 0x00)
+                        if (padding != 0x00)
                         {
                             m_arrIndexMarkLst.RemoveAt(i);
                             continue;
@@ -254,18 +254,18 @@ namespace PrinoVex.Recovery.Email
 
                         m_fileStream.Position = (long)m_arrIndexMarkLst[i] + 0x04;
                         nodeCRC = m_BinaryReader.ReadInt32();
-                        BTreeIndexNode auoiref = new BTreeIndexNode();
+                        BTreeIndexNode indexNode = new BTreeIndexNode();
 
                         m_fileStream.Position = (long)m_arrIndexMarkLst[i] - 0x1F0;
-                        auoiref.FileOffset = m_fileStream.Position;
-                        auoiref.Level = ahololdlevel;
-                        auoiref.ItemCount = itemCount;
-                        auoiref.NodeCRC = nodeCRC;
-                        auoiref.Childs = new ArrayList();
+                        indexNode.FileOffset = m_fileStream.Position;
+                        indexNode.Level = level;
+                        indexNode.ItemCount = itemCount;
+                        indexNode.NodeCRC = nodeCRC;
+                        indexNode.Childs = new ArrayList();
                       
-                        auoiref.Data = m_BinaryReader.ReadBytes((int)512);
+                        indexNode.Data = m_BinaryReader.ReadBytes(512);
                         m_fileStream.Position = (long)m_arrIndexMarkLst[i] - 0x1F0;
-                        readIndexLeafNode(m_uniqueIndexDictList, auoiref, m_BinaryReader, m_fileStream);
+                        readIndexLeafNode(m_uniqueIndexDictList, indexNode, m_BinaryReader, m_fileStream);
                     }
                     catch (Exception )
                     {
@@ -482,7 +482,7 @@ namespace PrinoVex.Recovery.Email
                             continue;
                         }
 
-                        segmentOffset = (newSLBlockLen);
+                        segmentOffset = newSLBlockLen;
                         // The block size plus a 16-byte trailer is rounded up to whole 64-byte
                         // units. For example, 2 SI entries give 8 + 2*16 = 40 bytes, 40 + 16 = 56,
                         // which rounds up to one unit, so allocSize is 64 - 16 = 48 and the
@@ -521,10 +521,10 @@ namespace PrinoVex.Recovery.Email
                             bool Found = Item.FileOffset == newItem.FileOffset && Item.size == newItem.size;
                             if(Item.ChildNodes != null)
                             {
-                                foreach (GenericItem isCrc64Exists in Item.ChildNodes)
+                                foreach (GenericItem aux in Item.ChildNodes)
                                 {
-                                    if (isCrc64Exists.FileOffset == newItem.FileOffset &&
-                                        isCrc64Exists.size == newItem.size)
+                                    if (aux.FileOffset == newItem.FileOffset &&
+                                        aux.size == newItem.size)
                                     {
                                         Found = true;
                                         break;
@@ -686,7 +686,7 @@ namespace PrinoVex.Recovery.Email
                             continue;
                         }
 
-                        segmentOffset = (newSLBlockLen);
+                        segmentOffset = newSLBlockLen;
                         // Same 64-byte rounding as in the SI check, with 24-byte entries. For
                         // example, 1 entry gives 8 + 24 = 32, 32 + 16 = 48, which rounds up to one
                         // unit, so the trailer is at 48. 3 entries give 8 + 72 = 80, 80 + 16 = 96,
@@ -716,10 +716,10 @@ namespace PrinoVex.Recovery.Email
                             bool Found = Item.FileOffset == newItem.FileOffset && Item.size == newItem.size;
                             if(Item.ChildNodes != null)
                             {
-                                foreach (GenericItem isCrc64Exists in Item.ChildNodes)
+                                foreach (GenericItem aux in Item.ChildNodes)
                                 {
-                                    if (isCrc64Exists.FileOffset == newItem.FileOffset &&
-                                        isCrc64Exists.size == newItem.size)
+                                    if (aux.FileOffset == newItem.FileOffset &&
+                                        aux.size == newItem.size)
                                     {
                                         Found = true;
                                         break;
@@ -871,7 +871,7 @@ namespace PrinoVex.Recovery.Email
                             continue;
                         }
 
-                        segmentOffset = (xxItemSize);
+                        segmentOffset = xxItemSize;
                         // Same 64-byte rounding with 8-byte entries. For example, 2 entries give 8
                         // + 16 = 24, 24 + 16 = 40, which rounds up to one unit, so the trailer is
                         // at 48. 7 entries give 64, 64 + 16 = 80, which rounds up to two units, so
@@ -901,10 +901,10 @@ namespace PrinoVex.Recovery.Email
                             bool Found = Item.FileOffset == newItem.FileOffset && Item.size == newItem.size;
                             if(Item.ChildNodes != null)
                             {
-                                foreach (GenericItem isCrc64Exists in Item.ChildNodes)
+                                foreach (GenericItem aux in Item.ChildNodes)
                                 {
-                                    if (isCrc64Exists.FileOffset == newItem.FileOffset &&
-                                        isCrc64Exists.size == newItem.size)
+                                    if (aux.FileOffset == newItem.FileOffset &&
+                                        aux.size == newItem.size)
                                     {
                                         Found = true;
                                         break;
@@ -1055,7 +1055,7 @@ namespace PrinoVex.Recovery.Email
                             continue;
                         }
 
-                        segmentOffset = (xxItemSize);
+                        segmentOffset = xxItemSize;
                         // Same 64-byte rounding as the XX check. The expected length here also
                         // uses 8 bytes per entry, although the count bound above divides the
                         // window by 4.
@@ -1084,10 +1084,10 @@ namespace PrinoVex.Recovery.Email
                             bool Found = Item.FileOffset == newItem.FileOffset && Item.size == newItem.size;
                             if (Item.ChildNodes != null)
                             {
-                                foreach (GenericItem isCrc64Exists in Item.ChildNodes)
+                                foreach (GenericItem aux in Item.ChildNodes)
                                 {
-                                    if (isCrc64Exists.FileOffset == newItem.FileOffset &&
-                                        isCrc64Exists.size == newItem.size)
+                                    if (aux.FileOffset == newItem.FileOffset &&
+                                        aux.size == newItem.size)
                                     {
                                         Found = true;
                                         break;

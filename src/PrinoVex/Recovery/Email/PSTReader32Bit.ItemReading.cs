@@ -52,7 +52,7 @@ namespace PrinoVex.Recovery.Email
                             }
                             else if (data.RefType == 0x0003)
                             {
-                                iDataInt = (int)BitConverter.ToInt32(data.Data, 0);
+                                iDataInt = BitConverter.ToInt32(data.Data, 0);
                                 dr[sTempColName] = iDataInt.ToString();
                             }
                             else if (data.RefType == 0x0004)
@@ -77,7 +77,7 @@ namespace PrinoVex.Recovery.Email
                             }
                             else if (data.RefType == 0x000A)
                             {
-                                iDataInt = (int)BitConverter.ToInt32(data.Data, 0);
+                                iDataInt = BitConverter.ToInt32(data.Data, 0);
                                 dr[sTempColName] = iDataInt.ToString();
                             }
                             else if (data.RefType == 0x000B)
@@ -173,7 +173,7 @@ namespace PrinoVex.Recovery.Email
                     {
                         if (tempNIDEntry.iValue != -1)
                         {
-                            iID = (int)tempNIDEntry.iValue;
+                            iID = tempNIDEntry.iValue;
                         }
                         else
                         {
@@ -224,7 +224,7 @@ namespace PrinoVex.Recovery.Email
                 sTempColName = f_itemData.ItemType.ToString("x");
                 try
                 {
-                    if (f_itemData.RefType != 0x0102)
+                    if (f_itemData.RefType != (short)PropertyType.PT_BINARY)
                     {
                         if (f_DataRowObj.Table.Columns.IndexOf(sTempColName) == -1)
                         {
@@ -240,7 +240,7 @@ namespace PrinoVex.Recovery.Email
                         }
 
                     }
-                    else if (f_itemData.RefType == 0x0102)
+                    else if (f_itemData.RefType == (short)PropertyType.PT_BINARY)
                     {
                         if (f_DataRowObj.Table.Columns.IndexOf(sTempColName) == -1)
                         {
@@ -278,7 +278,7 @@ namespace PrinoVex.Recovery.Email
             System.IO.Stream rdStreamGuids = null, rdStreamNames = null;
             System.IO.BinaryReader brGuid = null, brName = null;
             int iGuidCnt = 0, iNameCnt = 0;
-            int iDataCounter = 0, iMapDataCnt = 0, iNameMapLen = 0;
+            int iMailItemType = 0, iEncryption = 0, iNameMapLen = 0;
             long descID = 0, listID = 0;
 
             object tempObj = new object();
@@ -292,11 +292,11 @@ namespace PrinoVex.Recovery.Email
 
             if (descID > 0 && m_uniqueIndexDictList.TryGetValue(descID, out IDesc) && (IDesc.Offset + IDesc.Size) <= m_fileStream.Length)
             {
-                if (!readDescBlock(ref iDataCounter, ref iMapDataCnt, ref IDesc, ref contTblobj))
+                if (!readDescBlock(ref iMailItemType, ref iEncryption, ref IDesc, ref contTblobj))
                 {
                     return false;
                 }
-                contTblobj.EnryptionType = iMapDataCnt;
+                contTblobj.EnryptionType = iEncryption;
             }
             else
             {
@@ -307,7 +307,7 @@ namespace PrinoVex.Recovery.Email
             if (listID > 0 && m_uniqueIndexDictList.TryGetValue(listID, out IList) && (IList.Offset + IList.Size) <= m_fileStream.Length)
             {
                 contTblobj.ListDNodesItemsData = new Dictionary<long, MessageItem.ListDNodeItem>();
-                if (!readListBlock(ref iMapDataCnt, ref IList, ref contTblobj))
+                if (!readListBlock(ref iEncryption, ref IList, ref contTblobj))
                 {
                     return false;
                 }
@@ -386,7 +386,7 @@ namespace PrinoVex.Recovery.Email
                     }
                     else
                     {
-                        nameIdEntry.iValue = (int)nameIdEntry.iExtended;
+                        nameIdEntry.iValue = nameIdEntry.iExtended;
                     }
 
                     m_IDToNameDictList[nameIdEntry.iMap] = nameIdEntry;
@@ -691,7 +691,6 @@ namespace PrinoVex.Recovery.Email
                             MessageItem attDNode = leafDNode.ContDNode;
 
                             string sType = string.Empty;
-                            _ = string.Empty;
                             object tempObj = new object();
 
                             System.Data.DataRow dr = dtTemp.NewRow();
@@ -711,15 +710,14 @@ namespace PrinoVex.Recovery.Email
                                 try
                                 {
                                     sType = string.Empty;
-                                    _ = string.Empty;
                                     itemData = (MessageItem.listdata)sData_Item;
 
                                     sTempColName = itemData.ItemType.ToString("x4") + "," + itemData.RefType.ToString("x4");
-                                    if (dtTemp.Columns.IndexOf(sTempColName) == -1 && itemData.RefType != 0x0102)
+                                    if (dtTemp.Columns.IndexOf(sTempColName) == -1 && itemData.RefType != (short)PropertyType.PT_BINARY)
                                     {
                                         dtTemp.Columns.Add(sTempColName, typeof(string));
                                     }
-                                    else if (dtTemp.Columns.IndexOf(sTempColName) == -1 && itemData.RefType == 0x0102)
+                                    else if (dtTemp.Columns.IndexOf(sTempColName) == -1 && itemData.RefType == (short)PropertyType.PT_BINARY)
                                     {
                                         dtTemp.Columns.Add(sTempColName, typeof(byte[]));
                                     }
@@ -728,7 +726,7 @@ namespace PrinoVex.Recovery.Email
                                     if (dtTemp.Columns.IndexOf(sTempColName) != -1)
                                     {
 
-                                        if (itemData.RefType == 0x0102)
+                                        if (itemData.RefType == (short)PropertyType.PT_BINARY)
                                         {
                                             int iListId = itemData.RefValue;
                                             MessageItem.ListDNodeItem tempDnode;
@@ -787,12 +785,12 @@ namespace PrinoVex.Recovery.Email
         {
             BTreeIndexLeafNode Idescnode, Ilistnode;
             MessageItem contTblObj = new MessageItem();
-            int iDataCounter = 0;
+            int iMailItemType = 0;
 
 
             if (childNode.DescID > 0 && m_uniqueIndexDictList.TryGetValue(childNode.DescID, out Idescnode))
             {
-                if (!readDescBlock(ref iDataCounter, ref iEncryptionType, ref Idescnode, ref contTblObj))
+                if (!readDescBlock(ref iMailItemType, ref iEncryptionType, ref Idescnode, ref contTblObj))
                 {
                     return false;
                 }
@@ -826,7 +824,7 @@ namespace PrinoVex.Recovery.Email
             UInt32 size = 0;
             UInt32 sizeTotal = 0;
 
-            long itemOffset = 0;
+            long blockID = 0;
             int iCtr2 = 0, iEncryptin = 0;
             int iLen = 0;
 
@@ -856,11 +854,11 @@ namespace PrinoVex.Recovery.Email
 
                         for (iCtr = 0; iCtr < iPagesCnt && ((m_fileStream.Position + 4) <= m_fileStream.Length); iCtr++)
                         {
-                            itemOffset = 0;
+                            blockID = 0;
                             IDescNode = new BTreeIndexLeafNode();
-                            itemOffset = m_BinaryReader.ReadInt32();
-                            itemOffset = itemOffset & 0xfffffffe; //to make ID even
-                            if (itemOffset > 0 && m_uniqueIndexDictList.TryGetValue(itemOffset, out IDescNode))
+                            blockID = m_BinaryReader.ReadInt32();
+                            blockID = blockID & 0xfffffffe; //to make ID even
+                            if (blockID > 0 && m_uniqueIndexDictList.TryGetValue(blockID, out IDescNode))
                             {
                                 recheckList.Add(IDescNode);
                             }
@@ -905,11 +903,11 @@ namespace PrinoVex.Recovery.Email
                                 m_fileStream.Seek(IDescNodeNext.Offset + 8, SeekOrigin.Begin);
                                 for (iCtr = 0; iCtr < iPagesCnt && ((m_fileStream.Position + 4) <= m_fileStream.Length); iCtr++)
                                 {
-                                    itemOffset = 0;
+                                    blockID = 0;
                                     IDescNode = new BTreeIndexLeafNode();
-                                    itemOffset = m_BinaryReader.ReadInt32();
-                                    itemOffset = itemOffset & 0xfffffffe;
-                                    if (itemOffset > 0 && m_uniqueIndexDictList.TryGetValue(itemOffset, out IDescNode))
+                                    blockID = m_BinaryReader.ReadInt32();
+                                    blockID = blockID & 0xfffffffe;
+                                    if (blockID > 0 && m_uniqueIndexDictList.TryGetValue(blockID, out IDescNode))
                                     {
                                         tempList.Add(IDescNode);
                                     }
@@ -1000,7 +998,7 @@ namespace PrinoVex.Recovery.Email
         private bool readFolderTableContext(BTreeDescLeafNode p_TableNodeObj, ref System.Data.DataTable p_dataTable)
         {
             BTreeIndexLeafNode IDesc, IList;
-            int iDataCounter = 0, iEncrypted = 0;
+            int iMailItemType = 0, iEncrypted = 0;
             long descID = 0, listID = 0;
             string sType = string.Empty;
 
@@ -1013,14 +1011,14 @@ namespace PrinoVex.Recovery.Email
             {
 
 
-                iDataCounter = 0;
+                iMailItemType = 0;
                 descID = p_TableNodeObj.DescID;
                 listID = p_TableNodeObj.ListID;
                 MessageItem contTblobj = new MessageItem();
 
                 if (descID > 0 && m_uniqueIndexDictList.TryGetValue(descID, out IDesc) && (IDesc.Offset + IDesc.Size) <= m_fileStream.Length)
                 {
-                    if (!readDescBlock(ref iDataCounter, ref iEncrypted, ref IDesc, ref contTblobj))
+                    if (!readDescBlock(ref iMailItemType, ref iEncrypted, ref IDesc, ref contTblobj))
                     {
                         return false;
                     }

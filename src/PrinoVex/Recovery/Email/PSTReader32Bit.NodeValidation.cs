@@ -166,7 +166,7 @@ using System.Runtime.CompilerServices;
             int l_iOldThreadPV = 0;
             int l_nProgress = 0;
             threadParam l_paramData = (threadParam)param;
-			FileStream l_fstream = (FileStream)l_paramData.fstream;
+			FileStream l_fstream = l_paramData.fstream;
 			BinaryReader l_binReader = new BinaryReader(l_fstream);
 
             try
@@ -282,7 +282,7 @@ using System.Runtime.CompilerServices;
                         {
                             m_iThreadProgressBar += (l_nProgress - l_iOldThreadPV);
                             if (ItemFound != null)
-                                ItemFound((Int32)m_iThreadProgressBar, 0);
+                                ItemFound(m_iThreadProgressBar, 0);
                         }
                         l_iOldThreadPV = l_nProgress;
                     }
@@ -309,25 +309,25 @@ using System.Runtime.CompilerServices;
                     l_iTempID = ((Int32)(m_DescItem.Key & 0x1F));
                     switch (l_iTempID)
                     {
-                        case 2:
+                        case (int)MAPI.NodeIDTypes.NID_TYPE_NORMAL_FOLDER:
                             if (!Folders.ContainsKey(m_DescItem.Key))
                             {
                                 m_allFolderIDList.Add(m_DescItem.Key);
                                 Folders.Add(m_DescItem.Key, m_DescItem.Key);
                                 // Parent IDs in the range [290, 2097188) are remembered. A folder
                                 // can then be recovered even when its own descriptor was lost.
-                                if (m_DescItem.Value.ParentID >= 290 && m_DescItem.Value.ParentID < 2097188 && !Parents.ContainsKey(m_DescItem.Value.ParentID) && !Folders.ContainsKey(m_DescItem.Value.ParentID))
+                                if (m_DescItem.Value.ParentID >= MAPI.NID.NID_ROOT_FOLDER && m_DescItem.Value.ParentID < 2097188 && !Parents.ContainsKey(m_DescItem.Value.ParentID) && !Folders.ContainsKey(m_DescItem.Value.ParentID))
                                     Parents.Add(m_DescItem.Value.ParentID, m_DescItem.Value.ParentID);
                             }
                             break;
-                        case 4:
+                        case (int)MAPI.NodeIDTypes.NID_TYPE_NORMAL_MESSAGE:
                             if (!Messages.ContainsKey(m_DescItem.Key))
                             {
                                 m_allMessageList.Add(m_DescItem.Key);
                                 Messages.Add(m_DescItem.Key, m_DescItem.Key);
                                 // Unlike the folder case, Folders is not checked here. Parents
                                 // already known as folders are filtered in the pass below.
-                                if (m_DescItem.Value.ParentID >= 290 && m_DescItem.Value.ParentID < 2097188 && !Parents.ContainsKey(m_DescItem.Value.ParentID))
+                                if (m_DescItem.Value.ParentID >= MAPI.NID.NID_ROOT_FOLDER && m_DescItem.Value.ParentID < 2097188 && !Parents.ContainsKey(m_DescItem.Value.ParentID))
                                     Parents.Add(m_DescItem.Value.ParentID, m_DescItem.Value.ParentID);
                             }
                             break;
@@ -353,7 +353,7 @@ using System.Runtime.CompilerServices;
                     // the scan.
                     m_iThreadProgressBar = m_iThreadProgressBar + 2;
                     if (ItemFound != null)
-                        ItemFound((Int32)m_iThreadProgressBar, 0);
+                        ItemFound(m_iThreadProgressBar, 0);
                 }
 
                 Folders.Clear();
@@ -387,7 +387,7 @@ using System.Runtime.CompilerServices;
             int l_iOldThreadPV = 0;
             int l_nProgress = 0;
             threadParam l_paramData = (threadParam)param;
-            FileStream l_fstream = (FileStream)l_paramData.fstream;
+            FileStream l_fstream = l_paramData.fstream;
             BinaryReader l_binReader = new BinaryReader(l_fstream);
 
             try
@@ -490,7 +490,7 @@ using System.Runtime.CompilerServices;
                         lock (this)
                         {
                             m_iThreadProgressBar=m_iThreadProgressBar+(l_nProgress - l_iOldThreadPV);
-                            if(ItemFound != null)ItemFound((Int32)m_iThreadProgressBar, 0);
+                            if(ItemFound != null)ItemFound(m_iThreadProgressBar, 0);
                         }
                         l_iOldThreadPV = l_nProgress;
                     }
@@ -513,21 +513,21 @@ using System.Runtime.CompilerServices;
                     l_iTempID = ((Int32)(m_DescItem.Key & 0x1F));
                     switch (l_iTempID)
                     {
-                        case 2:
+                        case (int)MAPI.NodeIDTypes.NID_TYPE_NORMAL_FOLDER:
                             if (!Folders.ContainsKey(m_DescItem.Key))
                             {
                                 m_allFolderIDList.Add(m_DescItem.Key);
                                 Folders.Add(m_DescItem.Key, m_DescItem.Key);
-                                if (m_DescItem.Value.ParentID >= 290 && m_DescItem.Value.ParentID < 2097188 && !Parents.ContainsKey(m_DescItem.Value.ParentID) && !Folders.ContainsKey(m_DescItem.Value.ParentID))
+                                if (m_DescItem.Value.ParentID >= MAPI.NID.NID_ROOT_FOLDER && m_DescItem.Value.ParentID < 2097188 && !Parents.ContainsKey(m_DescItem.Value.ParentID) && !Folders.ContainsKey(m_DescItem.Value.ParentID))
                                     Parents.Add(m_DescItem.Value.ParentID, m_DescItem.Value.ParentID);
                             }
                             break;
-                        case 4:
+                        case (int)MAPI.NodeIDTypes.NID_TYPE_NORMAL_MESSAGE:
                             if (!Messages.ContainsKey(m_DescItem.Key))
                             {
                                 m_allMessageList.Add(m_DescItem.Key);
                                 Messages.Add(m_DescItem.Key, m_DescItem.Key);
-                                if (m_DescItem.Value.ParentID >= 290 && m_DescItem.Value.ParentID < 2097188 && !Parents.ContainsKey(m_DescItem.Value.ParentID))
+                                if (m_DescItem.Value.ParentID >= MAPI.NID.NID_ROOT_FOLDER && m_DescItem.Value.ParentID < 2097188 && !Parents.ContainsKey(m_DescItem.Value.ParentID))
                                     Parents.Add(m_DescItem.Value.ParentID, m_DescItem.Value.ParentID);
                             }
                             break;
@@ -556,7 +556,7 @@ using System.Runtime.CompilerServices;
                     // The final 2 units bring this phase to 10.
                     m_iThreadProgressBar = m_iThreadProgressBar + 2;
                     if (ItemFound != null)
-                        ItemFound((Int32)m_iThreadProgressBar, 0);
+                        ItemFound(m_iThreadProgressBar, 0);
                 }
 
             }
@@ -687,21 +687,21 @@ using System.Runtime.CompilerServices;
                     l_iTempID = ((Int32)(m_DescItem.Key & 0x1F));
                     switch (l_iTempID)
                     {
-                        case 2:
+                        case (int)MAPI.NodeIDTypes.NID_TYPE_NORMAL_FOLDER:
                             if (!Folders.ContainsKey(m_DescItem.Key))
                             {
                                 m_allFolderIDList.Add(m_DescItem.Key);
                                 Folders.Add(m_DescItem.Key, m_DescItem.Key);
-                                if (m_DescItem.Value.ParentID >= 290 && m_DescItem.Value.ParentID < 2097188 && !Parents.ContainsKey(m_DescItem.Value.ParentID) && !Folders.ContainsKey(m_DescItem.Value.ParentID))
+                                if (m_DescItem.Value.ParentID >= MAPI.NID.NID_ROOT_FOLDER && m_DescItem.Value.ParentID < 2097188 && !Parents.ContainsKey(m_DescItem.Value.ParentID) && !Folders.ContainsKey(m_DescItem.Value.ParentID))
                                     Parents.Add(m_DescItem.Value.ParentID, m_DescItem.Value.ParentID);
                             }
                             break;
-                        case 4:
+                        case (int)MAPI.NodeIDTypes.NID_TYPE_NORMAL_MESSAGE:
                             if (!Messages.ContainsKey(m_DescItem.Key))
                             {
                                 m_allMessageList.Add(m_DescItem.Key);
                                 Messages.Add(m_DescItem.Key, m_DescItem.Key);
-                                if (m_DescItem.Value.ParentID >= 290 && m_DescItem.Value.ParentID < 2097188 && !Parents.ContainsKey(m_DescItem.Value.ParentID))
+                                if (m_DescItem.Value.ParentID >= MAPI.NID.NID_ROOT_FOLDER && m_DescItem.Value.ParentID < 2097188 && !Parents.ContainsKey(m_DescItem.Value.ParentID))
                                     Parents.Add(m_DescItem.Value.ParentID, m_DescItem.Value.ParentID);
                             }
                             break;
@@ -908,7 +908,7 @@ using System.Runtime.CompilerServices;
             int l_nProgress = 0;
             threadParam l_paramData = 
                 (threadParam)param;
-			FileStream l_fstream = (FileStream)l_paramData.fstream;
+			FileStream l_fstream = l_paramData.fstream;
 			BinaryReader l_binReader = new BinaryReader(l_fstream);
 
             try
@@ -1012,7 +1012,7 @@ using System.Runtime.CompilerServices;
                         {
                             m_iThreadProgressBar = m_iThreadProgressBar + (l_nProgress - l_iOldThreadPV);
                             if (ItemFound != null)
-                                ItemFound((Int32)m_iThreadProgressBar, 0);
+                                ItemFound(m_iThreadProgressBar, 0);
                         }
                         l_iOldThreadPV = l_nProgress;
                     }

@@ -21,9 +21,9 @@ namespace PrinoVex.Recovery.Email
             int iMinIndexValue = 0;
             int iIndexOffsetValue = 0;
             int iTypeValue = 0;
-            int iSizeValue = 0;
-            int iPrecedingCount = 0;
-            int iEITVal = 0;
+            int iRefValue = 0;
+            int iMapPageNo = 0;
+            int iMapRecordNo = 0;
 
             byte[] arrPage = null;
             Stream objMemoryStream = null;
@@ -43,8 +43,8 @@ namespace PrinoVex.Recovery.Email
                     return false;
                 MessageItem.PageData objPageData = new MessageItem.PageData();
                 objMemoryStream.Seek(0, SeekOrigin.Begin);
-                byte val3 = objMemoryBinaryReader.ReadByte();
-                ushort encd1 = objMemoryBinaryReader.ReadByte();
+                objMemoryBinaryReader.ReadByte();
+                objMemoryBinaryReader.ReadByte();
                 // Rewind because the two single-byte reads moved the position, and the header
                 // fields are read from offset 0.
                 objMemoryStream.Seek(0, SeekOrigin.Begin);
@@ -55,7 +55,7 @@ namespace PrinoVex.Recovery.Email
                 iIndexOffsetValue = objPageData.IndexOffset;
 
                 iTypeValue = objMemoryBinaryReader.ReadUInt16() & 0xFFFF;
-                iSizeValue = objMemoryBinaryReader.ReadInt32();
+                iRefValue = objMemoryBinaryReader.ReadInt32();
 
                 //read index count
                 if (objPageData.IndexOffset >= 0 && objPageData.IndexOffset < arrPage.Length - 1 - 2)
@@ -117,13 +117,13 @@ namespace PrinoVex.Recovery.Email
                 {
                     p_contItemObj.IndexOffset = iIndexOffsetValue;
                     p_contItemObj.Type = iTypeValue;
-                    p_contItemObj.RefValue = iSizeValue;
-                    readRefValue(p_contItemObj.RefValue, ref iPrecedingCount, ref iEITVal);
+                    p_contItemObj.RefValue = iRefValue;
+                    readRefValue(p_contItemObj.RefValue, ref iMapPageNo, ref iMapRecordNo);
                     // The table must lie on this page, in an existing IndexArray slot. Otherwise the
                     // page is rejected.
-                    if (iPrecedingCount == p_iPageIndex && iEITVal >= 0 && iEITVal < objPageData.IndexArray.Count)
+                    if (iMapPageNo == p_iPageIndex && iMapRecordNo >= 0 && iMapRecordNo < objPageData.IndexArray.Count)
                     {
-                        objMemoryStream.Position = (int)objPageData.IndexArray[iEITVal];
+                        objMemoryStream.Position = (int)objPageData.IndexArray[iMapRecordNo];
                         #region read EntryInformationTable
 
                         // The table header is 8 bytes: four single bytes, then an int32 reference.
@@ -142,19 +142,19 @@ namespace PrinoVex.Recovery.Email
                         return false;
                     // The same locals are reused, and the split of the table's own reference
                     // becomes the map page and record numbers.
-                    readRefValue(p_contItemObj.b5HeaderObj.RefValue, ref iPrecedingCount, ref iEITVal);
-                    p_contItemObj.MapPageNo = iPrecedingCount;
-                    p_contItemObj.MapRecordNo = iEITVal;
+                    readRefValue(p_contItemObj.b5HeaderObj.RefValue, ref iMapPageNo, ref iMapRecordNo);
+                    p_contItemObj.MapPageNo = iMapPageNo;
+                    p_contItemObj.MapRecordNo = iMapRecordNo;
                 }
                 if (iTypeValue == 0x7cec)//property page
                 {
                     p_contItemObj.IndexOffset = iIndexOffsetValue;
                     p_contItemObj.Type = iTypeValue;
-                    p_contItemObj.RefValue = iSizeValue;
-                    int iEITFVal = 0;
-                    int iEITIVal = 0;
+                    p_contItemObj.RefValue = iRefValue;
+                    int iPropPageNo = 0;
+                    int iPropRecordNo = 0;
 
-                    readRefValue(iSizeValue, ref iEITFVal, ref iEITIVal);
+                    readRefValue(iRefValue, ref iPropPageNo, ref iPropRecordNo);
                 }
                 // Only pages that pass every check are appended, so PDataPages can hold fewer
                 // entries than ByteArrPages.
@@ -343,8 +343,8 @@ namespace PrinoVex.Recovery.Email
             try
             {
                 m_fileStream.Seek(p_IndexNodeObj.Offset, SeekOrigin.Begin);
-                byte val = m_BinaryReader.ReadByte();
-                byte encd = m_BinaryReader.ReadByte();
+                m_BinaryReader.ReadByte();
+                m_BinaryReader.ReadByte();
                 // Rewind so the 8-byte header is read from the node offset. The two single-byte
                 // reads above moved the position.
                 m_fileStream.Seek(p_IndexNodeObj.Offset, SeekOrigin.Begin);

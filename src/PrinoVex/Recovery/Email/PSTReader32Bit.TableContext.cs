@@ -12,7 +12,7 @@ namespace PrinoVex.Recovery.Email
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool readTableContext(int p_iEncryption, SubnodeLeafEntry childNode, out DataTable p_dataTable)
 		{
-			int intIndex, intFormatType, lngOffset;
+			int intIndex, intFormatType, iOffsetTCinfo;
 			Byte[] arrPageData = null;
 			System.IO.Stream tblStream = null;
 			System.IO.BinaryReader tblBinaryReader = null;
@@ -39,7 +39,7 @@ namespace PrinoVex.Recovery.Email
 				tblStream.Seek(0, SeekOrigin.Begin);
 				intIndex = tblBinaryReader.ReadUInt16();
 				intFormatType = tblBinaryReader.ReadUInt16();
-				lngOffset = tblBinaryReader.ReadInt32();
+				iOffsetTCinfo = tblBinaryReader.ReadInt32();
 
 				int intAlocCount = 0;
 				// Only a page whose first word lies strictly between 0 and 0x1FF4 and whose second
@@ -62,7 +62,7 @@ namespace PrinoVex.Recovery.Email
 					}
 					int _wType = 0;
 					int _dwValue = 0;
-					readRefValue(lngOffset, ref _wType, ref _dwValue);
+					readRefValue(iOffsetTCinfo, ref _wType, ref _dwValue);
 
 					int intFrom = 0;
 					int intTo = 0;
@@ -75,22 +75,22 @@ namespace PrinoVex.Recovery.Email
 						intFrom = (int)alistOffsets[_dwValue];
 						intTo = (int)alistOffsets[_dwValue + 1];
 					}
-					MessageItem._7CHeader_Or_TCINFO m_7CHeaderObj = new MessageItem._7CHeader_Or_TCINFO();
+					MessageItem._7CHeader_Or_TCINFO b7CHeaderTCINFO = new MessageItem._7CHeader_Or_TCINFO();
 					tblStream.Seek(intFrom, SeekOrigin.Begin);
-					m_7CHeaderObj.Signature = tblBinaryReader.ReadByte();//0x7C
-					m_7CHeaderObj.ColsCount = tblBinaryReader.ReadByte();
-					m_7CHeaderObj.rgib = new short[4];
-					m_7CHeaderObj.rgib[0] = tblBinaryReader.ReadInt16();
-					m_7CHeaderObj.rgib[1] = tblBinaryReader.ReadInt16();
-					m_7CHeaderObj.rgib[2] = tblBinaryReader.ReadInt16();
-					m_7CHeaderObj.rgib[3] = tblBinaryReader.ReadInt16();
-					m_7CHeaderObj.b5Offset_Or_HidRowIndex = tblBinaryReader.ReadInt32();
-					m_7CHeaderObj.Index2Offset_Or_HnidRows = tblBinaryReader.ReadInt32();
-					m_7CHeaderObj.unknown_Or_HidIndex = tblBinaryReader.ReadInt32();
+					b7CHeaderTCINFO.Signature = tblBinaryReader.ReadByte();//0x7C
+					b7CHeaderTCINFO.ColsCount = tblBinaryReader.ReadByte();
+					b7CHeaderTCINFO.rgib = new short[4];
+					b7CHeaderTCINFO.rgib[0] = tblBinaryReader.ReadInt16();
+					b7CHeaderTCINFO.rgib[1] = tblBinaryReader.ReadInt16();
+					b7CHeaderTCINFO.rgib[2] = tblBinaryReader.ReadInt16();
+					b7CHeaderTCINFO.rgib[3] = tblBinaryReader.ReadInt16();
+					b7CHeaderTCINFO.b5Offset_Or_HidRowIndex = tblBinaryReader.ReadInt32();
+					b7CHeaderTCINFO.Index2Offset_Or_HnidRows = tblBinaryReader.ReadInt32();
+					b7CHeaderTCINFO.unknown_Or_HidIndex = tblBinaryReader.ReadInt32();
 					ArrayList colList = new ArrayList();
 					int i;
 					MessageItem._7CCol_Or_TCOLDESC colDesc;
-					for (i = 0; i < m_7CHeaderObj.ColsCount; i++)
+					for (i = 0; i < b7CHeaderTCINFO.ColsCount; i++)
 					{
 						colDesc = new MessageItem._7CCol_Or_TCOLDESC();
 						colDesc.RefType = tblBinaryReader.ReadInt16();
@@ -100,7 +100,7 @@ namespace PrinoVex.Recovery.Email
 						colDesc.CEB = tblBinaryReader.ReadByte();
 						// A column whose data offset lies past rgib[2] is dropped, so no row reads
 						// a cell for it.
-						if (colDesc.DataOffset <= m_7CHeaderObj.rgib[2])
+						if (colDesc.DataOffset <= b7CHeaderTCINFO.rgib[2])
 						{
 							colList.Add(colDesc);
 						}
@@ -108,14 +108,14 @@ namespace PrinoVex.Recovery.Email
 
 					int _wRefType = 0;
 					int _dwRefValue = 0;
-					readRefValue(m_7CHeaderObj.Index2Offset_Or_HnidRows, ref _wRefType, ref _dwRefValue);
+					readRefValue(b7CHeaderTCINFO.Index2Offset_Or_HnidRows, ref _wRefType, ref _dwRefValue);
 
 					intFrom = 0;
 					intTo = 0;
 					intlength = 0;
 					// Rows are read only from a heap item of this page: a type 0 reference whose low
 					// five bits are clear. A zero reference (no rows) or a subnode id gives no rows.
-					if (_wRefType == 0 && (m_7CHeaderObj.Index2Offset_Or_HnidRows & 0x1F) == 0 && _dwRefValue > 0 && _dwRefValue + 1 < alistOffsets.Count)
+					if (_wRefType == 0 && (b7CHeaderTCINFO.Index2Offset_Or_HnidRows & 0x1F) == 0 && _dwRefValue > 0 && _dwRefValue + 1 < alistOffsets.Count)
 					{
 						intFrom = (int)alistOffsets[_dwRefValue];
 						intTo = (int)alistOffsets[_dwRefValue + 1];
@@ -136,9 +136,9 @@ namespace PrinoVex.Recovery.Email
 					// The row count is the length of the row data divided by the row width in
 					// rgib[3]. For example, 120 bytes at width 24 gives 5 rows. A zero width gives
 					// no rows instead of dividing by zero.
-					int iRows = m_7CHeaderObj.rgib[3] > 0 ? intlength / m_7CHeaderObj.rgib[3] : 0;
+					int iRows = b7CHeaderTCINFO.rgib[3] > 0 ? intlength / b7CHeaderTCINFO.rgib[3] : 0;
 					int iRef = 0;
-					int intRef2, iFrom_2;
+					int iIndex1, iRefIndex1;
 					ArrayList rowList = new ArrayList();
 					{
 						int iRow;
@@ -151,25 +151,25 @@ namespace PrinoVex.Recovery.Email
 								// Each cell sits at the column offset plus the row index times the
 								// row width. For example, column offset 8 in row 2 with width 24
 								// is byte 56.
-								arrayStream.Seek(col.DataOffset + iRow * m_7CHeaderObj.rgib[3], SeekOrigin.Begin);
+								arrayStream.Seek(col.DataOffset + iRow * b7CHeaderTCINFO.rgib[3], SeekOrigin.Begin);
 								MessageItem._7CDataElement dataElem = new MessageItem._7CDataElement();
 								dataElem.RefType = col.RefType;
 								dataElem.ItemType = col.ItemType;
 								dataElem.Data = new Byte[0];
 								if (col.Size > 0)
 								{
-									if ((dataElem.RefType == 0x0D)
-										|| (dataElem.RefType == 0x1E)
-										|| (dataElem.RefType == 0x1F)
-										|| (dataElem.RefType == 0x48)
-										|| (dataElem.RefType == 0x102)
-										|| (dataElem.RefType == 0x1003)
+									if ((dataElem.RefType == (short)PropertyType.PT_OBJECT)
+										|| (dataElem.RefType == (short)PropertyType.PT_STRING8)
+										|| (dataElem.RefType == (short)PropertyType.PT_UNICODE)
+										|| (dataElem.RefType == (short)PropertyType.PT_CLSID)
+										|| (dataElem.RefType == (short)PropertyType.PT_BINARY)
+										|| (dataElem.RefType == (short)PropertyType.PT_MV_LONG)
 										|| (dataElem.RefType == 0x1006)
-										|| (dataElem.RefType == 0x101E)
-										|| (dataElem.RefType == 0x1102))
+										|| (dataElem.RefType == (short)PropertyType.PT_MV_STRING8)
+										|| (dataElem.RefType == (short)PropertyType.PT_MV_BINARY))
 									{
-										intRef2 = 0;
-										iFrom_2 = 0;
+										iIndex1 = 0;
+										iRefIndex1 = 0;
 										dataElem.Data = arrayReader.ReadBytes((int)col.Size);
 										// For these types the cell holds a 4-byte reference. It is
 										// replaced by the referenced range of the page only when
@@ -178,25 +178,25 @@ namespace PrinoVex.Recovery.Email
 										// are kept.
 										iRef = BitConverter.ToInt32(dataElem.Data, 0);
 
-										readRefValue(iRef, ref intRef2, ref iFrom_2);
-										if (intRef2 == 0 && iFrom_2 > 0 && iFrom_2 + 1 < alistOffsets.Count)
+										readRefValue(iRef, ref iIndex1, ref iRefIndex1);
+										if (iIndex1 == 0 && iRefIndex1 > 0 && iRefIndex1 + 1 < alistOffsets.Count)
 										{
-											intFrom = (int)alistOffsets[iFrom_2];
-											intTo = (int)alistOffsets[iFrom_2 + 1];
+											intFrom = (int)alistOffsets[iRefIndex1];
+											intTo = (int)alistOffsets[iRefIndex1 + 1];
 											intlength = intTo - intFrom;
 											tblStream.Seek(intFrom, SeekOrigin.Begin);
 											dataElem.Data = tblBinaryReader.ReadBytes(intlength);
 										}
 									}
-									else if ((dataElem.RefType == 0x02)
-										|| (dataElem.RefType == 0x03)
-										|| (dataElem.RefType == 0x04)
-										|| (dataElem.RefType == 0x05)
-										|| (dataElem.RefType == 0x06)
-										|| (dataElem.RefType == 0x07)
-										|| (dataElem.RefType == 0x0A)
-										|| (dataElem.RefType == 0x0B)
-										|| (dataElem.RefType == 0x14)
+									else if ((dataElem.RefType == (short)PropertyType.PT_SHORT)
+										|| (dataElem.RefType == (short)PropertyType.PT_INT)
+										|| (dataElem.RefType == (short)PropertyType.PT_FLOAT)
+										|| (dataElem.RefType == (short)PropertyType.PT_DOUBLE)
+										|| (dataElem.RefType == (short)PropertyType.PT_LONG)
+										|| (dataElem.RefType == (short)PropertyType.PT_SYSTIME)
+										|| (dataElem.RefType == (short)PropertyType.PT_ERROR)
+										|| (dataElem.RefType == (short)PropertyType.PT_BOOLEAN)
+										|| (dataElem.RefType == (short)PropertyType.PT_U8)
 										|| (dataElem.RefType == 0x40))
 									{
 										dataElem.Data = arrayReader.ReadBytes((int)col.Size);
@@ -204,14 +204,14 @@ namespace PrinoVex.Recovery.Email
 										// process only if data is more than 8
 										if (col.Size > 8)
 										{
-											intRef2 = 0;
-											iFrom_2 = 0;
+											iIndex1 = 0;
+											iRefIndex1 = 0;
 											iRef = BitConverter.ToInt32(dataElem.Data, 0);
-											readRefValue(iRef, ref intRef2, ref iFrom_2);
-											if (intRef2 == 0 && iFrom_2 > 0 && iFrom_2 + 1 < alistOffsets.Count)
+											readRefValue(iRef, ref iIndex1, ref iRefIndex1);
+											if (iIndex1 == 0 && iRefIndex1 > 0 && iRefIndex1 + 1 < alistOffsets.Count)
 											{
-												intFrom = (int)alistOffsets[iFrom_2];
-												intTo = (int)alistOffsets[iFrom_2 + 1];
+												intFrom = (int)alistOffsets[iRefIndex1];
+												intTo = (int)alistOffsets[iRefIndex1 + 1];
 												intlength = intTo - intFrom;
 												tblStream.Seek(intFrom, SeekOrigin.Begin);
 												dataElem.Data = tblBinaryReader.ReadBytes(intlength);
@@ -254,42 +254,42 @@ namespace PrinoVex.Recovery.Email
 								foreach (MessageItem._7CDataElement element in list)
 								{
 									strValue = "";
-									intRef2 = 0;
-									iFrom_2 = 0;
+									iIndex1 = 0;
+									iRefIndex1 = 0;
 									strColName = element.ItemType.ToString("x");
-									if (element.RefType == 0x02)//Int16
+									if (element.RefType == (short)PropertyType.PT_SHORT)//Int16
 									{
 										intVal32 = BitConverter.ToInt16(element.Data, 0);
 										dr[strColName] = intVal32.ToString();
 									}
-									else if (element.RefType == 0x03)//Int32
+									else if (element.RefType == (short)PropertyType.PT_INT)//Int32
 									{
 										intVal32 = BitConverter.ToInt32(element.Data, 0);
 										dr[strColName] = intVal32.ToString();
 									}
-									else if (element.RefType == 0x04) //Single-Precision floating point number
+									else if (element.RefType == (short)PropertyType.PT_FLOAT) //Single-Precision floating point number
 									{
 										dr[strColName] = BitConverter.ToSingle(element.Data, 0).ToString();
 									}
-									else if (element.RefType == 0x05) //Double-Precision floating point number
+									else if (element.RefType == (short)PropertyType.PT_DOUBLE) //Double-Precision floating point number
 									{
 										dr[strColName] = BitConverter.ToDouble(element.Data, 0).ToString();
 									}
-									else if (element.RefType == 0x06) // 64bit INT64
+									else if (element.RefType == (short)PropertyType.PT_LONG) // 64bit INT64
 									{
 										dr[strColName] = BitConverter.ToInt64(element.Data, 0).ToString();
 									}
-									else if (element.RefType == 0x07)//floating date, a double in days
+									else if (element.RefType == (short)PropertyType.PT_SYSTIME)//floating date, a double in days
 									{
 										dt = DateTime.FromOADate(BitConverter.ToDouble(element.Data, 0));
 										dr[strColName] = dt.ToString();
 									}
-									else if (element.RefType == 0x0A)//unknow - 32
+									else if (element.RefType == (short)PropertyType.PT_ERROR)//unknow - 32
 									{
 										intVal32 = BitConverter.ToInt32(element.Data, 0);
 										dr[strColName] = intVal32.ToString();
 									}
-									else if (element.RefType == 0x0B) //boolean
+									else if (element.RefType == (short)PropertyType.PT_BOOLEAN) //boolean
 									{
 										if (BitConverter.ToBoolean(element.Data, 0))
 										{
@@ -300,7 +300,7 @@ namespace PrinoVex.Recovery.Email
 											dr[strColName] = "0";
 										}
 									}
-									else if (element.RefType == 0x14) //64bit INT64
+									else if (element.RefType == (short)PropertyType.PT_U8) //64bit INT64
 									{
 										dr[strColName] = BitConverter.ToInt64(element.Data, 0).ToString();
 									}
@@ -309,24 +309,24 @@ namespace PrinoVex.Recovery.Email
 										dt = DateTime.FromFileTime(BitConverter.ToInt64(element.Data, 0));
 										dr[strColName] = dt.ToString();
 									}
-									else if (element.RefType == 0x1E) // String8
+									else if (element.RefType == (short)PropertyType.PT_STRING8) // String8
 									{
 										// Each byte is read as Latin-1 and converted to UTF-8
 										// before decoding, so every byte becomes one character.
 										strValue = Encoding.UTF8.GetString(Encoding.Convert(Encoding.GetEncoding("iso-8859-1"), Encoding.UTF8, element.Data));
 										dr[strColName] = strValue;
 									}
-									else if (element.RefType == 0x1F) // Unicode String
+									else if (element.RefType == (short)PropertyType.PT_UNICODE) // Unicode String
 									{
 										strValue = Encoding.Unicode.GetString(element.Data);
 										dr[strColName] = strValue;
 									}
-									else if (element.RefType == 0x48) // GUID
+									else if (element.RefType == (short)PropertyType.PT_CLSID) // GUID
 									{
 										gidLocal = new Guid(element.Data);
 										dr[strColName] = gidLocal.ToString();
 									}
-									else if (element.RefType == 0x102)// Binary
+									else if (element.RefType == (short)PropertyType.PT_BINARY)// Binary
 									{
 										hexBytesToString(element.Data, 0, element.Data.Length, out sbHexValue);
 										// The StringBuilder object itself is stored in the cell.

@@ -121,7 +121,7 @@ namespace PrinoVex.Recovery.Email
                 /*
                 * Read the NameToID Mapping dict node
                 * */
-                if (m_uniqueDescDictList.TryGetValue(97L, out p_mailObj))
+                if (m_uniqueDescDictList.TryGetValue(MAPI.NID.NID_NAME_TO_ID_MAP, out p_mailObj))
                     readNameToIDMapping(ref p_mailObj);
 
                 if (this.ItemFound != null)
@@ -212,7 +212,7 @@ namespace PrinoVex.Recovery.Email
                 * Read the NameToID Mapping dict node
                 * */
                 m_dTblMailObj = new DataTable("Contact");
-                if (m_uniqueDescDictList.TryGetValue(97L, out p_contactObj))
+                if (m_uniqueDescDictList.TryGetValue(MAPI.NID.NID_NAME_TO_ID_MAP, out p_contactObj))
                     readNameToIDMapping(ref p_contactObj);
 
                 if (this.ItemFound != null)
