@@ -21,7 +21,7 @@ namespace PrinoVex.Recovery.Email
 
         private void addDefaultFolderObject(long folderID, ref DataTable p_dTblFolders)
         {
-            BTreeDescLeafNode OrphanDesc;
+            BTreeDescLeafNode descNode;
 
             DataRow dataRowObj = p_dTblFolders.NewRow();
             if (!p_dTblFolders.Columns.Contains("Folder ID"))
@@ -37,12 +37,12 @@ namespace PrinoVex.Recovery.Email
             // A folder already known to the descriptor dictionary gets a "Recovered folder N"
             // name; an unknown one gets an "Orphan folder N" name plus a placeholder descriptor so
             // later folder and message linking can find it.
-            if (m_uniqueDescDictList.TryGetValue(folderID, out OrphanDesc))
+            if (m_uniqueDescDictList.TryGetValue(folderID, out descNode))
             {
                 // Known folders whose parent ID is below 290 or above 2097188 (2 * 1048594) are
                 // dropped without adding a row, so the columns added above may exist even when no
                 // row is written.
-                if (OrphanDesc.ParentID < 290 || OrphanDesc.ParentID > 2 * 1048594)
+                if (descNode.ParentID < MAPI.NID.NID_ROOT_FOLDER || descNode.ParentID > 2 * 1048594)
                 {
                     return;
                 }
@@ -55,15 +55,15 @@ namespace PrinoVex.Recovery.Email
                 if (p_dTblFolders.Columns.Contains("3001"))
                     dataRowObj["3001"] = "Orphan folder " + m_OrphanFolderCount++;
 
-                #region Add custion BTreeDescLeafObject
+                #region Add custom BTreeDescLeafObject
 
                 // Unknown folders default to parent 32802; the branches below override that for
                 // the fixed root IDs and re-parent other orphans under whichever root survives.
                 int parentID = 32802;
 
-                if (folderID == 290)
+                if (folderID == MAPI.NID.NID_ROOT_FOLDER)
                 {
-                    parentID = 290;
+                    parentID = (int)MAPI.NID.NID_ROOT_FOLDER;
                     // The fixed root IDs get fixed names, so the orphan counter is stepped back to
                     // undo the increment made when the orphan name was assigned above.
                     --m_OrphanFolderCount;
@@ -73,7 +73,7 @@ namespace PrinoVex.Recovery.Email
                 }
                 else if (folderID == 8354)
                 {
-                    parentID = 290;
+                    parentID = (int)MAPI.NID.NID_ROOT_FOLDER;
                     --m_OrphanFolderCount;
 
                     if (p_dTblFolders.Columns.Contains("3001"))
@@ -91,10 +91,10 @@ namespace PrinoVex.Recovery.Email
                 {
                     // 32802 goes under 8514 when either 8514 or 8354 is known; otherwise it is
                     // treated as a top folder hung directly under 290.
-                    bool isSubtree = m_uniqueDescDictList.TryGetValue(8514, out OrphanDesc);
+                    bool isSubtree = m_uniqueDescDictList.TryGetValue(8514, out descNode);
 
                     if (!isSubtree)
-                        isSubtree = m_uniqueDescDictList.TryGetValue(8354, out OrphanDesc);
+                        isSubtree = m_uniqueDescDictList.TryGetValue(8354, out descNode);
 
                     if (isSubtree)
                     {
@@ -102,7 +102,7 @@ namespace PrinoVex.Recovery.Email
                     }
                     else
                     {
-                        parentID = 290;
+                        parentID = (int)MAPI.NID.NID_ROOT_FOLDER;
                         --m_OrphanFolderCount;
 
                         if (p_dTblFolders.Columns.Contains("3001"))
@@ -111,18 +111,18 @@ namespace PrinoVex.Recovery.Email
                 }
                 else
                 {
-                    bool isSubtree = m_uniqueDescDictList.TryGetValue(8514, out OrphanDesc);
+                    bool isSubtree = m_uniqueDescDictList.TryGetValue(8514, out descNode);
 
                     // An orphan goes under 8514 only if 8514 itself hangs under 8354; failing
                     // that, under 32802 only if 32802 hangs under 290; otherwise it keeps the
                     // default parent 32802.
-                    if (isSubtree && OrphanDesc.ParentID == 8354)
+                    if (isSubtree && descNode.ParentID == 8354)
                         parentID = 8514;
                     else
                     {
-                        bool isTopPersonalFolder = m_uniqueDescDictList.TryGetValue(32802, out OrphanDesc);
+                        bool isTopPersonalFolder = m_uniqueDescDictList.TryGetValue(32802, out descNode);
 
-                        if (isTopPersonalFolder && OrphanDesc.ParentID == 290)
+                        if (isTopPersonalFolder && descNode.ParentID == MAPI.NID.NID_ROOT_FOLDER)
                             parentID = 32802;
                     }
                 }
@@ -140,7 +140,7 @@ namespace PrinoVex.Recovery.Email
                 // Dictionary.Add throws on a duplicate key; this branch is reached only when
                 // TryGetValue found no entry for folderID.
                 m_uniqueDescDictList.Add(folderID, scanDescNode);
-                #endregion Add custion BTreeDescLeafObject
+                #endregion Add custom BTreeDescLeafObject
             }
 
             p_dTblFolders.Rows.Add(dataRowObj);
@@ -153,14 +153,14 @@ namespace PrinoVex.Recovery.Email
         /// </summary>
         private bool readContentFolderBlock(long fID, long conFID, ref DataTable p_dTblEmail)
         {
-            BTreeDescLeafNode FolderObj;
-            DataTable emptyTable = new DataTable();
+            BTreeDescLeafNode contentsNode;
+            DataTable contentsTable = new DataTable();
             if (p_dTblEmail == null)
                 p_dTblEmail = new DataTable();
 
-            if (m_uniqueDescDictList.TryGetValue(conFID, out FolderObj))
+            if (m_uniqueDescDictList.TryGetValue(conFID, out contentsNode))
             {
-                if (!readFolderTableContext(FolderObj, ref emptyTable))
+                if (!readFolderTableContext(contentsNode, ref contentsTable))
                     return false;
 
                 if (!p_dTblEmail.Columns.Contains("Folder ID"))
@@ -169,15 +169,15 @@ namespace PrinoVex.Recovery.Email
                 if (!p_dTblEmail.Columns.Contains("67f2"))
                     p_dTblEmail.Columns.Add("67f2");
 
-                for (int iCnt = 0; iCnt < emptyTable.Rows.Count; iCnt++)
+                for (int iCnt = 0; iCnt < contentsTable.Rows.Count; iCnt++)
                 {
-                    DataRow tempRow = emptyTable.Rows[iCnt];
+                    DataRow tempRow = contentsTable.Rows[iCnt];
                     DataRow newRow = p_dTblEmail.NewRow();
 
                     newRow["Folder ID"] = fID.ToString();
 
-                    if (emptyTable.Columns.Contains("67f2"))
-                        newRow["67f2"] = emptyTable.Rows[iCnt]["67f2"];
+                    if (contentsTable.Columns.Contains("67f2"))
+                        newRow["67f2"] = contentsTable.Rows[iCnt]["67f2"];
 
                     p_dTblEmail.Rows.Add(newRow);
                 }
@@ -194,14 +194,14 @@ namespace PrinoVex.Recovery.Email
         /// </summary>
         private bool readHiearachyFolderBlock(long fID, long hierFID, ref DataTable p_dTblHierarchy)
         {
-            BTreeDescLeafNode FolderObj;
-            DataTable hierEmptyTable = new DataTable();
+            BTreeDescLeafNode hierarchyNode;
+            DataTable hierarchyTable = new DataTable();
             if (p_dTblHierarchy == null)
                 p_dTblHierarchy = new DataTable();
 
-            if (m_uniqueDescDictList.TryGetValue(hierFID, out FolderObj))
+            if (m_uniqueDescDictList.TryGetValue(hierFID, out hierarchyNode))
             {
-                if (!readFolderTableContext(FolderObj, ref hierEmptyTable))
+                if (!readFolderTableContext(hierarchyNode, ref hierarchyTable))
                     return false;
 
                 if (!p_dTblHierarchy.Columns.Contains("Folder ID"))
@@ -216,18 +216,18 @@ namespace PrinoVex.Recovery.Email
                 if (!p_dTblHierarchy.Columns.Contains("67f2"))
                     p_dTblHierarchy.Columns.Add("67f2");
 
-                for (int iCnt = 0; iCnt < hierEmptyTable.Rows.Count; iCnt++)
+                for (int iCnt = 0; iCnt < hierarchyTable.Rows.Count; iCnt++)
                 {
                     DataRow newRow = p_dTblHierarchy.NewRow();
 
                     newRow["Folder ID"] = fID.ToString();
                     newRow["Hierarchy Folder ID"] = hierFID.ToString();
 
-                    if (hierEmptyTable.Columns.Contains("67f2"))
-                        newRow["67f2"] = hierEmptyTable.Rows[iCnt]["67f2"];
+                    if (hierarchyTable.Columns.Contains("67f2"))
+                        newRow["67f2"] = hierarchyTable.Rows[iCnt]["67f2"];
 
-                    if (hierEmptyTable.Columns.Contains("3001"))
-                        newRow["3001"] = hierEmptyTable.Rows[iCnt]["3001"];
+                    if (hierarchyTable.Columns.Contains("3001"))
+                        newRow["3001"] = hierarchyTable.Rows[iCnt]["3001"];
 
                     p_dTblHierarchy.Rows.Add(newRow);
                 }
@@ -249,10 +249,10 @@ namespace PrinoVex.Recovery.Email
             try
             {
                 bool bindexTableMatch = false;
-                bool bchilisTableMatch = false;
+                bool bchildTableMatch = false;
 
-                ulong Ltemp = 0;
-                ulong maxID1 = 0;
+                ulong minID = 0;
+                ulong maxID = 0;
 
                 ArrayList listIndxTemp = new ArrayList();
                 ArrayList listIDsTemp = new ArrayList();
@@ -275,7 +275,7 @@ namespace PrinoVex.Recovery.Email
                     if (m_genericItemsDictList.ContainsKey(IndexID))
                     {
                         bindexTableMatch = false;
-                        bchilisTableMatch = false;
+                        bchildTableMatch = false;
                         item = m_genericItemsDictList[IndexID];
 
                         if (IndexLeaf.Offset == item.FileOffset)
@@ -287,12 +287,12 @@ namespace PrinoVex.Recovery.Email
                             {
                                 if (IndexLeaf.Offset == childItem.FileOffset)
                                 {
-                                    bchilisTableMatch = true;
+                                    bchildTableMatch = true;
                                     break;
                                 }
                             }
 
-                            if (!bchilisTableMatch)
+                            if (!bchildTableMatch)
                             {
                                 //Add to a different list
                                 m_genericConflictItemsDictList.Add(IndexID, item);
@@ -317,14 +317,14 @@ namespace PrinoVex.Recovery.Email
                         // one.
                         if (listIDsTemp.Count == 1)
                         {
-                            long ABC = IndexLeaf.Id;
-                            Ltemp = (ulong)ABC;
-                            maxID1 = (ulong)ABC;
+                            long firstID = IndexLeaf.Id;
+                            minID = (ulong)firstID;
+                            maxID = (ulong)firstID;
                         }
-                        if ((ulong)(IndexLeaf.Id) < Ltemp)
-                            Ltemp = (ulong)IndexLeaf.Id;
-                        else if ((ulong)IndexLeaf.Id > maxID1)
-                            maxID1 = (ulong)IndexLeaf.Id;
+                        if ((ulong)IndexLeaf.Id < minID)
+                            minID = (ulong)IndexLeaf.Id;
+                        else if ((ulong)IndexLeaf.Id > maxID)
+                            maxID = (ulong)IndexLeaf.Id;
                     }
 
                 }
@@ -339,27 +339,27 @@ namespace PrinoVex.Recovery.Email
                     try
                     {
 
-                        FileInfo debug_Rep = new FileInfo("c:\\Prinovex-Debug-Point-AddressBook\\Not found Indexs.csv");
-                        using (StreamWriter sw = debug_Rep.CreateText())
+                        FileInfo reportFile = new FileInfo("c:\\Prinovex-Debug-Point-AddressBook\\Not found Indexs.csv");
+                        using (StreamWriter sw = reportFile.CreateText())
                         {
                             sw.WriteLine("ID,file offset,ItemType,Size,No of Childs");
 
-                            foreach (BTreeIndexLeafNode temptemp in listIndxTemp)
+                            foreach (BTreeIndexLeafNode notFoundLeaf in listIndxTemp)
                             {
-                                sw.WriteLine("{0},{1},{2},{3}", (temptemp).Id, (temptemp).Offset, (temptemp).Size, (temptemp).ChildNodes != null ? (temptemp).ChildNodes.Count : 0);
+                                sw.WriteLine("{0},{1},{2},{3}", notFoundLeaf.Id, notFoundLeaf.Offset, notFoundLeaf.Size, notFoundLeaf.ChildNodes != null ? notFoundLeaf.ChildNodes.Count : 0);
 
-                                if ((temptemp).ChildNodes != null)
+                                if (notFoundLeaf.ChildNodes != null)
                                 {
-                                    foreach (BTreeIndexLeafNode temp2 in (temptemp).ChildNodes)
+                                    foreach (BTreeIndexLeafNode childLeaf in notFoundLeaf.ChildNodes)
                                     {
-                                        sw.WriteLine("{0},{1},{2},{3}", (temp2).Id, (temp2).Offset, (temp2).Size, (temp2).ChildNodes != null ? (temp2).ChildNodes.Count : 0);
+                                        sw.WriteLine("{0},{1},{2},{3}", childLeaf.Id, childLeaf.Offset, childLeaf.Size, childLeaf.ChildNodes != null ? childLeaf.ChildNodes.Count : 0);
                                     }
                                 }
                             }
 
                             sw.Close();
                         }
-                        debug_Rep = null;
+                        reportFile = null;
                     }
                     catch (Exception ex)
                     {
@@ -369,8 +369,8 @@ namespace PrinoVex.Recovery.Email
                     #region Indexs ID not found
                     try
                     {
-                        FileInfo debug_Rep = new FileInfo("c:\\Prinovex-Debug-Point-AddressBook\\Not found Indexs ID.csv");
-                        using (StreamWriter sw = debug_Rep.CreateText())
+                        FileInfo reportFile = new FileInfo("c:\\Prinovex-Debug-Point-AddressBook\\Not found Indexs ID.csv");
+                        using (StreamWriter sw = reportFile.CreateText())
                         {
                             sw.WriteLine("ID");
                             listIDsTemp.Sort();
@@ -382,7 +382,7 @@ namespace PrinoVex.Recovery.Email
 
                             sw.Close();
                         }
-                        debug_Rep = null;
+                        reportFile = null;
                     }
                     catch (Exception ex)
                     {
@@ -392,8 +392,8 @@ namespace PrinoVex.Recovery.Email
                     #region generic Conflict Items
                     try
                     {
-                        FileInfo debug_Rep = new FileInfo("c:\\Prinovex-Debug-Point-AddressBook\\generic Conflict Items.csv");
-                        using (StreamWriter sw = debug_Rep.CreateText())
+                        FileInfo reportFile = new FileInfo("c:\\Prinovex-Debug-Point-AddressBook\\generic Conflict Items.csv");
+                        using (StreamWriter sw = reportFile.CreateText())
                         {
                             sw.WriteLine("ID,file offset,ItemType,Size,No of Childs");
 
@@ -414,7 +414,7 @@ namespace PrinoVex.Recovery.Email
 
                             sw.Close();
                         }
-                        debug_Rep = null;
+                        reportFile = null;
                     }
                     catch (Exception ex)
                     {
@@ -441,7 +441,7 @@ namespace PrinoVex.Recovery.Email
         {
             Dictionary<long, lostObj> foundLostObj = new Dictionary<long, lostObj>();
 
-            ushort tempTag = 0;
+            ushort possibleSize = 0;
             ulong  tempID = 0;
             byte[] bArr = null;
             Stream streamFile = null;
@@ -468,7 +468,7 @@ namespace PrinoVex.Recovery.Email
                         i = 0;
                         // The loop stops 7 bytes before the end of the chunk so that ReadUInt64
                         // always has 8 bytes to read.
-                        for (; (i) < (bArr.Length - 7); i++)
+                        for (; i < (bArr.Length - 7); i++)
                         {
                             streamFile.Position = i;
                             tempID = memBinaryReader.ReadUInt64();
@@ -478,20 +478,20 @@ namespace PrinoVex.Recovery.Email
                             if ((tempID >= p_MinID) && (tempID <= p_MaxID) && ((i - 8) >= 0))
                             {
                                 streamFile.Position = i - 8;
-                                tempTag = memBinaryReader.ReadUInt16();
+                                possibleSize = memBinaryReader.ReadUInt16();
 
-                                if (tempTag >= 0x0000 && tempTag <= 0x1ff0)
+                                if (possibleSize >= 0x0000 && possibleSize <= 0x1ff0)
                                 {
                                     for (int j = p_AlistObj.Count - 1; j >= 0; j--)
                                     {
                                         if ((long)tempID == (long)p_AlistObj[j] && (i - 8) >= 0)
                                         {
-                                            var obj1 = new BTreeIndexLeafNode();
-                                            m_uniqueIndexDictList.TryGetValue((long)p_AlistObj[j], out obj1);
-                                            // TryGetValue sets obj1 to null when the ID is missing
+                                            var indexLeaf = new BTreeIndexLeafNode();
+                                            m_uniqueIndexDictList.TryGetValue((long)p_AlistObj[j], out indexLeaf);
+                                            // TryGetValue sets indexLeaf to null when the ID is missing
                                             // from the index dictionary, so this access then
                                             // throws and the chunk's catch handles it.
-                                            if (tempTag == obj1.Size)
+                                            if (possibleSize == indexLeaf.Size)
                                             {
                                                 lostObj objTemp = new lostObj();
                                                 if (foundLostObj.TryGetValue((long)p_AlistObj[j], out objTemp))
@@ -549,8 +549,8 @@ namespace PrinoVex.Recovery.Email
             {
                 try
                 {
-                    FileInfo debug_Rep = new FileInfo("c:\\Prinovex-Debug-Point-AddressBook\\findObjectsWithID.csv");
-                    using (StreamWriter sw = debug_Rep.CreateText())
+                    FileInfo reportFile = new FileInfo("c:\\Prinovex-Debug-Point-AddressBook\\findObjectsWithID.csv");
+                    using (StreamWriter sw = reportFile.CreateText())
                     {
                         sw.WriteLine("offset");
 
@@ -569,7 +569,7 @@ namespace PrinoVex.Recovery.Email
 
                         sw.Close();
                     }
-                    debug_Rep = null;
+                    reportFile = null;
                 }
                 catch (Exception ex)
                 {
@@ -663,8 +663,8 @@ namespace PrinoVex.Recovery.Email
         /// </summary>
         private void addMissingRootFolder()
         {
-            if (!m_allFolderIDList.Contains(290L))
-                m_allFolderIDList.Add(290L);
+            if (!m_allFolderIDList.Contains(MAPI.NID.NID_ROOT_FOLDER))
+                m_allFolderIDList.Add(MAPI.NID.NID_ROOT_FOLDER);
 
             if (!m_allFolderIDList.Contains(32802L))
                 m_allFolderIDList.Add(32802L);
@@ -754,7 +754,7 @@ namespace PrinoVex.Recovery.Email
             BTreeDescLeafNode bTreeObj;
             // Descriptor 0x61 (97) holds the name-to-ID map. When it cannot be read, its child
             // nodes are tried from last to first until one succeeds.
-            if (m_uniqueDescDictList.TryGetValue(0x61L, out bTreeObj)) //97
+            if (m_uniqueDescDictList.TryGetValue(MAPI.NID.NID_NAME_TO_ID_MAP, out bTreeObj)) //97
             {
                 if (readNameToIDMapping(ref bTreeObj))
                 {
@@ -766,7 +766,7 @@ namespace PrinoVex.Recovery.Email
 
                     while (!m_bNameToIDSuccess && noOfChildNodes > 0)
                     {
-                        #region Instantiate BTreeDescLeafNode one issue last one seems to cause issue
+                        #region Copy the child descriptor
                         // Each child is copied into a new descriptor before being passed by ref,
                         // so readNameToIDMapping cannot replace the entry in the ChildNodes list.
                         BTreeDescLeafNode btmp = new BTreeDescLeafNode();
@@ -776,7 +776,7 @@ namespace PrinoVex.Recovery.Email
                         btmp.ParentID = ((BTreeDescLeafNode)bTreeObj.ChildNodes[noOfChildNodes - 1]).ParentID;
                         btmp.FileOffset = ((BTreeDescLeafNode)bTreeObj.ChildNodes[noOfChildNodes - 1]).FileOffset;
                         btmp.Unknown2 = ((BTreeDescLeafNode)bTreeObj.ChildNodes[noOfChildNodes - 1]).Unknown2;
-                        #endregion Instantiate BTreeDescLeafNode one issue last one seems to cause issue
+                        #endregion Copy the child descriptor
 
                         noOfChildNodes--;
 
