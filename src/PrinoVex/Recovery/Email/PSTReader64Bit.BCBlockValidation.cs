@@ -396,7 +396,7 @@ namespace PrinoVex.Recovery.Email
             #region Function variables
             int iCtr = 0;
             UInt16 iCounter = 0;
-            Byte bQ2, bQ3;
+            Byte bLowKey, bHighKey;
             Byte comEncryTemp;
             #endregion Function variables
             try {
@@ -420,23 +420,23 @@ namespace PrinoVex.Recovery.Email
 
                 for (iCtr = 0; iCtr < p_iSize; iCtr++) {
                     // The low and high bytes of the position counter are the two per-byte keys.
-                    // For position 0x0102, bQ2 = 0x02 and bQ3 = 0x01.
-                    bQ2 = (byte)(iCounter & 0xff);
-                    bQ3 = (byte)((iCounter & 0xff00) >> 8);
+                    // For position 0x0102, bLowKey = 0x02 and bHighKey = 0x01.
+                    bLowKey = (byte)(iCounter & 0xff);
+                    bHighKey = (byte)((iCounter & 0xff00) >> 8);
 
                     comEncryTemp = p_byteBuffer[iCtr];
                     // Byte addition and subtraction wrap modulo 256, so each intermediate value
                     // stays a valid index, 0 to 255, into the 256-entry lookups.
-                    comEncryTemp += bQ2;
+                    comEncryTemp += bLowKey;
                     comEncryTemp = m_arrHighEncryption1[(int)comEncryTemp];
-                    comEncryTemp += bQ3;
+                    comEncryTemp += bHighKey;
                     comEncryTemp = m_arrHighEncryption2[(int)comEncryTemp];
-                    // The keys are removed in reverse order of addition: bQ3 is added before
-                    // m_arrHighEncryption2 and removed after it, and bQ2 likewise around the whole
+                    // The keys are removed in reverse order of addition: bHighKey is added before
+                    // m_arrHighEncryption2 and removed after it, and bLowKey likewise around the whole
                     // chain. Reordering these steps changes the result.
-                    comEncryTemp -= bQ3;
+                    comEncryTemp -= bHighKey;
                     comEncryTemp = m_arrCompressibleEncryption[(int)comEncryTemp];
-                    comEncryTemp -= bQ2;
+                    comEncryTemp -= bLowKey;
 
                     p_byteBuffer[iCtr] = comEncryTemp;
                     // The UInt16 counter cannot wrap here because p_iSize is at most 8176.
@@ -476,11 +476,11 @@ namespace PrinoVex.Recovery.Email
             int iTempValue;
             int iStatus = 0;
             int iItems = 0;
-            long lFreeSum = 0;
+            long lBlockID = 0;
             long lOffset = 0;
             long lOffset2 = 0;
             long lTotalItems;
-            int iInitialTabMarkerBC, iFinalTabMarkerBC;
+            int iItemCtr, iFinalTabMarkerBC;
             long lLength = 0;
             bool bFlag = false;
             GenericItem objGenericItem;
@@ -528,7 +528,7 @@ namespace PrinoVex.Recovery.Email
                         iOffset2 = 0;
                         iOffset3 = 0;
                         iTempValue = 0;
-                        lFreeSum = 0;
+                        lBlockID = 0;
                         iStatus = 0;
                         lOffset = 0;
                         iItems = 0;
@@ -551,7 +551,7 @@ namespace PrinoVex.Recovery.Email
                         }
                         #endregion Extract Block From PST
                         #region Parse Block
-                        iOffset1 = 0; iOffset2 = 0; iOffset3 = 0; iTempValue = 0; lFreeSum = 0; iStatus = 0; lOffset = 0; iItems = 0; lTotalItems = 0; lOffset2 = 0;
+                        iOffset1 = 0; iOffset2 = 0; iOffset3 = 0; iTempValue = 0; lBlockID = 0; iStatus = 0; lOffset = 0; iItems = 0; lTotalItems = 0; lOffset2 = 0;
 
                         objMemoryStream1.Position = 0;
                         // The first Int16 of the block is the offset of the item count. It must
@@ -627,14 +627,14 @@ namespace PrinoVex.Recovery.Email
                         objMemoryStream11.Position = lOffset2;
                         iStatus = objArrayBinReader11.ReadInt16();
                         objMemoryStream11.Position = lOffset2 + 8;
-                        lFreeSum = objArrayBinReader11.ReadInt64();
+                        lBlockID = objArrayBinReader11.ReadInt64();
                         // If that size is zero or does not match, a second layout is tried: size
                         // at +4 and a 32-bit id at +8.
                         if (iStatus == 0 || iStatus != lOffset) {
                             objMemoryStream11.Position = lOffset2 + 4;
                             iStatus = objArrayBinReader11.ReadInt16();
                             objMemoryStream11.Position = lOffset2 + 8;
-                            lFreeSum = objArrayBinReader11.ReadInt32();
+                            lBlockID = objArrayBinReader11.ReadInt32();
                         }
                         // In either layout the stored size must equal lOffset.
                         if (iStatus != lOffset) {
@@ -648,7 +648,7 @@ namespace PrinoVex.Recovery.Email
                         // must lie between 0 and iOffset1.
                         objMemoryStream1.Position = iOffset1 + 2;
                         bFlag = false;
-                        for (iInitialTabMarkerBC = 0; iInitialTabMarkerBC < iItems; iInitialTabMarkerBC++) {
+                        for (iItemCtr = 0; iItemCtr < iItems; iItemCtr++) {
                             iTempValue = (int)objArrayBinReader1.ReadInt16();
                             if (iTempValue < 0 || iTempValue > iOffset1) {
                                 bFlag = true;
@@ -667,18 +667,18 @@ namespace PrinoVex.Recovery.Email
                         // used size lOffset.
                         objGenericItem = new GenericItem();
                         objGenericItem.FileOffset = ((long)m_arrBCTabCompMarkLst[iCtr] - 2);
-                        objGenericItem.Id = lFreeSum;
+                        objGenericItem.Id = lBlockID;
                         objGenericItem.itemType = BlockType.BCCompType;
                         objGenericItem.size = (int)lOffset;
 
                         // A repeated id keeps the entry already in the dictionary and attaches the
                         // new block as a child of it. Since markers are walked from the end, the
                         // dictionary keeps the highest-offset block for each id.
-                        if (m_genericItemsDictList.TryGetValue(lFreeSum, out objTmpGenericItem) == true) {
+                        if (m_genericItemsDictList.TryGetValue(lBlockID, out objTmpGenericItem) == true) {
                             bFlag = objTmpGenericItem.FileOffset == objGenericItem.FileOffset && objTmpGenericItem.size == objGenericItem.size;
                             if (objTmpGenericItem.ChildNodes != null) {
-                                foreach (GenericItem objTmpTmpGenericItem in objTmpGenericItem.ChildNodes) {
-                                    if (objTmpTmpGenericItem.FileOffset == objGenericItem.FileOffset && objTmpTmpGenericItem.size == objGenericItem.size) {
+                                foreach (GenericItem objChildGenericItem in objTmpGenericItem.ChildNodes) {
+                                    if (objChildGenericItem.FileOffset == objGenericItem.FileOffset && objChildGenericItem.size == objGenericItem.size) {
                                         bFlag = true;
                                         break;
                                     }
@@ -737,11 +737,11 @@ namespace PrinoVex.Recovery.Email
             int iTempValue;
             int iStatus = 0;
             int iItems = 0;
-            long lFreeSum = 0;
+            long lBlockID = 0;
             long lOffset = 0;
             long lOffset2 = 0;
             long lTotalItems;
-            int iInitialTabMarkerBC, iFinalTabMarkerBC;
+            int iItemCtr, iFinalTabMarkerBC;
             long lLength = 0;
             bool bFlag = false;
             GenericItem objGenericItem;
@@ -771,7 +771,7 @@ namespace PrinoVex.Recovery.Email
                         iOffset2 = 0;
                         iOffset3 = 0;
                         iTempValue = 0;
-                        lFreeSum = 0;
+                        lBlockID = 0;
                         iStatus = 0;
                         lOffset = 0;
                         iItems = 0;
@@ -868,13 +868,13 @@ namespace PrinoVex.Recovery.Email
 
                         objMemoryStream1.Position = lOffset2 + 8;
                         // The 64-bit id at trailer +8 becomes the dictionary key.
-                        lFreeSum = objArrayBinReader1.ReadInt64();
+                        lBlockID = objArrayBinReader1.ReadInt64();
                         #endregion Parse Block
                         #region Validate Items and Free Sums
                         // Each table entry must lie between 0 and iOffset1.
                         objMemoryStream1.Position = iOffset1 + 2;
                         bFlag = false;
-                        for (iInitialTabMarkerBC = 0; iInitialTabMarkerBC < iItems; iInitialTabMarkerBC++) {
+                        for (iItemCtr = 0; iItemCtr < iItems; iItemCtr++) {
                             iTempValue = (int)objArrayBinReader1.ReadInt16();
                             if (iTempValue < 0 || iTempValue > iOffset1) {
                                 bFlag = true;
@@ -890,17 +890,17 @@ namespace PrinoVex.Recovery.Email
                         #region extract normal BC
                         objGenericItem = new GenericItem();
                         objGenericItem.FileOffset = ((long)m_arrBCTabNormalMarkLst[iCtr] - 2);
-                        objGenericItem.Id = lFreeSum;
+                        objGenericItem.Id = lBlockID;
                         objGenericItem.itemType = BlockType.BCNorType;
                         objGenericItem.size = (int)lOffset;
 
                         // A repeated id attaches the new block as a child of the existing entry;
                         // the first one seen stays in the dictionary.
-                        if (m_genericItemsDictList.TryGetValue(lFreeSum, out objTmpGenericItem) == true) {
+                        if (m_genericItemsDictList.TryGetValue(lBlockID, out objTmpGenericItem) == true) {
                             bFlag = objTmpGenericItem.FileOffset == objGenericItem.FileOffset && objTmpGenericItem.size == objGenericItem.size;
                             if (objTmpGenericItem.ChildNodes != null) {
-                                foreach (GenericItem objTmpTmpGenericItem in objTmpGenericItem.ChildNodes) {
-                                    if (objTmpTmpGenericItem.FileOffset == objGenericItem.FileOffset && objTmpTmpGenericItem.size == objGenericItem.size) {
+                                foreach (GenericItem objChildGenericItem in objTmpGenericItem.ChildNodes) {
+                                    if (objChildGenericItem.FileOffset == objGenericItem.FileOffset && objChildGenericItem.size == objGenericItem.size) {
                                         bFlag = true;
                                         break;
                                     }
@@ -1016,8 +1016,8 @@ namespace PrinoVex.Recovery.Email
                             // The existing children are also searched, so an entry already stored
                             // as a child is not added twice.
                             if (bflag == false && TmpNode2.ChildNodes != null) {
-                                foreach (BTreeDescLeafNode TmpTmpNode in TmpNode2.ChildNodes) {
-                                    if (TmpTmpNode.DescID == TmpNode1.DescID && TmpTmpNode.ListID == TmpNode1.ListID && TmpTmpNode.ParentID == TmpNode1.ParentID) {
+                                foreach (BTreeDescLeafNode TmpChildNode in TmpNode2.ChildNodes) {
+                                    if (TmpChildNode.DescID == TmpNode1.DescID && TmpChildNode.ListID == TmpNode1.ListID && TmpChildNode.ParentID == TmpNode1.ParentID) {
                                         bflag = true;
                                         break;
                                     }

@@ -28,9 +28,9 @@ namespace PrinoVex.Recovery.Email
             int lDataLength = 0;
             long lDataLength64 = 0;
             long lBlockSize = 0;
-            long lBlockSize64 = 0;
+            long lBlockID = 0;
             long lOffset = 0;
-            long lBID = 0;
+            long lPadding = 0;
             int lInitialCount = 0;
             int lFinalCount = 0;
             long lBytesToRead = 0;
@@ -59,8 +59,8 @@ namespace PrinoVex.Recovery.Email
                         lDataLength = 0;
                         lBlockSize = 0;
                         lOffset = 0;
-                        lBID = 0;
-                        lBlockSize64 = 0;
+                        lPadding = 0;
+                        lBlockID = 0;
 
                         if ((long)m_arrSLBlockMarkLst[i] < 0)
                         {
@@ -104,12 +104,12 @@ namespace PrinoVex.Recovery.Email
                         s.Position = 0x02;
                         lTotalEntryCount = br.ReadInt16();
 
-                        lBID = (long)br.ReadUInt32();
+                        lPadding = (long)br.ReadUInt32();
 
                         // The entry count must fit between the 8-byte header and the 16-byte
                         // trailer at 24 bytes per entry. For a full 8192-byte read that is (8192 -
                         // 24) / 24 = 340, which is also the fixed cap.
-                        if (lTotalEntryCount < 1 || (lTotalEntryCount > ((lBytesToRead - 8 - 16) / 24)) || lTotalEntryCount > 340 || lBID != 0)
+                        if (lTotalEntryCount < 1 || (lTotalEntryCount > ((lBytesToRead - 8 - 16) / 24)) || lTotalEntryCount > 340 || lPadding != 0)
                         {
                             m_arrSLBlockMarkLst.RemoveAt(i);
                             continue;
@@ -147,11 +147,11 @@ namespace PrinoVex.Recovery.Email
                         // The int64 at trailer offset 8 becomes the item id and the dictionary
                         // key.
                         s.Position = lOffset + 8;
-                        lBlockSize64 = br.ReadInt64();
+                        lBlockID = br.ReadInt64();
 
                         GenericItem objGenericItem = new GenericItem();
                         objGenericItem.FileOffset = (long)m_arrSLBlockMarkLst[i];
-                        objGenericItem.Id = lBlockSize64;
+                        objGenericItem.Id = lBlockID;
                         objGenericItem.itemType = BlockType.SLBlockType;
                         objGenericItem.size = lDataLength;
 
@@ -160,7 +160,7 @@ namespace PrinoVex.Recovery.Email
                         // the first item with that id, unless that item or a child has the same
                         // file offset and size. This keeps a second pass over the same markers from
                         // adding duplicates.
-                        if (m_genericItemsDictList.TryGetValue(lBlockSize64, out objExGItem))
+                        if (m_genericItemsDictList.TryGetValue(lBlockID, out objExGItem))
                         {
                             bool lAlreadyExists = objExGItem.FileOffset == objGenericItem.FileOffset && objExGItem.size == objGenericItem.size;
                             if (objExGItem.ChildNodes != null)
@@ -218,9 +218,9 @@ namespace PrinoVex.Recovery.Email
             int lDataLength = 0;
             long lDataLength64 = 0;
             long lBlockSize = 0;
-            long lBlockSize64 = 0;
+            long lBlockID = 0;
             long lOffset = 0;
-            long lBID = 0;
+            long lTotalSize = 0;
             int lInitialCount = 0;
             int lFinalCount = 0;
             long lBytesToRead = 0;
@@ -246,8 +246,8 @@ namespace PrinoVex.Recovery.Email
                         lDataLength = 0;
                         lBlockSize = 0;
                         lOffset = 0;
-                        lBID = 0;
-                        lBlockSize64 = 0;
+                        lTotalSize = 0;
+                        lBlockID = 0;
 
                         if ((long)m_arrXXBlockMarkLst[i] < 0)
                         {
@@ -278,12 +278,12 @@ namespace PrinoVex.Recovery.Email
                         }
                         s.Position = 0x02;
                         lTotalEntryCount = br.ReadInt16();
-                        lBID = br.ReadUInt32();
+                        lTotalSize = br.ReadUInt32();
 
                         // An XX block needs at least 2 entries and at most 514. The int32 at
                         // offset 4 must lie between 8347697 and 834769600 inclusive, which puts it
                         // just above the upper bound used for X blocks.
-                        if (lTotalEntryCount < 2 || (lTotalEntryCount > ((lBytesToRead - 8 - 16) / 8) + 1) || lTotalEntryCount > 514 || lBID < 8347697 || lBID > 834769600)
+                        if (lTotalEntryCount < 2 || (lTotalEntryCount > ((lBytesToRead - 8 - 16) / 8) + 1) || lTotalEntryCount > 514 || lTotalSize < 8347697 || lTotalSize > 834769600)
                         {
                             m_arrXXBlockMarkLst.RemoveAt(i);
                             continue;
@@ -314,18 +314,18 @@ namespace PrinoVex.Recovery.Email
                         }
 
                         s.Position = lOffset + 8;
-                        lBlockSize64 = br.ReadInt64();
+                        lBlockID = br.ReadInt64();
 
                         GenericItem objGenericItem = new GenericItem();
                         objGenericItem.FileOffset = (long)m_arrXXBlockMarkLst[i];
-                        objGenericItem.Id = lBlockSize64;
+                        objGenericItem.Id = lBlockID;
                         objGenericItem.itemType = BlockType.XXBlockType;
                         objGenericItem.size = lDataLength;
 
                         GenericItem objExGItem = null;
                         // Records the block under its id using the same parent-plus-children
                         // deduplication as the SL pass.
-                        if (m_genericItemsDictList.TryGetValue(lBlockSize64, out objExGItem))
+                        if (m_genericItemsDictList.TryGetValue(lBlockID, out objExGItem))
                         {
                             bool lAlreadyExists = objExGItem.FileOffset == objGenericItem.FileOffset && objExGItem.size == objGenericItem.size;
                             if (objExGItem.ChildNodes != null)
@@ -381,9 +381,9 @@ namespace PrinoVex.Recovery.Email
             int lDataLength = 0;
             long lDataLength64 = 0;
             long lBlockSize = 0;
-            long lBlockSize64 = 0;
+            long lBlockID = 0;
             long lOffset = 0;
-            long lBID = 0;
+            long lTotalSize = 0;
             int lInitialCount = 0;
             int lFinalCount = 0;
             long lBytesToRead = 0;
@@ -409,8 +409,8 @@ namespace PrinoVex.Recovery.Email
                         lDataLength = 0;
                         lBlockSize = 0;
                         lOffset = 0;
-                        lBID = 0;
-                        lBlockSize64 = 0;
+                        lTotalSize = 0;
+                        lBlockID = 0;
 
                         if ((long)m_arrXBlockMarkLst[i] < 0)
                         {
@@ -441,12 +441,12 @@ namespace PrinoVex.Recovery.Email
                         s.Position = 0x02;
                         lTotalEntryCount = br.ReadInt16();
 
-                        lBID = br.ReadInt32();
+                        lTotalSize = br.ReadInt32();
 
                         // An X block needs 2 to 1021 entries. The int32 at offset 4 must be at
                         // least 8177 (8161 + 16) and at most 8347696, so the X and XX ranges do
                         // not overlap.
-                        if (lTotalEntryCount < 2 || (lTotalEntryCount > ((lBytesToRead - 8 - 16) / 8) + 1) || lTotalEntryCount > 1021 || lBID < (8161 + 16) || lBID > 8347696)
+                        if (lTotalEntryCount < 2 || (lTotalEntryCount > ((lBytesToRead - 8 - 16) / 8) + 1) || lTotalEntryCount > 1021 || lTotalSize < (8161 + 16) || lTotalSize > 8347696)
                         {
                             m_arrXBlockMarkLst.RemoveAt(i);
                             continue;
@@ -477,16 +477,16 @@ namespace PrinoVex.Recovery.Email
                         }
 
                         s.Position = lOffset + 8;
-                        lBlockSize64 = br.ReadInt64();
+                        lBlockID = br.ReadInt64();
 
                         GenericItem objGenericItem = new GenericItem();
                         objGenericItem.FileOffset = (long)m_arrXBlockMarkLst[i];
-                        objGenericItem.Id = lBlockSize64;
+                        objGenericItem.Id = lBlockID;
                         objGenericItem.itemType = BlockType.XBlockType;
                         objGenericItem.size = lDataLength;
 
                         GenericItem objExGItem = null;
-                        if (m_genericItemsDictList.TryGetValue(lBlockSize64, out objExGItem))
+                        if (m_genericItemsDictList.TryGetValue(lBlockID, out objExGItem))
                         {
                             bool lAlreadyExists = objExGItem.FileOffset == objGenericItem.FileOffset && objExGItem.size == objGenericItem.size;
                             if (objExGItem.ChildNodes != null)
@@ -552,10 +552,10 @@ namespace PrinoVex.Recovery.Email
             int lRowValuesOffset = 0;
             int lRowValuesLength = 0;
             int lDataLength = 0;
-            long lDataLength64 = 0;
+            long lBlockID = 0;
             long lBlockSize = 0;
             long lOffset = 0;
-            long lBID = 0;
+            long lTerminator = 0;
             int lInitialCount = 0;
             int lFinalCount = 0;
             long lBytesToRead = 0;
@@ -604,11 +604,11 @@ namespace PrinoVex.Recovery.Email
                         lValueHndlCount = 0;
                         lValue = 0;
                         lOffset = 0;
-                        lDataLength64 = 0;
+                        lBlockID = 0;
                         lBlockSize = 0;
                         lRowValuesOffset = 0;
                         lRowValuesLength = 0;
-                        lBID = 0;
+                        lTerminator = 0;
                         s.Position = 0;
                         // The first int16 is the offset of the map at the end of the data. It must
                         // leave room for the 8 bytes read from it.
@@ -645,11 +645,11 @@ namespace PrinoVex.Recovery.Email
                             continue;
                         }
                         s.Position = lValueHndlCount;
-                        lBID = br.ReadInt16();
+                        lTerminator = br.ReadInt16();
 
                         // The int16 after the values must equal dataOffset or dataOffset - 1,
                         // tying the map back to its own position.
-                        if (lBID != lDataOffset - 1 && lBID != lDataOffset)
+                        if (lTerminator != lDataOffset - 1 && lTerminator != lDataOffset)
                         {
                             m_arr7CTabCompMarkLst.RemoveAt(lMarkerIndex);
                             continue;
@@ -693,7 +693,7 @@ namespace PrinoVex.Recovery.Email
                         lDataLength = brMain.ReadInt16();
 
                         sMain.Position = lOffset + 8;
-                        lDataLength64 = brMain.ReadInt64();
+                        lBlockID = brMain.ReadInt64();
 
                         // Every map value must lie between 0 and dataOffset; one value out of
                         // range rejects the block.
@@ -719,12 +719,12 @@ namespace PrinoVex.Recovery.Email
                         // The item offset is the block start (marker - 2), and the id is the int64
                         // at trailer offset 8.
                         objGenericItem.FileOffset = (long)m_arr7CTabCompMarkLst[lMarkerIndex] - 2;
-                        objGenericItem.Id = lDataLength64;
+                        objGenericItem.Id = lBlockID;
                         objGenericItem.itemType = BlockType._7CCompType;
                         objGenericItem.size = lDataLength;
 
                         GenericItem objExGItem = null;
-                        if (m_genericItemsDictList.TryGetValue(lDataLength64, out objExGItem))
+                        if (m_genericItemsDictList.TryGetValue(lBlockID, out objExGItem))
                         {
                             bool lAlreadyExists = objExGItem.FileOffset == objGenericItem.FileOffset && objExGItem.size == objGenericItem.size;
                             if (objExGItem.ChildNodes != null)
@@ -780,10 +780,10 @@ namespace PrinoVex.Recovery.Email
             int lRowValuesOffset = 0;
             int lRowValuesLength = 0;
             int lDataLength = 0;
-            long lDataLength64 = 0;
+            long lBlockID = 0;
             long lBlockSize = 0;
             long lOffset = 0;
-            long lBID = 0;
+            long lTerminator = 0;
             int lInitialCount = 0;
             int lFinalCount = 0;
             long lBytesToRead = 0;
@@ -810,11 +810,11 @@ namespace PrinoVex.Recovery.Email
                         lValueHndlCount = 0;
                         lValue = 0;
                         lOffset = 0;
-                        lDataLength64 = 0;
+                        lBlockID = 0;
                         lBlockSize = 0;
                         lRowValuesOffset = 0;
                         lRowValuesLength = 0;
-                        lBID = 0;
+                        lTerminator = 0;
 
                         if ((long)m_arr7CTabNormalMarkLst[lMarkerIndex] - 2 < 0)
                         {
@@ -873,9 +873,9 @@ namespace PrinoVex.Recovery.Email
                             continue;
                         }
                         s.Position = lValueHndlCount;
-                        lBID = br.ReadInt16();
+                        lTerminator = br.ReadInt16();
 
-                        if (lBID != lDataOffset - 1 && lBID != lDataOffset)
+                        if (lTerminator != lDataOffset - 1 && lTerminator != lDataOffset)
                         {
                             m_arr7CTabNormalMarkLst.RemoveAt(lMarkerIndex);
                             continue;
@@ -899,7 +899,7 @@ namespace PrinoVex.Recovery.Email
                             continue;
                         }
                         s.Position = lOffset + 8;
-                        lDataLength64 = br.ReadInt64();
+                        lBlockID = br.ReadInt64();
 
                         s.Position = lDataOffset + 2;
 
@@ -921,12 +921,12 @@ namespace PrinoVex.Recovery.Email
 
                         GenericItem objGenericItem = new GenericItem();
                         objGenericItem.FileOffset = (long)m_arr7CTabNormalMarkLst[lMarkerIndex] - 2;
-                        objGenericItem.Id = lDataLength64;
+                        objGenericItem.Id = lBlockID;
                         objGenericItem.itemType = BlockType._7CNorType;
                         objGenericItem.size = lDataLength;
 
                         GenericItem objExGItem = null;
-                        if (m_genericItemsDictList.TryGetValue(lDataLength64, out objExGItem))
+                        if (m_genericItemsDictList.TryGetValue(lBlockID, out objExGItem))
                         {
                             bool lAlreadyExists = objExGItem.FileOffset == objGenericItem.FileOffset && objExGItem.size == objGenericItem.size;
                             if (objExGItem.ChildNodes != null)

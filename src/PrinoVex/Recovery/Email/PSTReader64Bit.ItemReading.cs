@@ -119,7 +119,7 @@ namespace PrinoVex.Recovery.Email
                                 Guid gItem = new Guid(dElement.Data);
                                 dRow[strColName] = gItem.ToString();
                             }
-                            else if (dElement.RefType == 0x0102)
+                            else if (dElement.RefType == (short)PropertyType.PT_BINARY)
                             {
                                 StringBuilder strbinData;
                                 hexBytesToString(dElement.Data, 0, dElement.Data.Length, out strbinData);
@@ -223,7 +223,7 @@ namespace PrinoVex.Recovery.Email
                     // The column type must match the value: getItemValue returns a byte[] for
                     // 0x102 and a string otherwise. A wrong cast throws, and that property is
                     // skipped.
-                    if (ditem.RefType != 0x102)
+                    if (ditem.RefType != (short)PropertyType.PT_BINARY)
                     {
                         if (f_DataRowObj.Table.Columns.IndexOf(stritem) == -1)
                             f_DataRowObj.Table.Columns.Add(stritem, typeof(string));
@@ -234,7 +234,7 @@ namespace PrinoVex.Recovery.Email
                             f_DataRowObj[stritem] = strPropVal;
                         }
                     }
-                    else if (ditem.RefType == 0x102)
+                    else if (ditem.RefType == (short)PropertyType.PT_BINARY)
                     {
                         if (f_DataRowObj.Table.Columns.IndexOf(stritem) == -1)
                             f_DataRowObj.Table.Columns.Add(stritem, typeof(byte[]));
@@ -262,14 +262,14 @@ namespace PrinoVex.Recovery.Email
             BTreeIndexLeafNode indexGUIDStream;
             BTreeIndexLeafNode indexEntryStream;
             MessageItem.listdata dListItem;
-            byte[] m_mapIndexStreamData = null;
-            byte[] m_mapStringStreamData = null;
-            Stream m_mapIndexStream = null;
-            BinaryReader m_mapIndexReader = null;
-            Stream m_mapStringStream = null;
-            BinaryReader m_mapStringReader = null;
-            int m_indexCount = 0;
-            int m_guidCount = 0;
+            byte[] mapIndexStreamData = null;
+            byte[] mapStringStreamData = null;
+            Stream mapIndexStream = null;
+            BinaryReader mapIndexReader = null;
+            Stream mapStringStream = null;
+            BinaryReader mapStringReader = null;
+            int indexCount = 0;
+            int guidCount = 0;
             int iMailItemType = 0;
             int iEncryption = 0;
             int iEntryCount = 0;
@@ -280,8 +280,8 @@ namespace PrinoVex.Recovery.Email
             descID = p_contactObj.DescID;
             listID = p_contactObj.ListID;
             dT = new MessageItem();
-            m_mapIndexStreamData = new byte[0];
-            m_mapStringStreamData = new byte[0];
+            mapIndexStreamData = new byte[0];
+            mapStringStreamData = new byte[0];
             // The descriptor block must exist in the index and lie entirely inside the file.
             // Otherwise no mapping can be read.
             if ((descID > 0 && PSTReaderManager.m_uniqueIndexDictList.TryGetValue(descID, out indexGUIDStream)) && ((indexGUIDStream.Offset + indexGUIDStream.Size) <= this.m_fileStream.Length))
@@ -310,42 +310,42 @@ namespace PrinoVex.Recovery.Email
                 if (dListItem.ItemType == 0x03)
                 {
                     getItemValue(ref dT, ref dListItem, ref oItem);
-                    m_mapIndexStreamData = (byte[])oItem;
-                    m_indexCount++;
+                    mapIndexStreamData = (byte[])oItem;
+                    indexCount++;
                 }
                 if (dListItem.ItemType == 0x04)
                 {
                     getItemValue(ref dT, ref dListItem, ref oItem);
-                    m_mapStringStreamData = (byte[])oItem;
-                    m_guidCount++;
+                    mapStringStreamData = (byte[])oItem;
+                    guidCount++;
                 }
             }
             // Mapping is built only if exactly one 0x03 item and exactly one 0x04 item were found,
             // the index stream holds more than one 8-byte entry, and its length is a whole number
             // of entries.
-            if ((m_mapIndexStreamData != null) && (m_mapStringStreamData != null)
-                && (m_mapIndexStreamData.Length > 8) && (m_mapStringStreamData.Length > 1)
-                && (m_indexCount == 1) && (m_guidCount == 1) && (m_mapIndexStreamData.Length % 8 == 0))
+            if ((mapIndexStreamData != null) && (mapStringStreamData != null)
+                && (mapIndexStreamData.Length > 8) && (mapStringStreamData.Length > 1)
+                && (indexCount == 1) && (guidCount == 1) && (mapIndexStreamData.Length % 8 == 0))
             {
                 // Each map index entry is 8 bytes, so a 40-byte stream gives 5 entries. The check
                 // above ensures the length is a multiple of 8 and holds more than one entry.
-                iEntryCount = m_mapIndexStreamData.Length / 8;
+                iEntryCount = mapIndexStreamData.Length / 8;
 
-                m_mapIndexStream = new MemoryStream(m_mapIndexStreamData);
-                m_mapIndexReader = new BinaryReader(m_mapIndexStream);
-                m_mapStringStream = new MemoryStream(m_mapStringStreamData);
-                m_mapStringReader = new BinaryReader(m_mapStringStream);
-                m_mapIndexStream.Position = 0;
-                m_mapStringStream.Position = 0;
+                mapIndexStream = new MemoryStream(mapIndexStreamData);
+                mapIndexReader = new BinaryReader(mapIndexStream);
+                mapStringStream = new MemoryStream(mapStringStreamData);
+                mapStringReader = new BinaryReader(mapStringStream);
+                mapIndexStream.Position = 0;
+                mapStringStream.Position = 0;
 
                 for (int i = 0; i < iEntryCount; i++)
                 {
                     NameToIDEntry tempNameToIDEntry = new NameToIDEntry();
-                    tempNameToIDEntry.iExtended = m_mapIndexReader.ReadInt32();
-                    tempNameToIDEntry.iType = (int)(m_mapIndexReader.ReadUInt16());
+                    tempNameToIDEntry.iExtended = mapIndexReader.ReadInt32();
+                    tempNameToIDEntry.iType = (int)(mapIndexReader.ReadUInt16());
                     // The stored map value is an offset from 0x8000, so a raw 0x0005 becomes
                     // property id 0x8005. This id is the key that getActualName later looks up.
-                    tempNameToIDEntry.iMap = (int)(m_mapIndexReader.ReadUInt16()) + 0x8000;
+                    tempNameToIDEntry.iMap = (int)(mapIndexReader.ReadUInt16()) + 0x8000;
 
                     // When bit 0 of the type field is set, iExtended is a byte offset into the
                     // string stream. When it is clear, iExtended is the numeric value itself.
@@ -354,19 +354,19 @@ namespace PrinoVex.Recovery.Email
                         int iStringLength = 0;
                         // The 4-byte length prefix must fit inside the string stream. Otherwise
                         // iStringLength stays 0, and the string branch below is skipped.
-                        if ((tempNameToIDEntry.iExtended >= 0) && ((tempNameToIDEntry.iExtended + 4) < (m_mapStringStreamData.Length)))
+                        if ((tempNameToIDEntry.iExtended >= 0) && ((tempNameToIDEntry.iExtended + 4) < (mapStringStreamData.Length)))
                         {
-                            m_mapStringStream.Position = tempNameToIDEntry.iExtended;
-                            iStringLength = m_mapStringReader.ReadInt32();
+                            mapStringStream.Position = tempNameToIDEntry.iExtended;
+                            iStringLength = mapStringReader.ReadInt32();
                         }
                         // The string must fit after its 4-byte prefix. Example: offset 10 and
                         // length 12 need at least 26 bytes. iValue = -1 marks the entry as named
                         // by string, which is how getActualName tells the two kinds apart.
-                        if ((iStringLength > 0) && ((tempNameToIDEntry.iExtended) >= 0) && ((tempNameToIDEntry.iExtended) + iStringLength + 4 <= (m_mapStringStreamData.Length)))
+                        if ((iStringLength > 0) && ((tempNameToIDEntry.iExtended) >= 0) && ((tempNameToIDEntry.iExtended) + iStringLength + 4 <= (mapStringStreamData.Length)))
                         {
                             tempNameToIDEntry.data = string.Empty;
                             tempNameToIDEntry.iValue = -1;
-                            tempNameToIDEntry.data = System.Text.Encoding.Unicode.GetString(m_mapStringStreamData, tempNameToIDEntry.iExtended + 4, iStringLength);
+                            tempNameToIDEntry.data = System.Text.Encoding.Unicode.GetString(mapStringStreamData, tempNameToIDEntry.iExtended + 4, iStringLength);
                         }
                     }
                     else
@@ -592,8 +592,8 @@ namespace PrinoVex.Recovery.Email
                 m_fileStream.Seek(p_LIDNode.Offset, SeekOrigin.Begin);
                 // The header is read again from the start of the block. The first two ReadByte
                 // calls only moved the position.
-                int iType = ((int)(m_BinaryReader.ReadUInt16())) & 0xFFFF;
-                int cEnt = ((int)(m_BinaryReader.ReadUInt16())) & 0xFFFF;
+                int iType = m_BinaryReader.ReadUInt16() & 0xFFFF;
+                int cEnt = m_BinaryReader.ReadUInt16() & 0xFFFF;
                 int lvl = m_BinaryReader.ReadInt32();
 
                 // The upper bounds cap the entry count at what a single block can hold. A count
@@ -647,17 +647,17 @@ namespace PrinoVex.Recovery.Email
                 if (p_contTblObj.attachmentObjectTable == null)
                     p_contTblObj.attachmentObjectTable = new DataTable();
                 DataTable oTempTable = p_contTblObj.attachmentObjectTable;
-                MessageItem.ListDNodeItem oTTT;
+                MessageItem.ListDNodeItem leafDNode;
                 if (p_contTblObj.ListDNodesItemsData != null)
                 {
                     foreach(KeyValuePair<long, MessageItem.ListDNodeItem> oPair in p_contTblObj.ListDNodesItemsData)
                     {
-                        oTTT = oPair.Value;
+                        leafDNode = oPair.Value;
                         // Flattens each attachment object read above into one row. Columns are
                         // named "tag,type" in 4-digit hex, such as "3701,0102".
                         if ((oPair.Key & 0x1F) == 0x5)
                         {
-                            MessageItem dT = oTTT.ContDNode;
+                            MessageItem dT = leafDNode.ContDNode;
                             string strPropVal = string.Empty;
                             string strColName = string.Empty;
                             object oItem = new object();
@@ -676,26 +676,26 @@ namespace PrinoVex.Recovery.Email
 
                                     dItem = (MessageItem.listdata)dataItem;
                                     strDataType = dItem.ItemType.ToString("x4") + "," + dItem.RefType.ToString("x4");
-                                    if (oTempTable.Columns.IndexOf(strDataType) == -1 && dItem.RefType != 0x102)
+                                    if (oTempTable.Columns.IndexOf(strDataType) == -1 && dItem.RefType != (short)PropertyType.PT_BINARY)
                                         oTempTable.Columns.Add(strDataType, typeof(string));
-                                    else if (oTempTable.Columns.IndexOf(strDataType) == -1 && dItem.RefType == 0x102)
+                                    else if (oTempTable.Columns.IndexOf(strDataType) == -1 && dItem.RefType == (short)PropertyType.PT_BINARY)
                                         oTempTable.Columns.Add(strDataType, typeof(byte[]));
                                     if (oTempTable.Columns.IndexOf(strDataType) != -1)
                                     {
-                                        if (dItem.RefType == 0x102)
+                                        if (dItem.RefType == (short)PropertyType.PT_BINARY)
                                         {
                                             int iPoint = dItem.RefValue;
 
-                                            MessageItem.ListDNodeItem oTTemp;
+                                            MessageItem.ListDNodeItem tempDnode;
 
                                             // Binary values that point at a direct-data subnode
                                             // take their bytes from that subnode's RawData. All
                                             // others are read inline.
-                                            if (dT.ListDNodesItemsData != null && dT.ListDNodesItemsData.TryGetValue(iPoint, out oTTemp))
+                                            if (dT.ListDNodesItemsData != null && dT.ListDNodesItemsData.TryGetValue(iPoint, out tempDnode))
                                             {
-                                                if (oTTemp.RawData != null)
+                                                if (tempDnode.RawData != null)
                                                 {
-                                                    oRow[strDataType] = oTTemp.RawData;
+                                                    oRow[strDataType] = tempDnode.RawData;
                                                 }
                                             }
                                             else
@@ -776,7 +776,7 @@ namespace PrinoVex.Recovery.Email
             int descCount = 0;
             uint sizeBlock = 0;
             uint sizeDesc = 0;
-            long l3 = 0;
+            long blockID = 0;
             int encRootTmp = 0;
             if (childNode.DescID > 0 && PSTReaderManager.m_uniqueIndexDictList.TryGetValue(childNode.DescID, out indexDescStream))
             {
@@ -789,7 +789,7 @@ namespace PrinoVex.Recovery.Email
                     {
                         m_fileStream.Seek(indexDescStream.Offset, SeekOrigin.Begin);
                         m_BinaryReader.ReadInt16();
-                        blockCount = ((int)(m_BinaryReader.ReadUInt16())) & 0xFFFF;
+                        blockCount = m_BinaryReader.ReadUInt16() & 0xFFFF;
                         sizeBlock = m_BinaryReader.ReadUInt32();
                         p_contTblObj.Size = (int)sizeBlock;
                         alTemp2 = new ArrayList();
@@ -798,13 +798,13 @@ namespace PrinoVex.Recovery.Email
                         // the loop stops early, and the count check below then rejects the result.
                         for (int i = 0; i < blockCount && m_fileStream.Position + 8 <= m_fileStream.Length; i++)
                         {
-                            l3 = 0;
+                            blockID = 0;
                             BTreeIndexLeafNode tempTBlockNode = new BTreeIndexLeafNode();
-                            l3 = m_BinaryReader.ReadInt64();
+                            blockID = m_BinaryReader.ReadInt64();
                             // Clearing bit 0 and the sign bit gives the key used in the block
                             // index. Example: 0x...25 becomes 0x...24.
-                            l3 = l3 & 0x7FFFFFFFFFFFFFFE;
-                            if (l3 <= 0 || !PSTReaderManager.m_uniqueIndexDictList.TryGetValue(l3, out tempTBlockNode))
+                            blockID = blockID & 0x7FFFFFFFFFFFFFFE;
+                            if (blockID <= 0 || !PSTReaderManager.m_uniqueIndexDictList.TryGetValue(blockID, out tempTBlockNode))
                                 break;
                             alTemp2.Add(tempTBlockNode);
                         }
@@ -831,18 +831,18 @@ namespace PrinoVex.Recovery.Email
                         {
                             m_fileStream.Seek(rootData.Offset, SeekOrigin.Begin);
                             m_BinaryReader.ReadInt16();
-                            blockCount = ((int)(m_BinaryReader.ReadUInt16())) & 0xFFFF;
+                            blockCount = m_BinaryReader.ReadUInt16() & 0xFFFF;
                             sizeBlock = m_BinaryReader.ReadUInt32();
                             descCount = descCount + blockCount;
                             sizeDesc = sizeDesc + sizeBlock;
                             m_fileStream.Seek(rootData.Offset + 8, SeekOrigin.Begin);
                             for (int i = 0; i < blockCount && m_fileStream.Position + 8 <= m_fileStream.Length; i++)
                             {
-                                l3 = 0;
+                                blockID = 0;
                                 BTreeIndexLeafNode tempTBlockNode = new BTreeIndexLeafNode();
-                                l3 = m_BinaryReader.ReadInt64();
-                                l3 = l3 & 0x7FFFFFFFFFFFFFFE;
-                                if (l3 <= 0 || !PSTReaderManager.m_uniqueIndexDictList.TryGetValue(l3, out tempTBlockNode))
+                                blockID = m_BinaryReader.ReadInt64();
+                                blockID = blockID & 0x7FFFFFFFFFFFFFFE;
+                                if (blockID <= 0 || !PSTReaderManager.m_uniqueIndexDictList.TryGetValue(blockID, out tempTBlockNode))
                                     break;
                                 alTemp.Add(tempTBlockNode);
                             }

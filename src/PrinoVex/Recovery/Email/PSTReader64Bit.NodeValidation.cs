@@ -13,7 +13,7 @@ namespace PrinoVex.Recovery.Email
 
         private void validateDescNodeThread(Object param)
         {
-            int iLevel = 0, iPadding = 0, iLevel2 = 0, iPadding1 = 0, iPadding2 = 0;
+            int iItemCount = 0, iPadding = 0, iLevel2 = 0, iPadding1 = 0, iPadding2 = 0;
             int iPadding3 = 0, iInitalCount = 0, iFinalCount = 0, iProgressPercentage = 0, iProgress = 0;
 
             
@@ -48,7 +48,7 @@ namespace PrinoVex.Recovery.Email
                         }
 
 
-                        iLevel = 0;
+                        iItemCount = 0;
                         iPadding = 0;
                         iPadding1 = 0;
                         iLevel2 = -1;
@@ -60,11 +60,11 @@ namespace PrinoVex.Recovery.Email
                         // must be 0, then four zero bytes. 15 entries of 32 bytes is 480, which
                         // fits in the 496 bytes before the marker.
                         tempFileStream.Position = (Int64)m_arrDescMarkLst[i] - 8L;
-                        iLevel = tempBinaryReader.ReadByte(); // level or item count
+                        iItemCount = tempBinaryReader.ReadByte(); // level or item count
 
                         // Only leaf pages (level 0) with at most 15 items are kept. A count of 0
                         // is allowed here, so an empty leaf page passes and adds no entries.
-                        if (iLevel < 0 || iLevel > 15)
+                        if (iItemCount < 0 || iItemCount > 15)
                         {
                             m_arrDescMarkLst.RemoveAt(i);
                             continue;
@@ -111,7 +111,7 @@ namespace PrinoVex.Recovery.Email
 
                         oBtreeDescNode.FileOffset = tempFileStream.Position;
                         oBtreeDescNode.Level = iLevel2;
-                        oBtreeDescNode.ItemCount = iLevel;
+                        oBtreeDescNode.ItemCount = iItemCount;
                         oBtreeDescNode.NodeCRC = iPadding3; // crc
                         oBtreeDescNode.Childs = new ArrayList();
                         oBtreeDescNode.Data = tempBinaryReader.ReadBytes(512);
@@ -251,7 +251,7 @@ namespace PrinoVex.Recovery.Email
 
         private bool validateDescNode()
         {
-            int iLevel = 0, iPadding = 0, iLevel2 = 0, iPadding1 = 0, iPadding2 = 0;
+            int iItemCount = 0, iPadding = 0, iLevel2 = 0, iPadding1 = 0, iPadding2 = 0;
             int iPadding3 = 0, iInitalCount = 0, iFinalCount = 0;
             
             try
@@ -275,7 +275,7 @@ namespace PrinoVex.Recovery.Email
                         }
 
 
-                        iLevel = 0;
+                        iItemCount = 0;
                         iPadding = 0;
                         iPadding1 = 0;
                         iLevel2 = -1;
@@ -285,9 +285,9 @@ namespace PrinoVex.Recovery.Email
                         // The header layout is the same as in the threaded version: item count (0
                         // to 15), then 15, then 32, then level 0, then four zero bytes.
                         m_fileStream.Position = (Int64)m_arrDescMarkLst[i] - 8L;
-                        iLevel = m_BinaryReader.ReadByte(); // level or item count
+                        iItemCount = m_BinaryReader.ReadByte(); // level or item count
 
-                        if (iLevel < 0 || iLevel > 15)
+                        if (iItemCount < 0 || iItemCount > 15)
                         {
                             m_arrDescMarkLst.RemoveAt(i);
                             continue;
@@ -330,7 +330,7 @@ namespace PrinoVex.Recovery.Email
 
                         oBtreeDescNode.FileOffset = m_fileStream.Position;
                         oBtreeDescNode.Level = iLevel2;
-                        oBtreeDescNode.ItemCount = iLevel;
+                        oBtreeDescNode.ItemCount = iItemCount;
                         oBtreeDescNode.NodeCRC = iPadding3; // crc
                         oBtreeDescNode.Childs = new ArrayList();
                         oBtreeDescNode.Data = m_BinaryReader.ReadBytes(512);
@@ -504,7 +504,7 @@ namespace PrinoVex.Recovery.Email
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void validateIndexNodeThread(Object param)
         {
-            int iLevel = 0, iPadding = 0, iLevel2 = 0, iPadding1 = 0, iPadding2 = 0;
+            int iItemCount = 0, iPadding = 0, iLevel2 = 0, iPadding1 = 0, iPadding2 = 0;
             int iPadding3 = 0, iInitalCount = 0, iFinalCount = 0, iProgressPercentage = 0, iProgress = 0;
             
             threadParam t = (threadParam)param;
@@ -532,7 +532,7 @@ namespace PrinoVex.Recovery.Email
                             continue;
                         }
 
-                        iLevel = 0;
+                        iItemCount = 0;
                         iPadding = 0;
                         iPadding1 = 0;
                         iLevel2 = -1;
@@ -541,11 +541,11 @@ namespace PrinoVex.Recovery.Email
 
 
                         tempFileStream.Position = (Int64)m_arrIndexMarkLst[i] - 8L;
-                        iLevel = tempBinaryReader.ReadByte(); // level or item count
+                        iItemCount = tempBinaryReader.ReadByte(); // level or item count
                         // Index leaf pages must hold 1 to 20 items. Unlike descriptor pages, a
                         // count of 0 is rejected. The next bytes must be 20 and 24, because 20
                         // entries of 24 bytes make 480 bytes.
-                        if (iLevel <= 0 || iLevel > 20)
+                        if (iItemCount <= 0 || iItemCount > 20)
                         {
                             m_arrIndexMarkLst.RemoveAt(i);
                             continue;
@@ -587,7 +587,7 @@ namespace PrinoVex.Recovery.Email
 
                         inode.FileOffset = tempFileStream.Position;
                         inode.Level = iLevel2;
-                        inode.ItemCount = iLevel;
+                        inode.ItemCount = iItemCount;
                         inode.NodeCRC = iPadding3;
                         inode.Childs = new ArrayList();
                         inode.Data = tempBinaryReader.ReadBytes(512);
@@ -637,7 +637,7 @@ namespace PrinoVex.Recovery.Email
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool validateIndexNode()
         {
-            int iLevel = 0, iPadding = 0, iLevel2 = 0, iPadding1 = 0, iPadding2 = 0;
+            int iItemCount = 0, iPadding = 0, iLevel2 = 0, iPadding1 = 0, iPadding2 = 0;
             int iPadding3 = 0, iInitalCount = 0, iFinalCount = 0;
             
             try
@@ -657,7 +657,7 @@ namespace PrinoVex.Recovery.Email
                             continue;
                         }
 
-                        iLevel = 0;
+                        iItemCount = 0;
                         iPadding = 0;
                         iPadding1 = 0;
                         iLevel2 = -1;
@@ -665,10 +665,10 @@ namespace PrinoVex.Recovery.Email
                         iPadding3 = 0;
 
                         m_fileStream.Position = (Int64)m_arrIndexMarkLst[i] - 8L;
-                        iLevel = m_BinaryReader.ReadByte(); // level or item count
+                        iItemCount = m_BinaryReader.ReadByte(); // level or item count
                         // The count must be 1 to 20, the next bytes must be 20 and 24, and the
                         // level byte and padding must be 0.
-                        if (iLevel <= 0 || iLevel > 20)
+                        if (iItemCount <= 0 || iItemCount > 20)
                         {
                             m_arrIndexMarkLst.RemoveAt(i);
                             continue;
@@ -711,7 +711,7 @@ namespace PrinoVex.Recovery.Email
 
                         inode.FileOffset = m_fileStream.Position;
                         inode.Level = iLevel2;
-                        inode.ItemCount = iLevel;
+                        inode.ItemCount = iItemCount;
                         inode.NodeCRC = iPadding3;
                         inode.Childs = new ArrayList();
                         inode.Data = m_BinaryReader.ReadBytes(512);
@@ -947,8 +947,8 @@ namespace PrinoVex.Recovery.Email
                         // multiple of 64. With 56: 72 rounds up to 128, so the trailer starts at
                         // 112. The int16 there must equal the payload size, and the ID is the
                         // Int64 at trailer + 8 (120).
-                        iSignature2 = (Int64)((iFooterOffset + 16) / 64) + (((iFooterOffset + 16) % 64) == 0 ? 0 : 1);
-                        iFooterValue = (Int64)((iSignature2 * 64) - 16);
+                        iSignature2 = ((iFooterOffset + 16) / 64) + (((iFooterOffset + 16) % 64) == 0 ? 0 : 1);
+                        iFooterValue = ((iSignature2 * 64) - 16);
                         blockBuffer.Position = iFooterValue;
                         iSignature = blockReader.ReadInt16();
                         if (iSignature != iFooterOffset)

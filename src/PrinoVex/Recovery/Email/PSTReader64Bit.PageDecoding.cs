@@ -12,15 +12,15 @@ namespace PrinoVex.Recovery.Email
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool readPageMetaData(int p_iPageIndex, ref MessageItem p_contItemObj)
 		{
-			int num = 0;
-			int num2 = 0;
+			int iIndexArrayValue = 0;
+			int iMinIndexValue = 0;
 			int indexOffset = 0;
 			int type = 0;
 			int refValue = 0;
-			int num3 = 0;
+			int iRefPageNo = 0;
 			int p_iMapPageNo = 0;
 			int p_iMapRecNo = 0;
-			byte[] array = null;
+			byte[] arrPage = null;
 			Stream stream = null;
 			BinaryReader binaryReader = null;
 			bool result;
@@ -31,11 +31,11 @@ namespace PrinoVex.Recovery.Email
 					result = false;
 					return result;
 				}
-				array = (byte[])p_contItemObj.ByteArrPages[p_iPageIndex];
-				stream = new MemoryStream(array);
+				arrPage = (byte[])p_contItemObj.ByteArrPages[p_iPageIndex];
+				stream = new MemoryStream(arrPage);
 				binaryReader = new BinaryReader(stream);
 				// Pages shorter than 8 bytes cannot hold the 2+2+4 byte header read below.
-				if (array != null && array.Length < 8)
+				if (arrPage != null && arrPage.Length < 8)
 				{
 					result = false;
 					return result;
@@ -53,7 +53,7 @@ namespace PrinoVex.Recovery.Email
 				refValue = binaryReader.ReadInt32();
 				// The index offset must leave room for the two-byte count read next. The upper
 				// bound is length - 3, so for an 8-byte page offsets 0 to 4 pass.
-				if (pageData.IndexOffset >= 0 && pageData.IndexOffset < array.Length - 1 - 2)
+				if (pageData.IndexOffset >= 0 && pageData.IndexOffset < arrPage.Length - 1 - 2)
 				{
 					stream.Seek((long)pageData.IndexOffset, SeekOrigin.Begin);
 					pageData.IndexCount = (short)(binaryReader.ReadInt16() & 65535);
@@ -66,7 +66,7 @@ namespace PrinoVex.Recovery.Email
 				pageData.IndexArray = new ArrayList();
 				// Entries start four bytes past the index offset. The slot at index 0 is a fixed 0
 				// so that record numbers from readRefValue can index IndexArray directly.
-				if (pageData.IndexOffset + 4 < array.Length)
+				if (pageData.IndexOffset + 4 < arrPage.Length)
 				{
 					stream.Seek((long)(pageData.IndexOffset + 4), SeekOrigin.Begin);
 					pageData.IndexArray.Add(0);
@@ -85,18 +85,18 @@ namespace PrinoVex.Recovery.Email
 					{
 						break;
 					}
-					num = (int)(binaryReader.ReadInt16() & 65535);
+					iIndexArrayValue = binaryReader.ReadInt16() & 65535;
 					if (i == 1)
 					{
-						num2 = num;
+						iMinIndexValue = iIndexArrayValue;
 					}
 					// An entry is kept only if it is positive, does not pass the index offset and
 					// does not go below the previous entry, so offsets stay in ascending order.
-					// The first entry is always kept, because num2 was just set to it.
-					if ((num > 0 && num <= pageData.IndexOffset && num2 <= num) || i == 1)
+					// The first entry is always kept, because iMinIndexValue was just set to it.
+					if ((iIndexArrayValue > 0 && iIndexArrayValue <= pageData.IndexOffset && iMinIndexValue <= iIndexArrayValue) || i == 1)
 					{
-						num2 = num;
-						pageData.IndexArray.Add(num);
+						iMinIndexValue = iIndexArrayValue;
+						pageData.IndexArray.Add(iIndexArrayValue);
 					}
 				}
 				// A sound table holds the leading 0, the first entry and IndexCount more entries,
@@ -152,9 +152,9 @@ namespace PrinoVex.Recovery.Email
 					p_contItemObj.IndexOffset = indexOffset;
 					p_contItemObj.Type = type;
 					p_contItemObj.RefValue = refValue;
-					num3 = 0;
-					int num4 = 0;
-					readRefValue(refValue, ref num3, ref num4);
+					iRefPageNo = 0;
+					int iRefRecordNo = 0;
+					readRefValue(refValue, ref iRefPageNo, ref iRefRecordNo);
 				}
 				// PDataPages gains an entry only for pages that passed every check, so its entries
 				// do not line up with ByteArrPages indexes once any page is rejected.
@@ -211,18 +211,18 @@ namespace PrinoVex.Recovery.Email
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool readListArrayBlock(int p_iEncryption, BTreeIndexLeafNode p_IndexNodeObj, ref MessageItem p_contItemObj, ref byte[] p_page)
 		{
-			ArrayList arrayList = null;
-			int num = 0;
+			ArrayList indexNodeSubGroup = null;
+			int noOfIndexEntries = 0;
 			bool result;
 			try
 			{
 				this.m_fileStream.Seek(p_IndexNodeObj.Offset, SeekOrigin.Begin);
 				this.m_BinaryReader.ReadInt16();
-				num = (int)(this.m_BinaryReader.ReadInt16() & 65535);
+				noOfIndexEntries = this.m_BinaryReader.ReadInt16() & 65535;
 				this.m_BinaryReader.ReadInt32();
 				p_contItemObj.DescIDNodes = new ArrayList();
-				arrayList = new ArrayList();
-				for (int i = 0; i < num; i++)
+				indexNodeSubGroup = new ArrayList();
+				for (int i = 0; i < noOfIndexEntries; i++)
 				{
 					// A child id needs 8 bytes. The loop stops when fewer than 8 remain past the
 					// current position, and the count check below then fails.
@@ -230,19 +230,19 @@ namespace PrinoVex.Recovery.Email
 					{
 						break;
 					}
-					long num2 = 0L;
+					long blockID = 0L;
 					BTreeIndexLeafNode item = new BTreeIndexLeafNode();
-					num2 = this.m_BinaryReader.ReadInt64();
-					if (num2 <= 0L || !PSTReaderManager.m_uniqueIndexDictList.TryGetValue(num2, out item))
+					blockID = this.m_BinaryReader.ReadInt64();
+					if (blockID <= 0L || !PSTReaderManager.m_uniqueIndexDictList.TryGetValue(blockID, out item))
 					{
 						break;
 					}
-					arrayList.Add(item);
+					indexNodeSubGroup.Add(item);
 				}
 				// Every listed child id must be found in m_uniqueIndexDictList. One missing or
 				// non-positive id stops the loop and fails the whole block rather than returning a
 				// partial page.
-				if (arrayList != null && arrayList.Count != num)
+				if (indexNodeSubGroup != null && indexNodeSubGroup.Count != noOfIndexEntries)
 				{
 					result = false;
 					return result;
@@ -252,19 +252,19 @@ namespace PrinoVex.Recovery.Email
 					result = false;
 					return result;
 				}
-				if (num == arrayList.Count)
+				if (noOfIndexEntries == indexNodeSubGroup.Count)
 				{
-					ArrayList arrayList2 = new ArrayList();
-					int num3 = 0;
-					byte[] array = new byte[0];
-					foreach (BTreeIndexLeafNode btreeIndexLeafNode in arrayList)
+					ArrayList listpages = new ArrayList();
+					int totallen = 0;
+					byte[] arrPage = new byte[0];
+					foreach (BTreeIndexLeafNode btreeIndexLeafNode in indexNodeSubGroup)
 					{
 						// A child that fails to decode fails the whole block. Children that
 						// decode to the empty array add nothing.
-						if (this.decryptNodePageSimple(p_iEncryption, btreeIndexLeafNode, ref array))
+						if (this.decryptNodePageSimple(p_iEncryption, btreeIndexLeafNode, ref arrPage))
 						{
-							arrayList2.Add(array);
-							num3 += array.Length;
+							listpages.Add(arrPage);
+							totallen += arrPage.Length;
 						}
 						else
 						{
@@ -272,12 +272,12 @@ namespace PrinoVex.Recovery.Email
 							return result;
 						}
 					}
-					p_page = new byte[num3];
-					int num4 = 0;
-					for (int i = 0; i < arrayList2.Count; i++)
+					p_page = new byte[totallen];
+					int iTLen = 0;
+					for (int i = 0; i < listpages.Count; i++)
 					{
-						Array.Copy((byte[])arrayList2[i], 0, p_page, num4, ((byte[])arrayList2[i]).Length);
-						num4 += ((byte[])arrayList2[i]).Length;
+						Array.Copy((byte[])listpages[i], 0, p_page, iTLen, ((byte[])listpages[i]).Length);
+						iTLen += ((byte[])listpages[i]).Length;
 					}
 					result = true;
 					return result;
@@ -316,7 +316,7 @@ namespace PrinoVex.Recovery.Email
 					this.m_fileStream.Position = p_IndexNodeObj.Offset;
 					if (p_iEncryption == 0 || p_iEncryption == 8)
 					{
-						p_page = this.m_BinaryReader.ReadBytes((int)p_IndexNodeObj.Size);
+						p_page = this.m_BinaryReader.ReadBytes(p_IndexNodeObj.Size);
 						if (p_page == null || p_page.Length != p_IndexNodeObj.Size)
 						{
 							p_page = new byte[0];
@@ -363,9 +363,9 @@ namespace PrinoVex.Recovery.Email
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool getEncryptionType(ref int p_iEncryption, ref BTreeIndexLeafNode p_IndexNodeObj)
 		{
-			int num = 0;
-			int num2 = 0;
-			long num3 = 0;
+			int iNodeType = 0;
+			int iEncdType = 0;
+			long iNodeSize = 0;
 			bool result;
 			try
 			{
@@ -373,34 +373,34 @@ namespace PrinoVex.Recovery.Email
 				this.m_BinaryReader.ReadByte();
 				this.m_BinaryReader.ReadByte();
 				this.m_fileStream.Seek(p_IndexNodeObj.Offset, SeekOrigin.Begin);
-				num = (int)(this.m_BinaryReader.ReadUInt16() & 65535);
-				num2 = (int)(this.m_BinaryReader.ReadUInt16() & 65535);
-				num3 = this.m_BinaryReader.ReadUInt32();
+				iNodeType = this.m_BinaryReader.ReadUInt16() & 65535;
+				iEncdType = this.m_BinaryReader.ReadUInt16() & 65535;
+				iNodeSize = this.m_BinaryReader.ReadUInt32();
 				// The two size-range tests are checked before the type values. A header matching
 				// one of them yields 4 or 3 even if its second word is also one of the type values
-				// below. Here num3 must lie in 8347697 to 4294967295, and in the next test in 8177
+				// below. Here iNodeSize must lie in 8347697 to 4294967295, and in the next test in 8177
 				// to 8347696.
-				if (num == 513 && (long)num3 > 8347696L && (long)num3 <= 4294967295L && num2 > 0 && num2 <= 514)
+				if (iNodeType == 513 && iNodeSize > 8347696L && iNodeSize <= 4294967295L && iEncdType > 0 && iEncdType <= 514)
 				{
 					p_iEncryption = 4;
 				}
-				else if (num == 257 && num3 > 8176 && (long)num3 <= 8347696L && num2 > 0 && num2 <= 1021)
+				else if (iNodeType == 257 && iNodeSize > 8176 && iNodeSize <= 8347696L && iEncdType > 0 && iEncdType <= 1021)
 				{
 					p_iEncryption = 3;
 				}
-				else if (num2 == 48364)
+				else if (iEncdType == 48364)
 				{
 					p_iEncryption = 0;
 				}
-				else if (num2 == 37887)
+				else if (iEncdType == 37887)
 				{
 					p_iEncryption = 1;
 				}
-				else if (num2 == 31980)
+				else if (iEncdType == 31980)
 				{
 					p_iEncryption = 8;
 				}
-				else if (num2 == 7423)
+				else if (iEncdType == 7423)
 				{
 					p_iEncryption = 9;
 				}

@@ -106,8 +106,8 @@ namespace PrinoVex.Recovery.Email
                     }
                     MessageItem._7CHeader_Or_TCINFO b7CHeaderTCINFO = new MessageItem._7CHeader_Or_TCINFO();
                     mStream.Seek(iIndexOffsetStart, SeekOrigin.Begin);
-                    b7CHeaderTCINFO.Signature = (byte)binReader.ReadByte();
-                    b7CHeaderTCINFO.ColsCount = (byte)binReader.ReadByte();
+                    b7CHeaderTCINFO.Signature = binReader.ReadByte();
+                    b7CHeaderTCINFO.ColsCount = binReader.ReadByte();
                     b7CHeaderTCINFO.rgib = new short[4];
                     b7CHeaderTCINFO.rgib[0] = binReader.ReadInt16();
                     b7CHeaderTCINFO.rgib[1] = binReader.ReadInt16();
@@ -126,8 +126,8 @@ namespace PrinoVex.Recovery.Email
                         _7cCol.RefType = binReader.ReadInt16();
                         _7cCol.ItemType = binReader.ReadInt16();
                         _7cCol.DataOffset = binReader.ReadInt16();
-                        _7cCol.Size = (byte)binReader.ReadByte();
-                        _7cCol.CEB = (byte)binReader.ReadByte();
+                        _7cCol.Size = binReader.ReadByte();
+                        _7cCol.CEB = binReader.ReadByte();
                         // Columns whose DataOffset lies beyond rgib[2] are dropped here, so they
                         // never become table columns or row cells.
                         if ((int)_7cCol.DataOffset <= (int)b7CHeaderTCINFO.rgib[2])
@@ -282,12 +282,12 @@ namespace PrinoVex.Recovery.Email
                             p_dataTable.Columns.Add(_7cCol.ItemType.ToString("x"));
                         }
 
-                        foreach (ArrayList Ar in arrRows)
+                        foreach (ArrayList list in arrRows)
                         {
                             DataRow dtRow = p_dataTable.NewRow();
                             // Cell types not listed below, including the multi-valued types, leave
                             // their column empty in the row.
-                            foreach (MessageItem._7CDataElement _7cCol in Ar)
+                            foreach (MessageItem._7CDataElement _7cCol in list)
                             {
                                 strVal = string.Empty;
                                 iIndex1 = 0;
@@ -435,7 +435,7 @@ namespace PrinoVex.Recovery.Email
                 SubnodeLeafEntry childSubNode = new SubnodeLeafEntry();
                 childSubNode.FileOffset = m_fileStream.Position;
                 // Masking widens the id to an unsigned 32-bit range held in a long.
-                childSubNode.Id = ((int)m_BinaryReader.ReadInt32()) & 0xFFFFFFFF;
+                childSubNode.Id = m_BinaryReader.ReadInt32() & 0xFFFFFFFF;
                 m_BinaryReader.ReadInt32(); //Read the Reserved field which is 32bit value that must be set to zero. This field is used for block data alignment.
                 childSubNode.DescID = m_BinaryReader.ReadInt64(); // BID of Other object
                 childSubNode.ListID = m_BinaryReader.ReadInt64(); // BID of Other object
@@ -443,10 +443,10 @@ namespace PrinoVex.Recovery.Email
                 childSubNode.DescID &= 0x7FFFFFFFFFFFFFFE;
                 childSubNode.ListID &= 0x7FFFFFFFFFFFFFFE;
                 llFileOffset += 24;
-                isChildDescAvailable = childSubNode.DescID > 0 ? m_uniqueIndexDictList.TryGetValue((long)childSubNode.DescID, out objChildDesNode) : false;
+                isChildDescAvailable = childSubNode.DescID > 0 ? m_uniqueIndexDictList.TryGetValue(childSubNode.DescID, out objChildDesNode) : false;
                 // A ListID of zero counts as available. Only a nonzero ListID has to be found in
                 // the index.
-                isChildDataAvailable = (childSubNode.ListID != 0) ? m_uniqueIndexDictList.TryGetValue((long)childSubNode.ListID, out objChildDataNode) : true;
+                isChildDataAvailable = (childSubNode.ListID != 0) ? m_uniqueIndexDictList.TryGetValue(childSubNode.ListID, out objChildDataNode) : true;
                 if (isChildDescAvailable == true)
                 {
                     if (isChildDataAvailable)
@@ -500,7 +500,7 @@ namespace PrinoVex.Recovery.Email
                 //set flag to search in double List
                 childSubNode.DescID &= 0x7FFFFFFFFFFFFFFE;
                 llFileOffset += 16;
-                isChildDescAvailable = childSubNode.DescID > 0 ? m_uniqueIndexDictList.TryGetValue((long)childSubNode.DescID, out objChildDesNode) : false;
+                isChildDescAvailable = childSubNode.DescID > 0 ? m_uniqueIndexDictList.TryGetValue(childSubNode.DescID, out objChildDesNode) : false;
                 if (isChildDescAvailable)
                 {
                     arrSINodes.Add(childSubNode);
@@ -555,7 +555,7 @@ namespace PrinoVex.Recovery.Email
                     objChildNode = new BTreeIndexLeafNode();
                     descID = m_BinaryReader.ReadInt64(); //first one is Desc ID
                     descID &= 0x7FFFFFFFFFFFFFFE;
-                    if (!((descID > 0) && (m_uniqueIndexDictList.TryGetValue((long)descID, out objChildNode)))) //Child Desc ID value
+                    if (!((descID > 0) && (m_uniqueIndexDictList.TryGetValue(descID, out objChildNode)))) //Child Desc ID value
                     {
                         break;
                     }
@@ -608,7 +608,7 @@ namespace PrinoVex.Recovery.Email
                                 objChildNode = new BTreeIndexLeafNode();
                                 descID = m_BinaryReader.ReadInt64(); //first one is Desc ID
                                 descID &= 0x7FFFFFFFFFFFFFFE;
-                                if (!((descID > 0) && (m_uniqueIndexDictList.TryGetValue((long)descID, out objChildNode))))//Child List ID value
+                                if (!((descID > 0) && (m_uniqueIndexDictList.TryGetValue(descID, out objChildNode))))//Child List ID value
                                 {
                                     break;
                                 }
@@ -733,7 +733,7 @@ namespace PrinoVex.Recovery.Email
                     childID &= 0x7FFFFFFFFFFFFFFE;
                     // The id is masked as for subnode entries, and the first id that does not
                     // resolve ends the loop.
-                    if (!((childID > 0) && (m_uniqueIndexDictList.TryGetValue((long)childID, out childNode))))
+                    if (!((childID > 0) && (m_uniqueIndexDictList.TryGetValue(childID, out childNode))))
                     {
                         break;
                     }

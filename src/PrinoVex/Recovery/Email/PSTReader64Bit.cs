@@ -175,7 +175,7 @@ namespace PrinoVex.Recovery.Email
                     // Node 0x61 holds the name-to-id map. It is loaded first so that later column
                     // renaming can turn named-property ids into names. If it is absent, the scan
                     // goes on without it.
-                    if (PSTReaderManager.m_uniqueDescDictList.TryGetValue(0x61, out l_BTreeDescLeafNodeObj))
+                    if (PSTReaderManager.m_uniqueDescDictList.TryGetValue(MAPI.NID.NID_NAME_TO_ID_MAP, out l_BTreeDescLeafNodeObj))
                     {
                         readNameToIDMapping(ref l_BTreeDescLeafNodeObj);
                     }
@@ -189,8 +189,8 @@ namespace PrinoVex.Recovery.Email
                         try
                         {
                             l_iMailItemType = 0;
-                            descID = (Int64)l_BTreeDescLeafNodeObj.DescID;
-                            listID = (Int64)l_BTreeDescLeafNodeObj.ListID;
+                            descID = l_BTreeDescLeafNodeObj.DescID;
+                            listID = l_BTreeDescLeafNodeObj.ListID;
 
                             l_msgItemObj = new MessageItem();
 
@@ -283,7 +283,7 @@ namespace PrinoVex.Recovery.Email
                 try
                 {
                     PSTReaderManager.m_dTblMailObj = new DataTable("Contact");
-                    if (PSTReaderManager.m_uniqueDescDictList.TryGetValue(0x61, out l_BTreeDescLeafNodeObj))
+                    if (PSTReaderManager.m_uniqueDescDictList.TryGetValue(MAPI.NID.NID_NAME_TO_ID_MAP, out l_BTreeDescLeafNodeObj))
                     {
                         readNameToIDMapping(ref l_BTreeDescLeafNodeObj);
                     }
@@ -297,8 +297,8 @@ namespace PrinoVex.Recovery.Email
                             l_BTreeDescLeafNodeObj = pair.Value;
 
                             l_iMailItemType = 0;
-                            descID = (Int64)l_BTreeDescLeafNodeObj.DescID;
-                            listID = (Int64)l_BTreeDescLeafNodeObj.ListID;
+                            descID = l_BTreeDescLeafNodeObj.DescID;
+                            listID = l_BTreeDescLeafNodeObj.ListID;
 
                             l_msgItemObj = new MessageItem();
 
@@ -432,10 +432,10 @@ namespace PrinoVex.Recovery.Email
                     // Clears the top bit and the lowest bit before the lookup in the index
                     // dictionary. For example, a DescID of 0x25 becomes 0x24. The keys are
                     // expected to be even and non-negative.
-                    descID = (Int64)p_contactObj.DescID & 0x7FFFFFFFFFFFFFFE;
+                    descID = p_contactObj.DescID & 0x7FFFFFFFFFFFFFFE;
                     // Masked the same way as descID so that both ids match the form of the index
                     // dictionary keys.
-                    listID = (Int64)p_contactObj.ListID & 0x7FFFFFFFFFFFFFFE;
+                    listID = p_contactObj.ListID & 0x7FFFFFFFFFFFFFFE;
 
                     l_msgItemObj = new MessageItem();
 
