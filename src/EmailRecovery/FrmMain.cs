@@ -246,12 +246,12 @@ namespace EmailRecovery
                 && ipmRootFolder.GetFolder(i, out subFolder) 
                 && i < ipmRootFolder.TotalRecoverableSubfolders; i++)
 		    {
-		        if (subFolder != null && ((subFolder.Name == "Top of Personal Folders") || (subFolder.FolderID == 32802 && subFolder.ParentID == 290)))
+		        if (subFolder != null && ((subFolder.Name == "Top of Personal Folders") || (subFolder.FolderID == 32802 && subFolder.ParentID == MAPI.NID.NID_ROOT_FOLDER)))
 		        {
 		            topOfIPM = subFolder;
 		            break;
 		        }
-		        if (subFolder != null && (subFolder.Name == "Root - Mailbox" || (subFolder.FolderID == 8354 && subFolder.ParentID == 290)))
+		        if (subFolder != null && (subFolder.Name == "Root - Mailbox" || (subFolder.FolderID == 8354 && subFolder.ParentID == MAPI.NID.NID_ROOT_FOLDER)))
 		        {
 		            mailBox = subFolder;
 		            break;
@@ -617,7 +617,7 @@ namespace EmailRecovery
 
 		    int fixProgress = (m_iTotalItems > 0) ? ((m_iExportedItems*100)/m_iTotalItems) : 0;
 
-		    string xportMsgPath = "";
+		    string exportFilePath = "";
 
 		    if (m_objInboxFolder == null || p_FolderDirInfo == null || p_FolderObj == null)
 		        return;
@@ -637,16 +637,16 @@ namespace EmailRecovery
 		            continue;
 
 		        //if File Name Is Not Alloted
-		        xportMsgPath = p_FolderDirInfo.FullName + "\\Recovered Item_" + i + m_strExportAsExtension;
+		        exportFilePath = p_FolderDirInfo.FullName + "\\Recovered Item_" + i + m_strExportAsExtension;
 		        try
 		        {
 		            if (itemType == (int) sde_pst_object_type_t.SDE_PST_OBJECT_TYPE_EMAIL)
 		            {
-		                RDOMail rdoMailItem = (RDOMail) m_objInboxFolder.Items.Add(rdoItemType.olMailItem);
+		                RDOMail rdoMailItem = m_objInboxFolder.Items.Add(rdoItemType.olMailItem);
 		                if (pstReaderGenericObj.EmailItemToRDOMail((EmailItem) newItem, ref rdoMailItem))
 		                {
 		                    rdoMailItem.Sent = true;
-		                    rdoMailItem.SaveAs(xportMsgPath, m_iExportAsOption);
+		                    rdoMailItem.SaveAs(exportFilePath, m_iExportAsOption);
 		                }
 		            }
 		            else if (itemType == (int) sde_pst_object_type_t.SDE_PST_SUBOBJECT_TYPE_CONTACT)
@@ -655,8 +655,8 @@ namespace EmailRecovery
 		                if (pstReaderGenericObj.ContactItemToRDOCont((ContactItem) newItem, ref rdoContactItem))
 		                {
 		                    rdoContactItem.Sent = true;
-		                    xportMsgPath = p_FolderDirInfo.FullName + "\\Recovered Item_" + i + ".vcf";
-		                    rdoContactItem.SaveAs(xportMsgPath, (int) rdoSaveAsType.olVCard);
+		                    exportFilePath = p_FolderDirInfo.FullName + "\\Recovered Item_" + i + ".vcf";
+		                    rdoContactItem.SaveAs(exportFilePath, (int) rdoSaveAsType.olVCard);
 		                }
 		            }
 		            else if (itemType == (int) sde_pst_object_type_t.SDE_PST_SUBOBJECT_TYPE_APPOINTMENT)
@@ -666,7 +666,7 @@ namespace EmailRecovery
 		                if (pstReaderGenericObj.AppointmentItemToRDOAppt((AppointmentItem) newItem, ref rdoApptItem))
 		                {
 		                    rdoApptItem.Sent = true;
-		                    rdoApptItem.SaveAs(xportMsgPath, m_iExportAsOption);
+		                    rdoApptItem.SaveAs(exportFilePath, m_iExportAsOption);
 		                }
 		            }
 		            else if (itemType == (int) sde_pst_object_type_t.SDE_PST_OBJECT_TYPE_NOTE)
@@ -675,7 +675,7 @@ namespace EmailRecovery
 		                if (pstReaderGenericObj.NoteItemToRDONote((NoteItem) newItem, ref rdoNoteItem))
 		                {
 		                    rdoNoteItem.Sent = true;
-		                    rdoNoteItem.SaveAs(xportMsgPath, m_iExportAsOption);
+		                    rdoNoteItem.SaveAs(exportFilePath, m_iExportAsOption);
 		                }
 		            }
 		            else if (itemType == (int) sde_pst_object_type_t.SDE_PST_SUBOBJECT_TYPE_TASK)
@@ -684,7 +684,7 @@ namespace EmailRecovery
 		                if (pstReaderGenericObj.TaskItemToRDOTask((TaskItem) newItem, ref rdoTaskItem))
 		                {
 		                    rdoTaskItem.Sent = true;
-		                    rdoTaskItem.SaveAs(xportMsgPath, m_iExportAsOption);
+		                    rdoTaskItem.SaveAs(exportFilePath, m_iExportAsOption);
 		                }
 		            }
 		            else if (itemType == (int) sde_pst_object_type_t.SDE_PST_OBJECT_TYPE_JOURNAL)
@@ -694,7 +694,7 @@ namespace EmailRecovery
 		                if (pstReaderGenericObj.JournalItemToRDOJrnl((JournalItem) newItem, ref rdoJournalItem))
 		                {
 		                    rdoJournalItem.Sent = true;
-		                    rdoJournalItem.SaveAs(xportMsgPath, m_iExportAsOption);
+		                    rdoJournalItem.SaveAs(exportFilePath, m_iExportAsOption);
 		                }
 		            }
 		            else if (itemType == (int) sde_pst_object_type_t.SDE_PST_OBJECT_TYPE_DISTLIST)
@@ -704,8 +704,8 @@ namespace EmailRecovery
 		                if (pstReaderGenericObj.DistListItemToRDODistLst((DistListItem) newItem, ref rdoDistListItem))
 		                {
 		                    rdoDistListItem.Sent = true;
-		                    xportMsgPath = p_FolderDirInfo.FullName + "\\Recovered Item_" + i + ".vcf";
-		                    rdoDistListItem.SaveAs(xportMsgPath, (int) rdoSaveAsType.olVCard);
+		                    exportFilePath = p_FolderDirInfo.FullName + "\\Recovered Item_" + i + ".vcf";
+		                    rdoDistListItem.SaveAs(exportFilePath, (int) rdoSaveAsType.olVCard);
 		                }
 		            }
 
@@ -802,7 +802,7 @@ namespace EmailRecovery
 
 		    int fixProgress = (m_iTotalItems > 0) ? ((m_iExportedItems*100)/m_iTotalItems) : 0;
 
-		    string xportMsgPath = "";
+		    string exportFilePath = "";
 
 		    if (m_objInboxFolder == null || p_FolderDirInfo == null || p_FolderObj == null)
 		        return;
@@ -822,16 +822,16 @@ namespace EmailRecovery
 		            continue;
 
 		        //if File Name Is Not Alloted
-		        xportMsgPath = p_FolderDirInfo.FullName + "\\Recovered Item_" + i + m_strExportAsExtension;
+		        exportFilePath = p_FolderDirInfo.FullName + "\\Recovered Item_" + i + m_strExportAsExtension;
 		        try
 		        {
 		            if (itemType == (int) sde_pst_object_type_t.SDE_PST_OBJECT_TYPE_EMAIL)
 		            {
-		                RDOMail rdoMailItem = (RDOMail) m_objInboxFolder.Items.Add(rdoItemType.olMailItem);
+		                RDOMail rdoMailItem = m_objInboxFolder.Items.Add(rdoItemType.olMailItem);
 		                if (pstReaderGenericObj.EmailItemToRDOMail((EmailItem) newItem, ref rdoMailItem))
 		                {
 		                    rdoMailItem.Sent = true;
-		                    rdoMailItem.SaveAs(xportMsgPath, m_iExportAsOption);
+		                    rdoMailItem.SaveAs(exportFilePath, m_iExportAsOption);
 		                }
 		            }
 		            else if (itemType == (int) sde_pst_object_type_t.SDE_PST_SUBOBJECT_TYPE_CONTACT)
@@ -841,7 +841,7 @@ namespace EmailRecovery
 		                if (pstReaderGenericObj.ContactItemToRDOCont((ContactItem) newItem, ref rdoContactItem))
 		                {
 		                    rdoContactItem.Sent = true;
-		                    rdoContactItem.SaveAs(xportMsgPath, m_iExportAsOption);
+		                    rdoContactItem.SaveAs(exportFilePath, m_iExportAsOption);
 		                }
 		            }
 		            else if (itemType == (int) sde_pst_object_type_t.SDE_PST_SUBOBJECT_TYPE_APPOINTMENT)
@@ -851,7 +851,7 @@ namespace EmailRecovery
 		                if (pstReaderGenericObj.AppointmentItemToRDOAppt((AppointmentItem) newItem, ref rdoApptItem))
 		                {
 		                    rdoApptItem.Sent = true;
-		                    rdoApptItem.SaveAs(xportMsgPath, m_iExportAsOption);
+		                    rdoApptItem.SaveAs(exportFilePath, m_iExportAsOption);
 		                }
 		            }
 		            else if (itemType == (int) sde_pst_object_type_t.SDE_PST_OBJECT_TYPE_NOTE)
@@ -860,7 +860,7 @@ namespace EmailRecovery
 		                if (pstReaderGenericObj.NoteItemToRDONote((NoteItem) newItem, ref rdoNoteItem))
 		                {
 		                    rdoNoteItem.Sent = true;
-		                    rdoNoteItem.SaveAs(xportMsgPath, m_iExportAsOption);
+		                    rdoNoteItem.SaveAs(exportFilePath, m_iExportAsOption);
 		                }
 		            }
 		            else if (itemType == (int) sde_pst_object_type_t.SDE_PST_SUBOBJECT_TYPE_TASK)
@@ -869,7 +869,7 @@ namespace EmailRecovery
 		                if (pstReaderGenericObj.TaskItemToRDOTask((TaskItem) newItem, ref rdoTaskItem))
 		                {
 		                    rdoTaskItem.Sent = true;
-		                    rdoTaskItem.SaveAs(xportMsgPath, m_iExportAsOption);
+		                    rdoTaskItem.SaveAs(exportFilePath, m_iExportAsOption);
 		                }
 		            }
 		            else if (itemType == (int) sde_pst_object_type_t.SDE_PST_OBJECT_TYPE_JOURNAL)
@@ -879,7 +879,7 @@ namespace EmailRecovery
 		                if (pstReaderGenericObj.JournalItemToRDOJrnl((JournalItem) newItem, ref rdoJournalItem))
 		                {
 		                    rdoJournalItem.Sent = true;
-		                    rdoJournalItem.SaveAs(xportMsgPath, m_iExportAsOption);
+		                    rdoJournalItem.SaveAs(exportFilePath, m_iExportAsOption);
 		                }
 		            }
 		            else if (itemType == (int) sde_pst_object_type_t.SDE_PST_OBJECT_TYPE_DISTLIST)
@@ -889,7 +889,7 @@ namespace EmailRecovery
 		                if (pstReaderGenericObj.DistListItemToRDODistLst((DistListItem) newItem, ref rdoDistListItem))
 		                {
 		                    rdoDistListItem.Sent = true;
-		                    rdoDistListItem.SaveAs(xportMsgPath, m_iExportAsOption);
+		                    rdoDistListItem.SaveAs(exportFilePath, m_iExportAsOption);
 		                }
 		            }
 
@@ -1023,7 +1023,7 @@ namespace EmailRecovery
 
 		            if (itemType == (int) sde_pst_object_type_t.SDE_PST_OBJECT_TYPE_EMAIL)
 		            {
-		                RDOMail rdoMailItem = (RDOMail) p_rdoFolder.Items.Add(rdoItemType.olMailItem);
+		                RDOMail rdoMailItem = p_rdoFolder.Items.Add(rdoItemType.olMailItem);
 		                if (pstReaderGenericObj.EmailItemToRDOMail((EmailItem) newItem, ref rdoMailItem))
 		                {
 		                    rdoMailItem.Sent = true;
@@ -1602,7 +1602,7 @@ namespace EmailRecovery
 		    m_iExportedItems = 0;
 		    m_iTotalItems = 0;
 		    totalSelectedItems(rootNode);
-		    m_iExportAsOption = 1024;
+		    m_iExportAsOption = (int) rdoSaveAsType.olRFC822;
 		    m_strExportAsExtension = ".eml";
 		    if (ExportNodeAsEML(rootNode, rootFolder) && m_strDisplayMsg == "" && !exportThreadAsEML.CancellationPending)
 		        m_strDisplayMsg = "Export completed successfully";

@@ -51,7 +51,7 @@ namespace PrinoVex.Recovery.Email
                     if ((control & (1 << bit)) == 0)
                     {
                         byte literal = p_Data[pos++];
-                        output.Append((char)encoding.GetChars(new byte[] { literal })[0]);
+                        output.Append(encoding.GetChars(new byte[] { literal })[0]);
                         dictionary[writePos] = literal;
                         writePos = (writePos + 1) % 4096;
                         continue;
@@ -67,7 +67,7 @@ namespace PrinoVex.Recovery.Email
                     for (int i = 0; i < length; i++)
                     {
                         byte value = dictionary[(offset + i) % 4096];
-                        output.Append((char)encoding.GetChars(new byte[] { value })[0]);
+                        output.Append(encoding.GetChars(new byte[] { value })[0]);
                         dictionary[writePos] = value;
                         writePos = (writePos + 1) % 4096;
                     }
